@@ -1,0 +1,13 @@
+using System;
+using Briteto;
+using UnityEngine;
+
+namespace Briteto.ContentLibrary.UIModule
+{
+
+    [Serializable]
+    public class MobileSpecificGameObject : MobileSpecificObject<GameObject>
+    {
+
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using Briteto;
+using UnityEngine;
+
+namespace Briteto.ContentLibrary.UIModule
+{
+
+    [Serializable]
+    public class MobileSpecificObject : MobileSpecificObject<UnityEngine.Object>
+    {
+    }
+}

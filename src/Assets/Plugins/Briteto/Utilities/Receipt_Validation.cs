@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.Purchasing.Security;
+using UnityEngine.Purchasing;
+
+namespace Briteto
+{
+    public class ReceiptValidationManager : MonoBehaviour
+    {
+
+    }
+}

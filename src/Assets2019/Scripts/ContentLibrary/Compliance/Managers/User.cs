@@ -1,0 +1,6 @@
+namespace Briteto.ContentLibrary.Compliance
+{
+    public class User
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Briteto.ContentLibrary
+{
+	public class ReadOnlyAttribute : PropertyAttribute
+	{
+		public ReadOnlyAttribute()
+		{
+		}
+	}
+}

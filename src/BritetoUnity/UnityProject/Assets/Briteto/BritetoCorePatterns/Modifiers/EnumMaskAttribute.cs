@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[System.AttributeUsage(System.AttributeTargets.Field)]
+public class EnumMaskAttribute : PropertyAttribute
+{
+    public EnumMaskAttribute()
+    { 
+    }
+}

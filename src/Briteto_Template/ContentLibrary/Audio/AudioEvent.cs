@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Briteto.ContentLibrary.Audio
+{
+    public abstract class AudioEvent : ScriptableObject
+    {
+    }
+}

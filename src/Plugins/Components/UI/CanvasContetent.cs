@@ -1,0 +1,14 @@
+using Briteto.ContentLibrary.BritetoClient;
+using UnityEngine;
+
+namespace Briteto.VELNETIX
+{
+    public class CanvasContent : BritetoBehaviour
+    {
+        #region serialised fields
+        [SerializeField]
+        private RectTransform CanvasContentTranform;
+
+        #endregion
+    }
+}

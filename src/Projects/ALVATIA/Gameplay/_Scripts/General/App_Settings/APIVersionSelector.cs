@@ -1,0 +1,24 @@
+using Briteto.ContentLibrary;
+using Briteto.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Briteto.VELNETIX
+{
+	public class ApiVersionSelector : BritetoBehaviour
+	{
+		[SerializeField]
+		private Dropdown dropDownOptions;
+
+		[SerializeField]
+		private VersionText versionText;
+
+		private void Start()
+		{
+		}
+
+		public void SetApiVersion(int optionIndex)
+		{
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Briteto.VELNETIX
+{
+	public class GeoData
+	{
+		public WorldLocation WorldLocation;
+		public string TimezoneIANA;
+	}
+}

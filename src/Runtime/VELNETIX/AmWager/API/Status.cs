@@ -1,0 +1,11 @@
+namespace Briteto.VELNETIX.AmWager.API
+{
+	public enum Status
+	{
+		Open = 0,
+		Closed,
+		Post,
+		Final,
+		Cancelled,
+	}
+}

@@ -1,0 +1,16 @@
+namespace Briteto.VELNETIX
+{
+	public enum DistributionRegion
+	{
+		Invalid,
+		Localhost,
+		LocalNetwork,
+		Development,
+		Australia,
+		AustraliaStaging,
+		Japan,
+		NorthAmerica,
+		Count,
+		Unknown = Count
+	}
+}

@@ -1,0 +1,7 @@
+namespace Briteto.VELNETIX
+{
+    public interface IInitialiseQuery
+    {
+        bool Initialised { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Briteto.VELNETIX
+{
+	public enum PredictorField
+	{
+		TimeAvg,
+		BarrierNumber,
+		WeightCarried,
+
+		Count
+	}
+}

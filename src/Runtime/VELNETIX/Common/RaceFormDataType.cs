@@ -1,0 +1,14 @@
+namespace Briteto.VELNETIX
+{
+	public enum RaceFormDataType
+	{
+		Position = 0,
+		Distance,
+		Weight,
+		Condition,
+		TrackLocation,
+		Margin,
+
+		Count
+	}
+}

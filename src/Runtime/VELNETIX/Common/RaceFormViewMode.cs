@@ -1,0 +1,11 @@
+namespace Briteto.VELNETIX
+{
+	public enum RaceFormViewMode
+	{
+		Summary = 0,
+		Packed,
+		Weekly,
+
+		Count
+	}
+}

@@ -1,0 +1,10 @@
+namespace Briteto.VELNETIX
+{
+	public enum RegionId
+	{
+		Invalid = 0,
+		AsiaPacific,
+		NorthAmerica,
+		Count
+	}
+}

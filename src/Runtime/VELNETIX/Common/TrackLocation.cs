@@ -1,0 +1,11 @@
+namespace Briteto.VELNETIX
+{
+    public enum TrackLocation
+    {
+        Unknown = 0,
+        Metropolitan,
+        Provincial,
+        Country,
+        Count
+    }
+}

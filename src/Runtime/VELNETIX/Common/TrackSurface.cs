@@ -1,0 +1,11 @@
+namespace Briteto.VELNETIX
+{
+    public enum TrackSurface
+    {
+        Unknown = 0,
+        Dirt,
+        Turf,
+        Synthetic,
+        Count
+    }
+}

@@ -1,0 +1,7 @@
+namespace Briteto.VELNETIX
+{
+    public static class UtilityHorsePlacingValues
+    {
+        public const int LowestPlacingValue = (int)HorsePlacingValues.RanOff;
+    }
+}

@@ -1,0 +1,8 @@
+namespace Briteto.VELNETIX
+{
+    public struct WinDistances
+    {
+        public int distance;
+        public int wins;
+    }
+}

@@ -1,0 +1,7 @@
+using TMPro;
+
+namespace Briteto.ContentLibrary.UIModule
+{
+    [System.Serializable]
+    public class BritetoTextMeshProSpriteAsset : TMP_SpriteAsset { }
+}

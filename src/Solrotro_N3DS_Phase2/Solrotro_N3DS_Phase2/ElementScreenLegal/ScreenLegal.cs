@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Briteto.VELNETIX
+{
+	public class ScreenLegal : ALVATIAScreen
+	{
+	}
+}

@@ -1,0 +1,4 @@
+namespace UIWidgets
+{
+	public delegate void OnChange();
+}

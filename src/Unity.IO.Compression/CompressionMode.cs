@@ -1,0 +1,8 @@
+namespace Unity.IO.Compression
+{
+	public enum CompressionMode
+	{
+		Decompress = 0,
+		Compress,
+	}
+}

@@ -1,0 +1,6 @@
+namespace Briteto.VELNETIX
+{
+    public class RaceBreedTypeExtensions
+    {
+    }
+}

@@ -1,0 +1,26 @@
+namespace Briteto.ContentLibrary.CameraModule
+{
+	public interface IDynamicPostEffect
+	{
+		void StartPostEffect();
+
+
+		void StopPostEffect();
+
+
+
+		bool IsActive();
+
+
+
+		int NameId
+		{
+			get;
+		}
+
+		string NameStringId
+		{
+			get;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Briteto.ContentLibrary.Navigation
+{
+	public enum FacingMode
+	{
+		Velocity,
+		Transform,
+		WorldPosition,
+		WorldDir,
+	}
+}

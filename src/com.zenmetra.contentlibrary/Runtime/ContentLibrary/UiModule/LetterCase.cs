@@ -1,0 +1,9 @@
+namespace Briteto.ContentLibrary.UIModule
+{
+	public enum LetterCase
+	{
+		None,
+		Uppercase,
+		Lowercase
+	}
+}
