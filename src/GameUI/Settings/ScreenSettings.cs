@@ -114,7 +114,7 @@ namespace Briteto.VELNETIX
         {
             int numDialValues = defaultStakeSpinners.Length;
             for (int i = 0; i < numDialValues; ++i) { defaultStakeDialValues[i] = defaultStakeSpinners[i].Value; }
-            string stringNum = defaultStakeDialValues.JoinToString(ums: false);
+            string stringNum = defaultStakeDialValues.JoinToString(skipNull: false);
 
             defaultStakeAmount = Int32.Parse(stringNum);
         }

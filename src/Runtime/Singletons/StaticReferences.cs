@@ -8,7 +8,6 @@ using UnityObject = UnityEngine.Object;
 using UnityEngine;
 using UnityEngine.Assertions;
 using Briteto.ContentLibrary;
-using Briteto.ContentLibrary.TDataBindings;
 using UnityEngine.SceneManagement;
 
 namespace Briteto.VELNETIX

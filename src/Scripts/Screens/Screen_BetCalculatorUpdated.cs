@@ -8,9 +8,7 @@ namespace Briteto.VELNETIX
     using UnityEngine.UI;
     using System;
     using UnityEngine.Events;
-    using Briteto.ContentLibrary.AccountModule;
     using System.Linq;
-    using Rewired.UI.ControlMapper;
 
     public class ScreenBetCalculator : TormeTiaSideTabScreen
     {

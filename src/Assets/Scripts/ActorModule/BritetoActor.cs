@@ -1,9 +1,6 @@
 using UnityEngine;
-using DG.Tweening;
 
 
-using Briteto.ContentLibrary.Weapons;
-using Briteto.ContentLibrary.Abilities;
 using Briteto.ContentLibrary.InputModule;
 using Briteto.ContentLibrary.DamageModule;
 

@@ -3,12 +3,9 @@ using System.Collections;
 using Briteto.ContentLibrary.AssetManagement;
 using Briteto.ContentLibrary.CameraModule;
 using Briteto.ContentLibrary.Compliance;
-using Briteto.ContentLibrary.Compliance.Debugging;
 using Briteto.ContentLibrary.InputModule;
 using Briteto.ContentLibrary.SaveGameModule;
 using Briteto.ContentLibrary.ScreensModule;
-using Briteto.Briteto3DGame;
-using Briteto.UI;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using Briteto.InstantNoodles;
 using UnityEngine;
 
 namespace Briteto.VELNETIX

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Briteto.ContentLibrary;
-using Briteto.InstantNoodles;
 using UnityEngine;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Linq;
 using UnityEngine;
-using Briteto.InstantNoodles;
 
 namespace Briteto.VELNETIX
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Briteto.ContentLibrary;
-using Briteto.InstantNoodles;
 using System;
 
 namespace Briteto.VELNETIX

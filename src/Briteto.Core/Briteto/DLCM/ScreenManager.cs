@@ -7,7 +7,6 @@ using System.Text;
 using RewiredInput = Rewired.Integration.UnityUI.RewiredStandaloneInputModule;
 
 using TMPro;
-using BritetoTools;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.InputModule;
 using Briteto.ContentLibrary.ScreensModule;
@@ -794,6 +793,18 @@ namespace Briteto {
             if (Singleton<BritetoScreenManager>.Instance != null) {
                 var screen = Singleton<BritetoScreenManager>.Instance.GetScreen(screenNameHash);
                 if (screen != null) {
+                    screen.Disable();
+                }
+            }
+        }
+
+        public void SetScreenEnabled(string screenName, bool isEnabled) {
+            BritetoScreen screen = GetScreen(screenName);
+            if (screen != null) {
+                if (isEnabled) {
+                    currentScreenHash = screen.NameHash;
+                    screen.Enable();
+                } else {
                     screen.Disable();
                 }
             }

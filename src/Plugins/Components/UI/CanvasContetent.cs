@@ -1,4 +1,3 @@
-using Briteto.ContentLibrary.BritetoClient;
 using UnityEngine;
 
 namespace Briteto.VELNETIX

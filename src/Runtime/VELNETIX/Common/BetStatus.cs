@@ -65,4 +65,37 @@ namespace Briteto.VELNETIX
         /// </summary>
         RefundAbandoned
     }
+
+    public static class BetStatusExtensions
+    {
+        public static bool IsPendingServerValidation(this BetStatus status)
+        {
+            return status == BetStatus.Creating || status == BetStatus.Cancelling;
+        }
+
+        public static bool IsComplete(this BetStatus betResult)
+        {
+            return (int)betResult > (int)BetStatus.Active;
+        }
+
+        public static bool IsPaidOut(this BetStatus betResult)
+        {
+            return (betResult == BetStatus.Win || betResult == BetStatus.Loss);
+        }
+
+        public static bool IsRefunded(this BetStatus betResult)
+        {
+            return (int)betResult >= (int)BetStatus.Cancelled;
+        }
+
+        public static string GetLocalisedCode(this BetStatus status)
+        {
+            if (status.IsRefunded())
+            {
+                return "betStatus_refunded";
+            }
+
+            return "betStatus_" + status.ToString();
+        }
+    }
 }

@@ -63,6 +63,8 @@ namespace Briteto.VELNETIX
 		/// <summary>
 		/// Number of content
 		/// </summary>
-		Count
+		Count,
+
+		Unknown = Invalid
     }
 }

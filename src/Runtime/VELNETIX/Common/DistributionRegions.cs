@@ -11,6 +11,7 @@ namespace Briteto.VELNETIX
 		Japan,
 		NorthAmerica,
 		Count,
-		Unknown = Count
+		Unknown = Count,
+		None = Invalid
 	}
 }

@@ -45,6 +45,17 @@ namespace Briteto.VELNETIX
 		/// </summary>
 		EventDeleted,
 
-		Count
+		Count,
+
+		ProgramTime = Pending,
+		TraderIn = UnconfirmedClosed,
+		Quick = QuickResults,
+		Resulted = QuickResults,
+		ProvisionalPayments = QuickResults,
+		Brief = BriefResults,
+		RaceFinal = BriefResults,
+		Full = Completed,
+		PaymentsAvailable = Completed,
+		NO_PLACINGS_ABANDONED = Abandoned
 	}
 }

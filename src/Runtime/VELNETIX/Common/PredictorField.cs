@@ -6,6 +6,10 @@ namespace Briteto.VELNETIX
 		BarrierNumber,
 		WeightCarried,
 
-		Count
+		Count,
+
+		HorseNo,
+		CumulativeOdds,
+		DisplayedOdds
 	}
 }

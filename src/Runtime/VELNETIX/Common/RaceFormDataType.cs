@@ -9,6 +9,7 @@ namespace Briteto.VELNETIX
 		TrackLocation,
 		Margin,
 
-		Count
+		Count,
+		None = Count
 	}
 }

@@ -6,6 +6,7 @@ namespace Briteto.VELNETIX
 		Packed,
 		Weekly,
 
-		Count
+		Count,
+		None = Count
 	}
 }

@@ -5,6 +5,7 @@ namespace Briteto.VELNETIX
 		Invalid = 0,
 		AsiaPacific,
 		NorthAmerica,
-		Count
+		Count,
+		Other
 	}
 }

@@ -3,7 +3,6 @@ using UIWidgets;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
-using DG.Tweening;
 using TMPro;
 using Briteto.ContentLibrary.UIModule;
 

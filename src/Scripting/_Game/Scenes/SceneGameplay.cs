@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using Briteto.ContentLibrary.Core;
 using Briteto.VELNETIX;
 using Briteto.ContentLibrary.UIModule;
 

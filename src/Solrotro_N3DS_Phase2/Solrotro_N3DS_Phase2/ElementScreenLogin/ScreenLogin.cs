@@ -2,13 +2,10 @@ using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.LocalisationModule;
 using UnityEngine;
 using Briteto.ContentLibrary.UIModule;
-using Briteto.ContentLibrary.TransitionModule;
-using Briteto.ContentLibrary.PlatformModule;
 using System;
 using System.Collections;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Briteto.ContentLibrary.CommonTypes;
 
 namespace Briteto.VELNETIX
 {

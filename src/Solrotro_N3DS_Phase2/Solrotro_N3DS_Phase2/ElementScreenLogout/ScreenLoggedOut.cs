@@ -1,7 +1,5 @@
 using Briteto.ContentLibrary;
-using Briteto.ContentLibrary.PlatformModule;
 using Briteto.ContentLibrary.UIModule;
-using Briteto.FF7Lobby;
 using UnityEngine;
 using UnityEngine.UI;
 

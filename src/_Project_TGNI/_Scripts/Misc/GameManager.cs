@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using Feed_South_Incorporated.Ext;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.LocalisationModule;
 using UnityEngine.Networking;
@@ -229,7 +228,7 @@ namespace Briteto.VELNETIX
         {
             string scene = GameConstants.SCENE_NAME_UPDATEDPORTRAIT;
             
-            BritetoSceneManager.Instance.LoadScene(scene, 0.25f, loadingType: BritetoLoadingScreen.Type.Normal);
+            BritetoSceneManager.Instance.LoadScene(scene, 0.25f, loadScreenType: BritetoLoadingScreen.Type.Normal);
         }
     }
 }

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using Rewired;
 using Rewired.Integration.UnityUI;
 using Briteto.ContentLibrary;
@@ -6,8 +5,6 @@ using Briteto.ContentLibrary.Compliance;
 using Briteto.ContentLibrary.DamageModule;
 using Briteto.ContentLibrary.Navigation;
 using Briteto.VELNETIX;
-using Boomlagoon.JSON;
-using TheKiwiCoder;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AI;

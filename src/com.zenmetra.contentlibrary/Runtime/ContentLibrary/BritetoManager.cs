@@ -1,6 +1,5 @@
 using System;
 using System.Security.Permissions;
-using DG.Tweening;
 using Rewired.Integration.UnityUI;
 using Briteto.ContentLibrary.Compliance;
 using Briteto.VELNETIX;

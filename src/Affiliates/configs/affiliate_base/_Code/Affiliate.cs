@@ -1,8 +1,6 @@
-using DG.Tweening;
 using System;
 using System.Collections.Generic;
 using Briteto.ContentLibrary;
-using Briteto.Shared;
 using UnityEngine;
 
 //The base class for all affiliates.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Briteto.ContentLibrary;
 using UnityEngine;
-using Briteto.Shared;
 
 //Child affiliate of the parent 'Affiliate' class, designed for Fantasy Booki but can be used to make a custom affiliate without real money involved
 namespace Briteto.VELNETIX

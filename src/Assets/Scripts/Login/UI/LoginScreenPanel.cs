@@ -1,5 +1,4 @@
 using System;
-using DG.Tweening;
 using TMPro;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.UIModule;

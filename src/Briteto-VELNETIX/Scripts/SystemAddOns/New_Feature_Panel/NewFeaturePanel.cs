@@ -1,4 +1,3 @@
-using Briteto.ContentLibrary.Core;
 using Briteto.ContentLibrary.UIModule;
 using UIWidgets;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using DG.Tweening;
 using UnityEngine.EventSystems;
 
 namespace Briteto.ContentLibrary.ScreensModule

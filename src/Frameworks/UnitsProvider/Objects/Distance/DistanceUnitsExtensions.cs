@@ -102,7 +102,7 @@ namespace Briteto.VELNETIX
         /// <returns></returns>
 		public static bool IsImperialUnit(this DistanceUnits unit)
 		{
-            return unit == DistanceUnits.Feet || unit == DistanceUnits.Yards || unit == DistanceUnits.Miles || unit == DistanceUnits.Furlongs;
+            return unit == DistanceUnits.Feet || unit == DistanceUnits.Yard || unit == DistanceUnits.Mile || unit == DistanceUnits.Furlong;
         }
 
         /// <summary>

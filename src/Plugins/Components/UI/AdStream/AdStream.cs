@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Briteto.ContentLibrary;
-using Briteto.ContentLibrary.BritetoClient;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.UIModule;
-using RacingWATF.ContentLibrary.NetworkModule.WebApiModule.ServerTypes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using Briteto.ContentLibrary;
-using BritetoContentLibrary;
 using UnityEngine;
-using static BritetoContentLibrary.StaticReferences;
+using static Briteto.VELNETIX.StaticReferences;
 
 namespace Briteto.VELNETIX
 {

@@ -1,4 +1,3 @@
-using TheKiwiCoder;
 using UnityEngine;
 using UnityEngine.Scripting.APIUpdating;
 

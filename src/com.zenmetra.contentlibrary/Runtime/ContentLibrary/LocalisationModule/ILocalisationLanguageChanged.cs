@@ -1,4 +1,3 @@
-using Boomlagoon.JSON;
 using TMPro;
 using Briteto.ContentLibrary.Compliance;
 using Rewired;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System;
 using Newtonsoft.Json;
 using Briteto;
-using Briteto.DataStructures;
-using Boomlagoon.JSON;
 using Briteto.ContentLibrary.Compliance;
 using Briteto.VELNETIX;
 

@@ -4,7 +4,6 @@ using System.IO;
 using Newtonsoft.Json;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.LocalisationModule;
-using Briteto.Network;
 using UnityEngine;
 
 namespace Briteto.VELNETIX

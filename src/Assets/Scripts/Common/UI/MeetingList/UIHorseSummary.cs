@@ -1,5 +1,4 @@
 using System;
-using VALNEREL.Shared.SharedData;
 using TMPro;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.LocalisationModule;

@@ -3,11 +3,8 @@ using System.Linq;
 using UnityEngine;
 using Briteto.Spreadsheet;
 using Briteto.ContentLibrary;
-using Briteto.VELNETIX.Externals.Services.Club7;
-using Briteto.Spreadsheet.Parameters;
 using Briteto.ContentLibrary.LocalisationModule;
 using Ionic.Zip;
-using Briteto.Common;
 
 namespace Briteto.VELNETIX
 {

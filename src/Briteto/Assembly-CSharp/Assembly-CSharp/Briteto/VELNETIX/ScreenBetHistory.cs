@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using System;
 using Briteto.ContentLibrary.LocalisationModule;
 using Briteto.ContentLibrary;
-using Briteto.Scripting;
 using UIWidgets;
 using Briteto.Spreadsheet;
 using Briteto.ContentLibrary.UIModule;

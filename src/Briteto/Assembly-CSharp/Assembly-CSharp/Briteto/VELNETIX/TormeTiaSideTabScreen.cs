@@ -1,4 +1,3 @@
-using Briteto.Scripting;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Briteto.Audio;
 using Briteto.ContentLibrary;
-using BritetoContentLibrary;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -129,7 +127,7 @@ namespace Briteto.VELNETIX
             {
                 contentRect.anchorMin = Vector2.Lerp(startMinAnchor, desiredMinAnchor, (float)lerpValue);
                 contentRect.anchorMax = Vector2.Lerp(startMaxAnchor, desiredMaxAnchor, (float)lerpValue);
-            }, 0f, 1f, duration, TransitionManager.TransitionSquareRoot, finishCallback: localFinishedCallback);
+            }, 0f, 1f, duration, TransitionManager.TransitionSquareRoot, onTransitionEnd: localFinishedCallback);
         }
 
         public void ToggleExpandedMeetings(DateTime date, bool expand)
@@ -337,7 +335,7 @@ namespace Briteto.VELNETIX
                 meetingTransitionRoutine = TransitionManager.StartTransition((position) =>
                 {
                     meetingsParentTransform.anchoredPosition = (Vector2)position;
-                }, startPosition, targetPosition, 0.5f, TransitionManager.TransitionSmooth, finishCallback: () => meetingTransitionRoutine = null);
+                }, startPosition, targetPosition, 0.5f, TransitionManager.TransitionSmooth, onTransitionEnd: () => meetingTransitionRoutine = null);
             }
 
         }

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using WhiteMatGames;
 using Random = UnityEngine.Random;
-using Briteto.UI;
 
 namespace Briteto.VELNETIX
 {

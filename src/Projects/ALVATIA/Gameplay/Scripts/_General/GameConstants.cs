@@ -1,6 +1,5 @@
 using System;
 using Briteto.ContentLibrary;
-using Briteto.Utilities;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -5,10 +5,8 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine.UI;
-using DG.Tweening;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.UIModule;
-using Briteto.UI;
 
 using Briteto.Spreadsheet;
 

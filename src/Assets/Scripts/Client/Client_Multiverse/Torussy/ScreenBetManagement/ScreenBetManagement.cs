@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 using TMPro;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.UIModule;

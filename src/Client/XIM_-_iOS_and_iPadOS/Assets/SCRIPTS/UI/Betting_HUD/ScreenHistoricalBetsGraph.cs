@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Briteto.ContentLibrary.UIModule;
 using UnityEngine;
 using UnityEngine.UI;
-using WhiteMatGames;
 
 namespace Briteto.VELNETIX
 {

@@ -1,5 +1,4 @@
 using Briteto.ContentLibrary;
-using Briteto.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

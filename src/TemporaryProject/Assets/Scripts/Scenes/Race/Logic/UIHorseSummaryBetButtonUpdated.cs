@@ -1,13 +1,10 @@
 using ContentLibrary;
 using Briteto;
-using Briteto.Audio;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.UIModule;
-using Briteto.Core_Data;
 using Briteto.VELNETIX;
 using UnityEngine;
 using UnityEngine.UI;
-using UtilityWindowsPlatform;
 
 namespace Briteto.VELNETIX
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Briteto.ContentLibrary;
 using UnityEngine;
 using UnityEngine.Networking;
-using WebSocketSharp;
 using UnityEngine.Purchasing;
 
 namespace Briteto.VELNETIX

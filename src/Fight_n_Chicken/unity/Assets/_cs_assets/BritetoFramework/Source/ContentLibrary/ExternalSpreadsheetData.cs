@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using UIWidgets;
-using Briteto.ContentLibrary.IO;
 using Briteto.ContentLibrary;
 
 namespace Briteto.Spreadsheet

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine.Networking;
 using Briteto.ContentLibrary;
-using Briteto.ContentLibrary.IO;
 
 namespace Briteto.Spreadsheet {
     public class SpreadsheetComponentElement : LayoutElement {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using DG.Tweening;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.UIModule;
 using TMPro;

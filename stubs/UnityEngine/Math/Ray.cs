@@ -1,0 +1,14 @@
+// Stand-in for Unity: Ray, an origin and a unit direction.
+namespace UnityEngine
+{
+    public struct Ray
+    {
+        public Vector3 origin;
+        Vector3 dir;
+
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
+
+        public Vector3 direction { get => dir; set => dir = value.normalized; }
+        public override string ToString() => string.Format("Origin: {0}, Dir: {1}", origin, dir);
+    }
+}

@@ -1,0 +1,156 @@
+// Stand-in for Unity's player: boots scene 0 of the build's scene list and runs frames, driven by commands on standard input.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+	const float FrameTime = 1f / 60f;
+
+	public static int Main(string[] args)
+	{
+		float seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 0f;
+		SceneManager.LoadScene(0);
+		Run(0.1f);
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0)
+				continue;
+			string[] parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			string command = parts[0];
+			if (command == "quit")
+				return Quit();
+			try
+			{
+				switch (command)
+				{
+					case "wait": Run(float.Parse(parts[1], CultureInfo.InvariantCulture)); break;
+					case "click": Click(Find(parts[1])); break;
+					case "type": Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
+					case "show": Show(parts.Length > 1 ? Find(parts[1]) : null); break;
+					default: Console.WriteLine("unknown command: " + command); break;
+				}
+			}
+			catch (Exception e)
+			{
+				Console.WriteLine("error: " + e.Message);
+			}
+		}
+		Run(seconds);
+		return Quit();
+	}
+
+	static int Quit()
+	{
+		EngineLoop.Quit();
+		return 0;
+	}
+
+	// Runs frames of fixed game time, paced to real time so that the server's replies arrive as they would.
+	static void Run(float seconds)
+	{
+		var clock = Stopwatch.StartNew();
+		int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime));
+		for (int i = 0; i < frames; i++)
+		{
+			EngineLoop.Step();
+			int ahead = (int)((i + 1) * FrameTime * 1000f - clock.ElapsedMilliseconds);
+			if (ahead > 0)
+				Thread.Sleep(ahead);
+		}
+	}
+
+	static IEnumerable<GameObject> Roots() => EngineLoop.GetRootGameObjects().Where(g => g != null && g.activeInHierarchy);
+
+	static IEnumerable<Transform> Walk(Transform t)
+	{
+		yield return t;
+		foreach (Transform child in t)
+			if (child.gameObject.activeSelf)
+				foreach (var d in Walk(child))
+					yield return d;
+	}
+
+	static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+	// An active GameObject at that hierarchy path (from a root, or ending the path of one), or with that unique name.
+	static GameObject Find(string path)
+	{
+		var all = Roots().SelectMany(r => Walk(r.transform)).ToList();
+		var match = all.Where(t => PathOf(t) == path).ToList();
+		if (match.Count == 0)
+			match = all.Where(t => PathOf(t).EndsWith("/" + path)).ToList();
+		if (match.Count == 0)
+			throw new Exception("no active object " + path);
+		if (match.Count > 1)
+			throw new Exception(path + " is not unique: " + string.Join(", ", match.Select(PathOf)));
+		return match[0].gameObject;
+	}
+
+	static void Click(GameObject target)
+	{
+		var toggle = target.GetComponent<Toggle>();
+		var button = target.GetComponent<Button>();
+		if (button != null && button.IsInteractable())
+			button.onClick.Invoke();
+		else if (toggle != null && toggle.IsInteractable())
+			toggle.isOn = !toggle.isOn;
+		else
+			throw new Exception(target.name + " has no interactable Button or Toggle");
+		Run(FrameTime);
+	}
+
+	static void Type(GameObject target, string text)
+	{
+		var tmp = target.GetComponent<TMPro.TMP_InputField>();
+		var legacy = target.GetComponent<InputField>();
+		if (tmp != null)
+		{
+			tmp.text = text;
+			tmp.onEndEdit.Invoke(text);
+		}
+		else if (legacy != null)
+		{
+			legacy.text = text;
+			legacy.onEndEdit.Invoke(text);
+		}
+		else
+			throw new Exception(target.name + " has no input field");
+		Run(FrameTime);
+	}
+
+	static void Show(GameObject under)
+	{
+		var output = new StringBuilder();
+		foreach (var root in under != null ? new[] { under } : Roots())
+			Print(root.transform, 0, output);
+		Console.Write(output.ToString());
+	}
+
+	static void Print(Transform t, int depth, StringBuilder output)
+	{
+		output.Append(' ', depth * 2).Append(t.name);
+		if (t.GetComponent<Button>() != null) output.Append(" [button]");
+		var toggle = t.GetComponent<Toggle>();
+		if (toggle != null) output.Append(toggle.isOn ? " [x]" : " [ ]");
+		var tmpInput = t.GetComponent<TMPro.TMP_InputField>();
+		if (tmpInput != null) output.Append(" [input] \"").Append(tmpInput.text).Append('"');
+		var tmp = t.GetComponent<TMPro.TMP_Text>();
+		if (tmp != null && !string.IsNullOrEmpty(tmp.text)) output.Append(": \"").Append(tmp.text).Append('"');
+		var text = t.GetComponent<Text>();
+		if (text != null && !string.IsNullOrEmpty(text.text)) output.Append(": \"").Append(text.text).Append('"');
+		output.Append('\n');
+		foreach (Transform child in t)
+			if (child.gameObject.activeSelf)
+				Print(child, depth + 1, output);
+	}
+}
