@@ -114,7 +114,7 @@ namespace Briteto.VELNETIX
 		{
 			if (activeRaceHorse != null)
 			{
-				activeRaceHorse.SelectHorse(selected: false, activeRaceData);
+				activeRaceHorse.SelectHorse(select: false, activeRaceData);
 			}
 		}
 

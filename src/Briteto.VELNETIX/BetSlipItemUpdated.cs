@@ -76,7 +76,7 @@ namespace Briteto.VELNETIX
 				OddsManager instance = Singleton<OddsManager>.Instance;
 				if (instance != null)
 				{
-					instance.StopWatchingRaceForOdds(EntrySelection.EventData.Id, OddsUpdated, isProductLevel: false, EntrySelection.OddsStream.Id);
+					instance.StopWatchingRaceForOdds(EntrySelection.EventData.Id, OddsUpdated, watchingAllOddVendors: false, EntrySelection.OddsStream.Id);
 				}
 			}
 			if (EntrySelection != null)
@@ -100,7 +100,7 @@ namespace Briteto.VELNETIX
 				OddsManager instance = Singleton<OddsManager>.Instance;
 				if (instance != null)
 				{
-					instance.WatchRaceForOdds(entrySelection.EventData.Id, OddsUpdated, isProductLevel: true, overrideExisting: false, entrySelection.OddsStream.Id);
+					instance.WatchRaceForOdds(entrySelection.EventData.Id, OddsUpdated, executeCallbackNow: true, watchingAllOddVendors: false, entrySelection.OddsStream.Id);
 				}
 			}
 			if (venueNameText != null)
@@ -207,7 +207,7 @@ namespace Briteto.VELNETIX
 			{
 				if (null != entryTextElements)
 				{
-					entryTextElements.SetFormatArg(i, entryStrings[i], isKeyId: true);
+					entryTextElements.SetFormatArg(i, entryStrings[i], refreshText: true);
 				}
 			}
 		}
@@ -245,7 +245,7 @@ namespace Briteto.VELNETIX
 			createBetButton.interactable = !flag;
 			if (totalStakeText != null)
 			{
-				totalStakeText.SetFormatArg(0, TotalStake.ToString("n0"), isKeyId: true);
+				totalStakeText.SetFormatArg(0, TotalStake.ToString("n0"), refreshText: true);
 			}
 		}
 

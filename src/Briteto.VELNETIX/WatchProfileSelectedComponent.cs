@@ -6,7 +6,7 @@ namespace Briteto.VELNETIX
 	{
 		private void Start()
 		{
-			Singleton<ProfileManager>.Instance.RegisterSetProfileCallback(Callback, refreshOnRegister: true);
+			Singleton<ProfileManager>.Instance.RegisterSetProfileCallback(Callback, callImmediately: true);
 		}
 
 		protected abstract void ProfileSetCallback(Profile profile);

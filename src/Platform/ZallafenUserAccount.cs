@@ -69,7 +69,7 @@ namespace Briteto.VELNETIX
         /// </summary>
         void ProcessSubscriptionRenewalResponse(WWWDataResponse response)
         {
-            if (response.Error == ResponseError.NoError && response.result == 3)
+            if (response.Error == WWWError.None && response.result == 3)
             {
                 SubscriptionResponse subscriptionResponse = response.GetJsonData<SubscriptionResponse>();
 

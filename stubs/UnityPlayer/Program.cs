@@ -69,7 +69,7 @@ public static class Program
 		}
 	}
 
-	static IEnumerable<GameObject> Roots() => EngineLoop.GetRootGameObjects().Where(g => g != null && g.activeInHierarchy);
+	static IEnumerable<GameObject> Roots() => EngineLoop.Roots().Where(g => g != null && g.activeInHierarchy);
 
 	static IEnumerable<Transform> Walk(Transform t)
 	{
@@ -100,10 +100,11 @@ public static class Program
 	{
 		var toggle = target.GetComponent<Toggle>();
 		var button = target.GetComponent<Button>();
+		var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
 		if (button != null && button.IsInteractable())
-			button.onClick.Invoke();
+			button.OnPointerClick(click);
 		else if (toggle != null && toggle.IsInteractable())
-			toggle.isOn = !toggle.isOn;
+			toggle.OnPointerClick(click);
 		else
 			throw new Exception(target.name + " has no interactable Button or Toggle");
 		Run(FrameTime);

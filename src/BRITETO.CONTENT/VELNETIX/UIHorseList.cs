@@ -190,7 +190,7 @@ namespace Briteto.VELNETIX
             CreatePooledSummaries(INITIAL_HORSE_SUMMARY_POOL);
 
             OddsManager oddsMan = OddsManager.Instance;
-            oddsMan.RegisterVendorChangedCallback(DefaultVendorChangedCallback);
+            oddsMan.RegisterVendorChangedCallback(DefaultVendorChangedCallback, false);
 
             contentNormalWidth = eventWidthContentRect.GetWidth();
             contentExtendedWidth = contentNormalWidth + 386;

@@ -241,7 +241,7 @@ namespace Briteto.VELNETIX
 
         private void ProcessResetResponse(WWWDataResponse response)
         {
-            if (response.result == WWWResult.Complete)
+            if (response.result == (int)WebResults.Basic.Successful)
             {
                 changingPasswordPanel.SetCanvasActive(false);
             }

@@ -151,8 +151,8 @@ namespace Briteto.ContentLibrary.UIModule
 			StringBuilder stringBuilder,
 			string glyphActionId,
 			Briteto.ContentLibrary.InputModule.PlatformInputControllerType inputControllerType,
-			TMP_SpriteAsset overrideSpriteAsset,
-			Color? spriteColor,
+			TMP_SpriteAsset overrideSpriteAsset = null,
+			Color? spriteColor = null,
 			bool embedSpriteName = true)
 		{
 			{ // Console Glyph Actions

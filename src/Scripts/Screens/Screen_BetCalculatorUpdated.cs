@@ -554,7 +554,7 @@ namespace Briteto.VELNETIX
                     }
                 }
             }
-            DeactivateTabScreen(this);
+            SideTabScreen.DeactivateTabScreen(this);
             scrnSlip.Enable(false);
             scrnSlip.SetScrollToBottom();
         }

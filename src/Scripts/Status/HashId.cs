@@ -3,13 +3,15 @@ using UnityEngine;
 namespace Briteto
 {
 	/// <summary>
-	/// The framework's string hashing, the same hash as Animator.StringToHash so that both can be compared.
+	/// The framework's string hashing: spaces are removed and, with ignoreCase, the case is ignored before hashing,
+	/// so that names typed with other spacing or case give the same hash.
 	/// </summary>
 	public static class HashId
 	{
 		public static int HashString(string value, bool ignoreCase)
 		{
-			return Animator.StringToHash(ignoreCase ? value.ToLowerInvariant() : value);
+			string key = value.Replace(" ", string.Empty);
+			return Animator.StringToHash(ignoreCase ? key.ToLowerInvariant() : key);
 		}
 	}
 }

@@ -103,7 +103,7 @@ namespace Briteto.VELNETIX
                         OddVendor equibase = Singleton<OddsManager>.Instance.GetOddVendor(29);
                         if (equibase != null)
                         {
-                            imageEquibaseBG.color = UtilityColor.FromRGBColor(equibase.BgHexColor);
+                            imageEquibaseBG.color = UtilityColor.FromRGBColor(equibase.BgHexColor, 1f);
                         }
                         imageEquibaseBG.enabled = true;
                     }

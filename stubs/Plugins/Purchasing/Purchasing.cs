@@ -70,6 +70,14 @@ namespace UnityEngine.Purchasing
 			isoCurrencyCode = currencyCode;
 			this.localizedPrice = localizedPrice;
 		}
+
+		// The stand-in is no Google Play store: it gives no Google metadata.
+		public GoogleProductMetadata GetGoogleProductMetadata() => null;
+	}
+
+	public class GoogleProductMetadata
+	{
+		public string subscriptionPeriod { get; }
 	}
 
 	// Nothing gives a product a receipt: no purchase is ever paid.

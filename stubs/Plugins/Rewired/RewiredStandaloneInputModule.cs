@@ -1,17 +1,12 @@
-// Stand-in for Rewired's UI input module: keeps whether UI input is read from Rewired's system player.
+// Stand-in for Rewired's UI input module: keeps its settings (system player, mouse input).
 using UnityEngine;
 
 namespace Rewired.Integration.UnityUI
 {
 	public class RewiredStandaloneInputModule : MonoBehaviour
 	{
-		[SerializeField]
-		private bool useRewiredSystemPlayer;
-
-		public bool UseRewiredSystemPlayer
-		{
-			get => useRewiredSystemPlayer;
-			set => useRewiredSystemPlayer = value;
-		}
+		public bool UseRewiredSystemPlayer { get; set; }
+		public bool allowMouseInput { get; set; } = true;
+		public bool allowMouseInputIfTouchSupported { get; set; } = true;
 	}
 }

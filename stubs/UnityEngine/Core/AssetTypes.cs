@@ -11,9 +11,8 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         byte[] data;
-        public TextAsset() : this("") { }
-        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
-        internal TextAsset(byte[] bytes, bool isText) { data = bytes; }
+        public TextAsset() { data = new byte[0]; }
+        internal TextAsset(byte[] bytes) { data = bytes; }
         public string text
         {
             get
@@ -72,15 +71,27 @@ namespace UnityEngine
                 for (int col = 0; col < blockWidth; col++)
                     p[(y + row) * width + x + col] = colors[row * blockWidth + col];
         }
+        public void LoadRawTextureData(byte[] data)
+        {
+            var p = Pixels();
+            int n = format == TextureFormat.Alpha8 ? 1 : format == TextureFormat.RGB24 ? 3 : 4;
+            for (int i = 0; i < p.Length && (i + 1) * n <= data.Length; i++)
+            {
+                int o = i * n;
+                p[i] = n == 1 ? new Color32(255, 255, 255, data[o]) : n == 3 ? new Color32(data[o], data[o + 1], data[o + 2], 255)
+                    : format == TextureFormat.ARGB32 ? new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]) : new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]);
+            }
+        }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 
     public class Sprite : Object
     {
         public Texture2D texture { get; internal set; }
-        public Rect rect => texture == null ? new Rect(0f, 0f, 0f, 0f) : new Rect(0f, 0f, texture.width, texture.height);
-        public Rect textureRect => rect;
-        public float pixelsPerUnit => 100f;
+        public Rect textureRect => texture == null ? new Rect(0f, 0f, 0f, 0f) : rect.width > 0f ? rect : new Rect(0f, 0f, texture.width, texture.height);
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot };
     }
 
     public class Material : Object
@@ -92,45 +103,20 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public void SetTexture(string name, Texture value) => props[name] = value;
         public void SetTexture(int nameID, Texture value) => props["#" + nameID] = value;
-        public Texture GetTexture(string name) => props.TryGetValue(name, out var v) ? v as Texture : null;
         public void SetFloat(string name, float value) => props[name] = value;
-        public float GetFloat(string name) => props.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetColor(string name, Color value) => props[name] = value;
-        public Color GetColor(string name) => props.TryGetValue(name, out var v) && v is Color c ? c : Color.clear;
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
     }
 
     public class Mesh : Object
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
-        public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public int[] triangles { get; set; } = new int[0];
-        public Bounds bounds { get; set; }
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); }
         public void SetTriangles(List<int> inTriangles, int submesh) => triangles = inTriangles.ToArray();
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[vertices.Length];
-            for (int i = 0; i + 2 < triangles.Length; i += 3)
-            {
-                int a = triangles[i], b = triangles[i + 1], c = triangles[i + 2];
-                var face = Vector3.Cross(vertices[b] - vertices[a], vertices[c] - vertices[a]);
-                n[a] += face; n[b] += face; n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            normals = n;
-        }
-        public void RecalculateBounds()
-        {
-            if (vertices.Length == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
-            Vector3 min = vertices[0], max = vertices[0];
-            foreach (var v in vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
-            bounds = new Bounds((min + max) * 0.5f, max - min);
-        }
+        public void RecalculateNormals() { }
+        public void RecalculateBounds() { }
     }
 
     public class AudioClip : Object
@@ -142,9 +128,5 @@ namespace UnityEngine
         public bool UnloadAudioData() { loadState = AudioDataLoadState.Unloaded; return true; }
     }
 
-    public class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { objName = name; }
-    }
+    public class Font : Object { }
 }

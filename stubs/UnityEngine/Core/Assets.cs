@@ -20,7 +20,6 @@ namespace UnityEngine
         static int shortNamesAssemblies;
         static bool loadedBaseDir;
         static GameObject prefabRoot;
-        static readonly string[] textExts = { ".txt", ".csv", ".json", ".xml", ".bytes", ".html", ".htm", ".yaml", ".yml", ".md" };
         const BindingFlags All = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         internal static void Reset() { cache.Clear(); index = null; found = null; }
@@ -125,7 +124,7 @@ namespace UnityEngine
             if (j != null && j["type"] != null && j["fields"] != null) return Asset(file, j, name);
             if (ext == ".png" || ext == ".jpg" || ext == ".jpeg") { var tex = new Texture2D(2, 2); tex.LoadImage(File.ReadAllBytes(file)); o = tex; }
             else if (ext == ".wav" || ext == ".mp3" || ext == ".ogg") o = new AudioClip();
-            else o = new TextAsset(File.ReadAllBytes(file), textExts.Contains(ext));
+            else o = new TextAsset(File.ReadAllBytes(file));
             o.name = name;
             return cache[file] = o;
         }
@@ -268,7 +267,7 @@ namespace UnityEngine
             for (int attempt = 0; attempt < 2 && t == null; attempt++)
             {
                 var asms = AppDomain.CurrentDomain.GetAssemblies();
-                foreach (var a in asms) if ((t = a.GetType(name)) != null) break;
+                foreach (var a in asms) if ((t = a.GetType(name)) != null && typeof(Object).IsAssignableFrom(t)) break; else t = null;
                 if (t == null)
                 {
                     if (shortNames == null || shortNamesAssemblies != asms.Length)
@@ -303,16 +302,11 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static Object Load(string path) => Assets.Resource(path, typeof(Object));
-        public static Object Load(string path, Type systemTypeInstance) => Assets.Resource(path, systemTypeInstance);
         public static T Load<T>(string path) where T : Object => (T)Assets.Resource(path, typeof(T));
-        public static Object[] LoadAll(string path) => Assets.ResourceAll(path, typeof(Object)).ToArray();
         public static T[] LoadAll<T>(string path) where T : Object => Assets.ResourceAll(path, typeof(T)).Cast<T>().ToArray();
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-        public static ResourceRequest LoadAsync(string path, Type type)
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object
         {
-            var r = new ResourceRequest { loaded = Assets.Resource(path, type) };
+            var r = new ResourceRequest { loaded = Assets.Resource(path, typeof(T)) };
             r.Complete();
             return r;
         }

@@ -55,7 +55,7 @@ namespace UnityEngine
 
         static GameObject MakeTree(GameObject s, Transform parent, Dictionary<Object, Object> map, List<KeyValuePair<GameObject, GameObject>> pairs)
         {
-            var d = new GameObject(s.objName) { layer = s.layer, tag = s.tag, hideFlags = s.hideFlags, isStatic = s.isStatic };
+            var d = new GameObject(s.objName) { layer = s.layer, tag = s.tag, hideFlags = s.hideFlags };
             d.selfActive = s.selfActive;
             map[s] = d;
             pairs.Add(new KeyValuePair<GameObject, GameObject>(s, d));

@@ -15,13 +15,11 @@ namespace UnityEngine
         public bool CompareTag(string tag) => go.CompareTag(tag);
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type type) => go.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => go.GetComponentInParent<T>(includeInactive);
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null) => go.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -37,18 +35,12 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public Coroutine StartCoroutine(IEnumerator routine) => Coroutine.Begin(this, routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = EngineLoop.FindMethod(GetType(), methodName, value == null ? Type.EmptyTypes : new[] { value.GetType() });
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            return Coroutine.Begin(this, (IEnumerator)m.Invoke(this, value == null ? null : new[] { value }), methodName);
-        }
-        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.Kill(); }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in EngineLoop.coroutines.ToArray()) if (c.owner == this && c.root == routine) c.Kill(); }
-        public void StopCoroutine(string methodName) { foreach (var c in EngineLoop.coroutines.ToArray()) if (c.owner == this && c.methodName == methodName) c.Kill(); }
-        public void StopAllCoroutines() { foreach (var c in EngineLoop.coroutines.ToArray()) if (c.owner == this) c.Kill(); }
+        public Coroutine StartCoroutine(IEnumerator routine) => Coroutine.Begin(this, routine);
+        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this && !routine.done) routine.Kill(); }
+        // As in Unity, a name stops only coroutines started by name, and nothing here starts one by name.
+        public void StopCoroutine(string methodName) { }
+        public void StopCoroutine(IEnumerator routine) => Coroutine.Stop(EngineLoop.coroutines.FindAll(c => c.owner == this && c.root == routine && !c.done));
+        public void StopAllCoroutines() => Coroutine.Stop(EngineLoop.coroutines.FindAll(c => c.owner == this && !c.done));
 
         public void Invoke(string methodName, float time) => EngineLoop.invokes.Add(new EngineLoop.PendingInvoke { target = this, method = methodName, at = Time.time + time, rate = -1f });
         public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.invokes.Add(new EngineLoop.PendingInvoke { target = this, method = methodName, at = Time.time + time, rate = repeatRate });
@@ -56,7 +48,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) => EngineLoop.invokes.RemoveAll(i => i.target == this && i.method == methodName);
         public bool IsInvoking() => EngineLoop.invokes.Exists(i => i.target == this);
         public bool IsInvoking(string methodName) => EngineLoop.invokes.Exists(i => i.target == this && i.method == methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator root;
-        internal string methodName;
         internal bool done;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         readonly List<Coroutine> waiters = new List<Coroutine>();
@@ -18,7 +17,7 @@ namespace UnityEngine
         int frame, pass;
         float until;
 
-        internal static Coroutine Begin(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Begin(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!owner.go.activeInHierarchy)
@@ -26,14 +25,19 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = owner, root = routine, methodName = methodName };
+            var co = new Coroutine { owner = owner, root = routine };
             co.stack.Push(routine);
             EngineLoop.coroutines.Add(co);
             co.Advance();
             return co;
         }
 
-        internal void Kill() { done = true; stack.Clear(); }
+        internal void Kill() => Stop(new[] { this });
+        internal static void Stop(IList<Coroutine> list)
+        {
+            foreach (var co in list) { co.done = true; co.stack.Clear(); }
+            foreach (var co in list) co.Finish();
+        }
 
         internal bool Ready(int phase)
         {
@@ -43,7 +47,6 @@ namespace UnityEngine
                 case Coroutine _: return false;
                 case WaitForSeconds _: return phase == 0 && Time.frameCount > frame && Time.time >= until;
                 case WaitForEndOfFrame _: return phase == 2 && EngineLoop.pass > pass;
-                case WaitForFixedUpdate _: return phase == 1 && EngineLoop.pass > pass;
                 case AsyncOperation op: return phase == 0 && op.isDone && EngineLoop.pass > pass;
                 default: return phase == 0 && Time.frameCount > frame;
             }
@@ -82,6 +85,7 @@ namespace UnityEngine
         void Finish()
         {
             done = true;
+            stack.Clear();
             foreach (var w in waiters.ToArray()) if (!w.done) w.Advance();
             waiters.Clear();
         }
@@ -93,7 +97,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -138,7 +141,6 @@ namespace UnityEngine
         public virtual bool isDone => finished;
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed
         {
             add { if (finished) value(this); else onCompleted += value; }

@@ -11,10 +11,7 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - EngineLoop.levelLoadTime;
-        public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
@@ -26,7 +23,6 @@ namespace UnityEngine
         public static bool HasQuit { get; private set; }
         internal static bool quitRequested;
         internal static int building;
-        internal static float levelLoadTime;
         static double clock, unscaledClock, fixedClock;
         internal static readonly List<Component> live = new List<Component>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -40,7 +36,6 @@ namespace UnityEngine
         public static void Step()
         {
             Time.frameCount++;
-            Time.unscaledDeltaTime = FrameTime;
             unscaledClock += 1.0 / 60.0;
             Time.unscaledTime = (float)unscaledClock;
             Time.deltaTime = FrameTime * Time.timeScale;
@@ -52,10 +47,8 @@ namespace UnityEngine
             while (Time.fixedDeltaTime > 0 && fixedClock + Time.fixedDeltaTime <= clock + 1e-6)
             {
                 fixedClock += Time.fixedDeltaTime;
-                Time.fixedTime = (float)fixedClock;
                 Time.deltaTime = Time.fixedDeltaTime;
                 foreach (var c in live.ToArray()) if (Runnable(c) && c.started) Send(c, "FixedUpdate");
-                RunCoroutines(1);
             }
             Time.deltaTime = frameDelta;
             foreach (var c in live.ToArray()) if (Runnable(c) && c.started) Send(c, "Update");
@@ -87,12 +80,11 @@ namespace UnityEngine
         {
             foreach (var root in Roots(true)) DestroyNow(root);
             live.Clear(); coroutines.Clear(); invokes.Clear(); doomed.Clear();
-            Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.fixedTime = 0f;
+            Time.time = Time.deltaTime = Time.unscaledTime = 0f;
             clock = unscaledClock = fixedClock = 0;
             Time.frameCount = 0;
             Time.timeScale = 1f;
             Time.fixedDeltaTime = 0.02f;
-            levelLoadTime = 0f;
             HasQuit = quitRequested = false;
             SceneManager.Reset();
             Assets.Reset();
@@ -199,7 +191,7 @@ namespace UnityEngine
             if (b.enabled && !b.enabledCalled) { b.enabledCalled = true; Send(b, "OnEnable"); }
             else if (!b.enabled && b.enabledCalled) { b.enabledCalled = false; Send(b, "OnDisable"); }
         }
-        static void StopCoroutines(MonoBehaviour mb) { foreach (var co in coroutines.ToArray()) if (co.owner == mb) co.Kill(); }
+        static void StopCoroutines(MonoBehaviour mb) => Coroutine.Stop(coroutines.FindAll(co => co.owner == mb && !co.done));
 
         internal static void ScheduleDestroy(Object obj, float t)
         {

@@ -30,11 +30,10 @@ namespace UnityEngine
         public Transform transform => tf;
         public GameObject gameObject => this;
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public string tag { get => tagName; set => tagName = value; }
         public bool CompareTag(string tag) => tagName == tag;
         public bool activeSelf => selfActive;
-        public bool activeInHierarchy => !dormant && ActiveChain;
+        public bool activeInHierarchy => !dormant && !destroyed && ActiveChain;
         internal bool ActiveChain => selfActive && (tf.parentTf == null || tf.parentTf.go.ActiveChain);
         public Scene scene => new Scene(tf.root.go.sceneData);
 
@@ -63,9 +62,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (var c in comps) if (c is T t) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in comps) if (type.IsInstanceOfType(c)) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { var l = new List<T>(); foreach (var c in comps) if (c is T t) l.Add(t); return l.ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
@@ -80,7 +77,6 @@ namespace UnityEngine
             return default;
         }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { var l = new List<T>(); Collect(l, includeInactive); return l.ToArray(); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { result.Clear(); Collect(result, includeInactive); }
         void Collect<T>(List<T> l, bool includeInactive)
         {
             if (!includeInactive && !ActiveChain) return;
@@ -99,12 +95,6 @@ namespace UnityEngine
             for (var t = tf; t != null; t = t.parentTf)
                 if (includeInactive || t.go.ActiveChain) l.AddRange(t.go.GetComponents<T>());
             return l.ToArray();
-        }
-
-        public void SendMessage(string methodName, object value = null)
-        {
-            foreach (var c in comps.ToArray())
-                if (value == null) EngineLoop.Send(c, methodName); else EngineLoop.Send(c, methodName, value);
         }
 
         public static GameObject Find(string name)
@@ -128,16 +118,6 @@ namespace UnityEngine
                 foreach (var t in root.GetComponentsInChildren<Transform>())
                     if (t.name == name) return t.go;
             return null;
-        }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) { var all = FindGameObjectsWithTag(tag); return all.Length > 0 ? all[0] : null; }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var l = new List<GameObject>();
-            foreach (var root in EngineLoop.Roots())
-                foreach (var t in root.GetComponentsInChildren<Transform>())
-                    if (t.go.tagName == tag) l.Add(t.go);
-            return l.ToArray();
         }
     }
 }

@@ -37,8 +37,8 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => EngineLoop.ScheduleDestroy(obj, 0f);
         public static void Destroy(Object obj, float t) => EngineLoop.ScheduleDestroy(obj, t);
+        public static void DestroyObject(Object obj) => EngineLoop.ScheduleDestroy(obj, 0f);
         public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => EngineLoop.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => SceneManagement.SceneManager.KeepOnLoad(target);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, true, null, null);
@@ -47,18 +47,11 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Instantiate(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, true, position, rotation);
 
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);
-        public static Object FindObjectOfType(Type type) { var all = FindObjectsOfType(type); return all.Length > 0 ? all[0] : null; }
-        public static Object[] FindObjectsOfType(Type type)
+        public static T FindObjectOfType<T>() where T : Object { var all = FindObjectsOfType<T>(); return all.Length > 0 ? all[0] : null; }
+        public static T[] FindObjectsOfType<T>() where T : Object
         {
-            var found = new List<Object>();
-            foreach (var root in EngineLoop.Roots())
-                foreach (var c in root.GetComponentsInChildren<Component>())
-                    if (type.IsInstanceOfType(c)) found.Add(c);
-            if (type == typeof(GameObject) || type == typeof(Object))
-                foreach (var root in EngineLoop.Roots())
-                    foreach (var t in root.GetComponentsInChildren<Transform>()) found.Add(t.gameObject);
+            var found = new List<T>();
+            foreach (var root in EngineLoop.Roots()) found.AddRange(root.GetComponentsInChildren<T>());
             return found.ToArray();
         }
     }

@@ -18,14 +18,14 @@ namespace UnityEngine
         internal static void Reload() { prefs = null; }
 
         public static int GetInt(string key, int defaultValue = 0) => Prefs()[key] is JValue v && v.Type == JTokenType.Integer ? (int)v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Prefs()[key] is JValue v && v.Type == JTokenType.Float ? (float)v : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Prefs()[key] is JValue v && v.Type == JTokenType.String ? (string)v : defaultValue;
-        public static bool HasKey(string key) => Prefs()[key] != null;
         public static void SetInt(string key, int value) { Prefs()[key] = new JValue((long)value); Save(); }
-        public static void SetFloat(string key, float value) { Prefs()[key] = new JValue((double)value); Save(); }
         public static void SetString(string key, string value) { Prefs()[key] = new JValue(value ?? ""); Save(); }
         public static void DeleteKey(string key) { Prefs().Remove(key); Save(); }
-        public static void DeleteAll() { Prefs().RemoveAll(); Save(); }
-        public static void Save() => File.WriteAllText(file ?? Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"), Prefs().ToString());
+        public static void Save()
+        {
+            var json = Prefs().ToString();
+            File.WriteAllText(file, json);
+        }
     }
 }

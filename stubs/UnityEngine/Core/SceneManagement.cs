@@ -21,14 +21,12 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public int buildIndex => data?.buildIndex ?? -1;
         public bool isLoaded => data != null && data.loaded;
-        public int handle => data?.handle ?? 0;
-        public int rootCount => data?.roots.Count ?? 0;
         public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.ToArray();
         public static bool operator ==(Scene a, Scene b) => a.data == b.data;
         public static bool operator !=(Scene a, Scene b) => a.data != b.data;
         public override bool Equals(object other) => other is Scene s && s.data == data;
-        public override int GetHashCode() => handle;
+        public override int GetHashCode() => data?.handle ?? 0;
     }
 
     public static class SceneManager
@@ -85,10 +83,7 @@ namespace UnityEngine.SceneManagement
             return build;
         }
 
-        public static int sceneCount => loaded.Count;
-        public static int sceneCountInBuildSettings => Build().Count;
         public static Scene GetActiveScene() => new Scene(active);
-        public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
         public static Scene GetSceneByName(string name) => new Scene(loaded.Find(d => d.name == name));
         public static bool SetActiveScene(Scene scene)
         {
@@ -104,7 +99,6 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation UnloadSceneAsync(Scene scene) => Unload(scene.data);
         public static AsyncOperation UnloadSceneAsync(string sceneName) => Unload(loaded.Find(d => d.name == sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => Unload(loaded.Find(d => d.buildIndex == sceneBuildIndex));
 
         static int IndexOf(string name)
         {
@@ -162,8 +156,11 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single)
             {
                 active = scene;
-                foreach (var s in old) Drop(s);
-                EngineLoop.levelLoadTime = Time.time;
+                foreach (var s in old)
+                {
+                    foreach (var go in s.roots.FindAll(g => (g.hideFlags & HideFlags.DontSave) == HideFlags.DontSave)) KeepOnLoad(go);
+                    Drop(s);
+                }
             }
             var made = new List<GameObject>();
             foreach (var prefab in def.Value)

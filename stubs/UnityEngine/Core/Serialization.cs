@@ -28,7 +28,7 @@ namespace UnityEngine
             for (var t = type; t != null && !IsBase(t); t = t.BaseType)
                 foreach (var f in t.GetFields(Declared))
                 {
-                    if (f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(f.FieldType) || !names.Add(f.Name)) continue;
+                    if (f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType) || !names.Add(f.Name)) continue;
                     bool engineAll = forClone && t.Assembly == engine;
                     if (!engineAll && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || !TypeOk(f.FieldType))) continue;
                     list.Add(f);
@@ -118,8 +118,8 @@ namespace UnityEngine
     {
         public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) => obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Serial.Settings);
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type) => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject(json, type, Serial.Settings);
+        public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, Serial.Settings);
+
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, Serial.Settings);
     }
 }

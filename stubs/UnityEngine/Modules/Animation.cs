@@ -42,6 +42,7 @@ namespace UnityEngine
 
         public bool IsInTransition(int layerIndex) => false;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => state;
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {

@@ -74,9 +74,11 @@ namespace UnityEngine.Networking
 
     public class DownloadHandlerBuffer : DownloadHandler { }
 
+    // Completes, on the thread that looks (the frame loop's coroutine poll), once the request has finished.
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
         public UnityWebRequest webRequest { get; internal set; }
+        public override bool isDone { get { if (!base.isDone && webRequest.isDone) Complete(); return base.isDone; } }
     }
 
     // The request runs on the thread pool; callers see its results once isDone turns true.

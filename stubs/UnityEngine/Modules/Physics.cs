@@ -57,6 +57,9 @@ namespace UnityEngine
             float scale = explosionRadius > 0f ? 1f - dist / explosionRadius : 1f;
             AddForce((dist > 0f ? d / dist : Vector3.up) * (explosionForce * scale), mode);
         }
+
+        // Each fixed step, one rigidbody has the stand-in tell the colliders' overlaps (Physics.TellContacts).
+        void FixedUpdate() => Physics.TellContacts(this);
     }
 
     public class Collider : Component
@@ -163,6 +166,70 @@ namespace UnityEngine
                 if (c.isTrigger && !hitTriggers) continue;
                 yield return c;
             }
+        }
+
+        static Rigidbody contactStepper;
+        static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        // Overlapping pairs with a rigidbody on either side get OnTriggerEnter/Stay/Exit when either is a trigger, else OnCollisionEnter
+        // when either body is not kinematic. Nothing is moved or pushed apart. A pair left because a collider was destroyed gets no exit.
+        internal static void TellContacts(Rigidbody caller)
+        {
+            if (contactStepper == null || !contactStepper.gameObject.activeInHierarchy) contactStepper = caller;
+            if (contactStepper != caller) return;
+            var all = new List<Collider>();
+            foreach (Collider c in Object.FindObjectsOfType<Collider>()) if (c.enabled && c.Closest(c.transform.position, out _)) all.Add(c);
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < all.Count; i++)
+                for (int j = i + 1; j < all.Count; j++)
+                {
+                    Collider a = all[i], b = all[j];
+                    Rigidbody ra = a.GetComponentInParent<Rigidbody>(), rb = b.GetComponentInParent<Rigidbody>();
+                    if (ra == rb || a.gameObject == b.gameObject) continue;
+                    bool trigger = a.isTrigger || b.isTrigger;
+                    if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic)) continue;
+                    if (!Overlap(a, b)) continue;
+                    var key = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
+                    now.Add(key);
+                    if (trigger) Tell(a, b, touching.Contains(key) ? "OnTriggerStay" : "OnTriggerEnter");
+                    else if (!touching.Contains(key)) Tell(a, b, "OnCollisionEnter");
+                }
+            foreach (var pair in touching)
+                if (!now.Contains(pair) && Object.Alive(pair.Item1) && Object.Alive(pair.Item2) && (pair.Item1.isTrigger || pair.Item2.isTrigger))
+                    Tell(pair.Item1, pair.Item2, "OnTriggerExit");
+            touching = now;
+        }
+
+        // Alternating closest points between the two convex shapes: they overlap when the points meet.
+        static bool Overlap(Collider a, Collider b)
+        {
+            a.Closest(b.transform.position, out Vector3 p);
+            Vector3 q = p;
+            for (int i = 0; i < 32; i++)
+            {
+                b.Closest(p, out q);
+                if ((q - p).sqrMagnitude <= 1e-8f) return true;
+                a.Closest(q, out Vector3 next);
+                if ((next - p).sqrMagnitude <= 1e-10f) break;
+                p = next;
+            }
+            return (q - p).magnitude <= 1e-3f;
+        }
+
+        static void Tell(Collider a, Collider b, string message)
+        {
+            Tell(a, message, b);
+            Tell(b, message, a);
+        }
+
+        // To the collider's object and, for a compound body, the rigidbody's object; Collision messages carry the other collider.
+        static void Tell(Collider self, string message, Collider other)
+        {
+            object arg = message == "OnCollisionEnter" ? new Collision { collider = other } : (object)other;
+            Rigidbody body = self.GetComponentInParent<Rigidbody>();
+            foreach (GameObject go in body != null && body.gameObject != self.gameObject ? new[] { self.gameObject, body.gameObject } : new[] { self.gameObject })
+                if (go.activeInHierarchy)
+                    foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>()) EngineLoop.Send(mb, message, arg);
         }
 
         // Sweeps a sphere by sphere tracing against each collider's shape; colliders the sphere overlaps at the start are not hit.

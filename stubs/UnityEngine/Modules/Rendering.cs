@@ -14,6 +14,9 @@ namespace UnityEngine
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
 
+        // Where Unity culls for this camera's render: its culling groups tell their changes.
+        void LateUpdate() => CullingGroup.Evaluate(this);
+
         // The first enabled camera tagged MainCamera.
         public static Camera main
         {
@@ -103,9 +106,11 @@ namespace UnityEngine
         {
             internal ParticleSystem system;
             public bool playOnAwake { get => system.playOnAwake; set => system.playOnAwake = value; }
+            public bool loop { get => system.loop; set => system.loop = value; }
         }
 
         [SerializeField] bool playOnAwake = true;
+        [SerializeField] bool loop = true;
         [SerializeField] float startLifetime = 5f;
         [NonSerialized] bool playing, paused;
         [NonSerialized] float aliveUntil;
@@ -170,21 +175,49 @@ namespace UnityEngine
         public int previousDistance { get; internal set; }
     }
 
-    // Answers queries from the spheres' values when asked; it raises no state events of its own.
+    // Answers queries from the spheres' values when asked; each frame its target camera has it raise onStateChanged for the counted
+    // spheres whose band or visibility changed since the last frame (a newly counted sphere's first state raises nothing).
     public class CullingGroup : IDisposable
     {
+        static readonly List<CullingGroup> groups = new List<CullingGroup>();
         public delegate void StateChanged(CullingGroupEvent sphere);
         public StateChanged onStateChanged;
         public Camera targetCamera;
         BoundingSphere[] spheres;
         float[] distances;
         Transform reference;
+        int count, known;
+        int[] bands = new int[0];
+        bool[] seen = new bool[0];
+
+        public CullingGroup() { groups.Add(this); }
 
         public void SetBoundingSpheres(BoundingSphere[] array) => spheres = array;
-        public void SetBoundingSphereCount(int count) { }
+        public void SetBoundingSphereCount(int count) { this.count = count; known = Math.Min(known, count); }
         public void SetBoundingDistances(float[] distances) => this.distances = distances;
         public void SetDistanceReferencePoint(Transform point) => reference = point;
-        public void Dispose() { spheres = null; distances = null; reference = null; targetCamera = null; onStateChanged = null; }
+        public void Dispose() { groups.Remove(this); spheres = null; distances = null; reference = null; targetCamera = null; onStateChanged = null; }
+
+        internal static void Evaluate(Camera camera)
+        {
+            foreach (CullingGroup g in groups.ToArray()) if (g.targetCamera == camera && g.spheres != null) g.Evaluate();
+        }
+
+        void Evaluate()
+        {
+            int n = Math.Min(count, spheres.Length);
+            if (bands.Length < n) { Array.Resize(ref bands, n); Array.Resize(ref seen, n); }
+            for (int i = 0; i < n && spheres != null; i++)
+            {
+                int band = GetDistance(i);
+                bool visible = IsVisible(i);
+                if (i >= known || (band == bands[i] && visible == seen[i])) { bands[i] = band; seen[i] = visible; continue; }
+                var e = new CullingGroupEvent { index = i, currentDistance = band, previousDistance = bands[i], isVisible = visible, wasVisible = seen[i] };
+                bands[i] = band; seen[i] = visible;
+                onStateChanged?.Invoke(e);
+            }
+            known = n;
+        }
 
         // The index of the first band whose distance the sphere's surface is nearer than; the band count when beyond them all.
         public int GetDistance(int index)

@@ -31,6 +31,12 @@ namespace UnityEngine.UI
             }
         }
 
+        public void ClearOptions()
+        {
+            m_Options.Clear();
+            m_Value = 0;
+        }
+
         public void AddOptions(List<string> texts)
         {
             foreach (var t in texts) m_Options.Add(new OptionData { text = t });

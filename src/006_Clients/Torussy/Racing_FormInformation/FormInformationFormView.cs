@@ -153,7 +153,7 @@ namespace Briteto.VELNETIX
 			{
 				string stateExtension = string.IsNullOrEmpty(form.Track.State) ? string.Empty : ", " + form.Track.State;
 				var countryInfo = CountryInfo.GetCountryByCode(form.Track.Country);
-				if (countryInfo == null || countryInfo.Country == Country.Unknown)
+				if (countryInfo == null || countryInfo.Country == CountryInfo.CountryEnum.Unknown)
 				{
 					trackLocationText.SetText("{0}{1}", new string[] { form.Track.Country, stateExtension });
 				}

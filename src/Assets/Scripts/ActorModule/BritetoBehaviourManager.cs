@@ -200,7 +200,7 @@ namespace Briteto
 
         #region Pause
 
-        public static bool IsPaused()
+        public static new bool IsPaused()
         {
             return pauseStack.Count > 0;
         }
@@ -218,7 +218,7 @@ namespace Briteto
         /// <summary>
         /// Pushes (or pops) a pause reason and passes it to every BritetoBehaviour.
         /// </summary>
-        public static void SetPaused(bool isPause, int pauseReason)
+        public static new void SetPaused(bool isPause, int pauseReason)
         {
             if (isPause)
             {

@@ -124,9 +124,9 @@ namespace Briteto.VELNETIX
         /// <param name="sliceValues">Represents the slice values of the pie graph typically corresponding to a wins percentage</param>
         /// <param name="sliceLabels">Represents the labels that will appear below the pie graph.</param>
         /// <param name="sliceColors">Represents the colors for the slices in the pie graph.</param>
-        /// <param name="hideLegend">If true, the legend will be hidden on the pie graph and vice versa.</param>
+        /// <param name="createLabel">If true, the legend will be hidden on the pie graph and vice versa.</param>
         /// <param name="animationDuration">The desired time that the graph will take to be generated.</param>
-        public WMG_Pie_Graph CreatePieGraph(Transform parent, float[] sliceValues, string[] sliceLabels, Color[] sliceColors, bool hideLegend, float animationDuration = .5f)
+        public WMG_Pie_Graph CreatePieGraph(Transform parent, float[] sliceValues, string[] sliceLabels, Color[] sliceColors, bool createLabel, float animationDuration = .5f)
         {
             GameObject graph = Instantiate(PieGraphPrefab);
             WMG_Pie_Graph pieGraph = graph.GetComponent<WMG_Pie_Graph>();
@@ -154,7 +154,7 @@ namespace Briteto.VELNETIX
             pieGraph.sliceColors.SetList(sliceColors);
 
             pieGraph.animationDuration = animationDuration;
-            pieGraph.legend.hideLegend = hideLegend;
+            pieGraph.legend.hideLegend = createLabel;
             pieGraph.sortBy = WMG_Pie_Graph.sortMethod.None;
             pieGraph.Refresh();
 

@@ -170,7 +170,7 @@ namespace Briteto.VELNETIX
 
         private void ProccessOddVendorResponse(WWWDataResponse response)
         {
-            if (WWWDataResponse.ErrorStatus.SUCCESS == response.Error)
+            if (WWWError.None == response.Error)
             {
                 List<OddVendor> oddVendors = response.GetJsonData<List<OddVendor>>();
                 if (null != oddVendors)
@@ -193,7 +193,7 @@ namespace Briteto.VELNETIX
 
         private void ProccessNewOddVendorListResponse(WWWDataResponse response)
         {
-            if (WWWDataResponse.ErrorStatus.SUCCESS == response.Error)
+            if (WWWError.None == response.Error)
             {
                 List<OddVendor> oddVendors = response.GetJsonData<List<OddVendor>>();
                 if (null != oddVendors)
@@ -206,7 +206,7 @@ namespace Briteto.VELNETIX
             }
         }
 
-        public void RegisterVendorChangedCallback(PreferedVendorChangedCallback callback, bool callImmediately)
+        public void RegisterVendorChangedCallback(PreferedVendorChangedCallback callback, bool callImmediately = false)
         {
             preferedVendorChangedCallbacks += callback;
             if (callImmediately)
@@ -436,7 +436,7 @@ namespace Briteto.VELNETIX
                 watchedRace.CalcNextUpdateTime();
             }
 
-            if (WWWDataResponse.ErrorStatus.SUCCESS == response.Error)
+            if (WWWError.None == response.Error)
             {
                 EventOdds eventData = response.GetJsonData<EventOdds>();
                 if (null != eventData)

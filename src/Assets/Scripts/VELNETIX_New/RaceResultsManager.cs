@@ -84,7 +84,7 @@ namespace Briteto.VELNETIX
         {
             if (null != response)
             {
-                if (WWWDataResponse.ErrorStatus.SUCCESS == response.Error)
+                if (WWWError.None == response.Error)
                 {
                     List<RaceResultData> results = response.GetJsonData<List<RaceResultData>>();
                     if (null != results)

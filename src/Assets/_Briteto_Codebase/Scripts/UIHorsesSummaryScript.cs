@@ -423,7 +423,7 @@ namespace Briteto.VELNETIX
 			}
 			ActiveRaceHorse = null;
 
-			predictorComponent.SetData(entryData, eventData);
+			predictorComponent.SetData(entryData, eventData, 0f);
 
 			if (eventData == null || entryData == null || !eventData.HasHorse(entryData))
 			{

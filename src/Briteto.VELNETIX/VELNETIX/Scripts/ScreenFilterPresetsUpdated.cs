@@ -32,8 +32,8 @@ namespace Briteto.VELNETIX
                 this.parentScreen = parentScreen;
                 FilterPreset = filterPreset;
                 TitleText!.ShouldLocalise = false;
-                TitleText.SetText(filterPreset.Name, persist: false);
-                filterPreset.Filter.UpdateDetailsTextElement(filterDetails!, filterDetailsLocalisedParams, persist: false);
+                TitleText.SetText(filterPreset.Name, clearFormatArgs: false);
+                filterPreset.Filter.UpdateDetailsTextElement(filterDetails!, filterDetailsLocalisedParams, showName: false);
                 deleteButton!.interactable = !filterPreset.BuiltIn;
             }
             else
@@ -121,7 +121,7 @@ namespace Briteto.VELNETIX
             currentFilter = formFilterData;
             selectedRace = raceData;
 
-            currentFilter.UpdateDetailsTextElement(currentFilterDetails!, currentFilterDetailsLocalisedParams, persist: true);
+            currentFilter.UpdateDetailsTextElement(currentFilterDetails!, currentFilterDetailsLocalisedParams, showName: true);
         }
 
         public void ResetDefaultDisplayForFilter(FilterPreset? oldDefaultFilter)

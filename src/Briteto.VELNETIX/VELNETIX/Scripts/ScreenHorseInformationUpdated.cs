@@ -131,19 +131,19 @@ namespace Briteto.VELNETIX
                 nameField!.SetText("{0} - {1} ({2})", selectedHorse!.GetDisplayNumber(), selectedHorse!.GetDisplayName()!, selectedHorse!.BarrierNumber.ToString());
             }
             
-            winningsField!.SetText($@"{selectedHorse!.PrizeMoneySymbol}{selectedHorse!.PrizeMoneyWon.ToString("#,##0")}", persist: false);
+            winningsField!.SetText($@"{selectedHorse!.PrizeMoneySymbol}{selectedHorse!.PrizeMoneyWon.ToString("#,##0")}", clearFormatArgs: false);
             colorsField!.SetText("{0}", selectedHorse!.SilkColours);
-            sireField!.SetText((selectedHorse!.Sire.HasValue ? selectedHorse!.Sire.Value.Name : NO_VALUE_FIELD)!, persist: false);
-            dameField!.SetText((selectedHorse!.Dam.HasValue ? selectedHorse!.Dam.Value.Name : NO_VALUE_FIELD)!, persist : false);
+            sireField!.SetText((selectedHorse!.Sire.HasValue ? selectedHorse!.Sire.Value.Name : NO_VALUE_FIELD)!, clearFormatArgs: false);
+            dameField!.SetText((selectedHorse!.Dam.HasValue ? selectedHorse!.Dam.Value.Name : NO_VALUE_FIELD)!, clearFormatArgs: false);
 
-            ageField!.SetText(GetAgeDescription(selectedHorse!.Age, selectedHorse!.FoalingDate), persist : false);
+            ageField!.SetText(GetAgeDescription(selectedHorse!.Age, selectedHorse!.FoalingDate), clearFormatArgs: false);
             if (selectedHorse!.FoalingDate.HasValue)
             {
                 ageFieldDateArg!.SetDate(selectedHorse!.FoalingDate!.Value);
             }
 
 
-            colorSexField!.SetText(selectedHorse!.HorseColour.GetLocalisedCode() + " / " + selectedHorse!.Sex.GetLocalisedCode(), persist: false);
+            colorSexField!.SetText(selectedHorse!.HorseColour.GetLocalisedCode() + " / " + selectedHorse!.Sex.GetLocalisedCode(), clearFormatArgs: false);
 
             if (null == selectedHorse!.Jockey || string.IsNullOrEmpty(selectedHorse!.Jockey.Name)) 
             {
@@ -152,7 +152,7 @@ namespace Briteto.VELNETIX
             else
             {
                 jockeyDataRow!.SetActive(true);
-                if (selectedHorse.Jockey.Affiliation == Affiliation.Unknown)
+                if (selectedHorse.Jockey.Affiliation == Affilation.None)
                 {
                     jockeyField!.SetText("{0}", selectedHorse!.Jockey.Name);
                 }
@@ -166,7 +166,7 @@ namespace Briteto.VELNETIX
             {
                 trainersField!.SetText(NO_VALUE_FIELD, false);
             }
-            else if (selectedHorse.Trainer!.Affiliation == Affiliation.Unknown)
+            else if (selectedHorse.Trainer!.Affiliation == Affilation.None)
             {
                 trainersField!.SetText("{0}", selectedHorse!.Trainer.Name);
             }

@@ -548,6 +548,11 @@ namespace Briteto.VELNETIX
             return GetResultsString(maxPositionsToShow, out var _);
         }
 
+        public string GetResultsString(ResultType resultType, out bool needsLocalising, string separator = " ", bool colorPositions = false, bool shortString = false)
+        {
+            return GetResultsString(horsePositions != null ? horsePositions.Count : 0, out needsLocalising, separator, colorPositions, shortString);
+        }
+
         /// <summary>
         /// Get the results of the race in a string.  Most common format is "1st, 2nd, 3rd, 4th" and each placing is separated by a space
         /// </summary>

@@ -82,6 +82,17 @@ namespace Briteto.VELNETIX
             }
         }
 
+        // Pauses (and resumes) the start time polling
+        public void PauseTime()
+        {
+            SetPaused( true, 0 );
+        }
+
+        public void UnPauseTime()
+        {
+            SetPaused( false, 0 );
+        }
+
         public void ForceUpdateStartTime( List<string> raceIds )
         {
             if ( raceIds == null || raceIds.Count < 1 )
@@ -143,7 +154,7 @@ namespace Briteto.VELNETIX
 
         private void ProcessRaceStartTimeResponse( WWWDataResponse response )
         {
-            if ( response.Error == WWWData.ErrorEnum.None )
+            if ( response.Error == WWWError.None )
             {
                 if ( response.result == 3 )
                 {
@@ -192,6 +203,11 @@ namespace Briteto.VELNETIX
         {
             DateTime now = DateTime.Now;
             GMTOffsetInSeconds = (float)TimeZone.CurrentTimeZone.GetUtcOffset( now ).TotalSeconds;
+        }
+
+        public static int GetSecondsSinceEpoch()
+        {
+            return (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         }
 
         private void OnApplicationFocus( bool focusStatus )

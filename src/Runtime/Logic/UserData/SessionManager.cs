@@ -18,7 +18,7 @@ namespace Briteto.VELNETIX
             }
         }
 
-        public static void EndSession( string sessionEndReason )
+        public static void EndSession( string sessionEndReason = "" )
         {
             SessionManager instance = SessionManager.Instance;
             if ( ( instance != null ) && ( instance.sessionExists ) )

@@ -29,6 +29,25 @@ namespace Briteto.VELNETIX
         // When subscription is locked due to potential misuse
         Hold,
 
+        // From here on the status is an error (SubscriptionStatusExtensions.IsError)
+        // An error that no other status names
+        UndefinedError = 300,
+
+        // When the subscription's status could not be worked out
+        Unknown,
+
+        // When subscription exists but is not active (not paid for)
+        Inactive,
+
+        // When the subscription has been refunded
+        RefundedSubscription,
+
+        // When the receipt has already been validated for a subscription
+        RecieptAlreadyValidated,
+
+        // When the product id is not one of the region's subscription products
+        ProductIDError,
+
         // When user has not bought their subscription via any of our current providers
         NoProvider = 400,
 
@@ -38,10 +57,16 @@ namespace Briteto.VELNETIX
         // When the subscription has been purchased by a different apple account, to the one claiming it
         SubscriptionInUse,
 
+        // When the user may not claim this subscription
+        Forbidden,
+
         // SERVER ERROR: Server has encountered an internal error and cannot resolve a response
         InternalError = 500,
 
         // SERVER ERROR: Error contacting external resource
         ExternalError,
+
+        // SERVER ERROR: the server could not answer; the request may be retried (SubscriptionStatusExtensions.ShouldRetryRequest)
+        ServerError,
     }
 }

@@ -39,7 +39,7 @@
 		}
 		private static IEnumerable<string> SplitCSVLine(string line)
 		{
-			return CSVCellRegex.Matches(line).Cast<Match>().Select(match => match.Groups[1].Value.Replace("\"\"", "\""));
+			return CSVCellRegex.Matches(line).Cast<Match>().Select(match => match.Groups["x"].Value.Replace("\"\"", "\""));
 		}
 
 		private LocalisationLanguage[] GetLanguages(ref string[] row, string defaultLangaugeCode, LocalisationLanguage systemLanguage, out int selectedLanguageColumnIndex)

@@ -12,6 +12,7 @@ namespace UnityEngine.EventSystems
     {
         public List<GameObject> hovered = new List<GameObject>();
         public GameObject pointerPress { get; set; }
+        public Vector2 delta { get; set; }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
 }

@@ -39,5 +39,6 @@ namespace TMPro
         public void ActivateInputField() => Select();
     }
 
-    public class TMP_Dropdown : Selectable { }
+    // Kept like the legacy Dropdown: options, chosen index and onValueChanged.
+    public class TMP_Dropdown : Dropdown { }
 }

@@ -20,6 +20,7 @@ namespace TMPro
         [SerializeField] TMP_SpriteAsset m_spriteAsset;
 
         public virtual string text { get => m_text; set { m_text = value; SetAllDirty(); } }
+        public void SetText(string sourceText) => text = sourceText;
         public float fontSize { get => m_fontSize; set => m_fontSize = value; }
         public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
         public TextAlignmentOptions alignment { get => m_textAlignment; set => m_textAlignment = value; }

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Briteto.ContentLibrary.Compliance;
+using Briteto.VELNETIX;
 
 namespace Briteto.ContentLibrary.SaveGameModule
 {

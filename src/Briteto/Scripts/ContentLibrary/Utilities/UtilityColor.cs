@@ -55,7 +55,7 @@ namespace Briteto.ContentLibrary
             return new Color(r, g, b, alpha);
         }
 
-        public static Color FromRGBColor(string hex, float alpha)
+        public static Color FromRGBColor(string hex, float alpha = 1f)
         {
             if (hex.Length > Bit24Length)
             {

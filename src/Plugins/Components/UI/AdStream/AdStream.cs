@@ -67,7 +67,7 @@ namespace Briteto.VELNETIX
 
         private void ProcessAdsResponse(WWWDataResponse response)
         {
-            if(response.Error == WWWDataResponse.ErrorType.None)
+            if(response.Error == WWWError.None)
             {
                 List<AdData> Ads = response.GetJsonData<List<AdData>>();
                 if(Ads != null)

@@ -1,7 +1,6 @@
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.LocalisationModule;
 using Briteto.Spreadsheet;
-using DataTypes.Types;
 using DataTypes.UI;
 using System;
 using UnityEngine;

@@ -48,7 +48,7 @@ namespace Briteto.VELNETIX
 
                 string state = (String.IsNullOrEmpty(activatedMeeting.Track.State) ? string.Empty : ", " + activatedMeeting.Track.State);
                 CountryInfo countryInfo = CountryInfo.GetCountryByCode(activatedMeeting.Track.Country);
-                if (countryInfo == null || countryInfo.Country == CountryInfo.Countries.Unknown)
+                if (countryInfo == null || countryInfo.Country == CountryInfo.CountryEnum.Unknown)
                     trackLocationText.SetText("{0}{1}", activatedMeeting.Track.Country, state);
                 else
                     trackLocationText.SetText(countryInfo.CountryNameLocalisedCode + "{0}", state);

@@ -6,5 +6,6 @@ namespace Briteto.ContentLibrary.Navigation
 		Transform,
 		WorldPosition,
 		WorldDir,
+		Manual,
 	}
 }

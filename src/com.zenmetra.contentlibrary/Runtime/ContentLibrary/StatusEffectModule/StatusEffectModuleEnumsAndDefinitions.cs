@@ -48,5 +48,7 @@ namespace Briteto.ContentLibrary
 		Max,
 
 		Min,
+
+		Scalar,
 	}
 }

@@ -4,6 +4,7 @@ namespace Briteto.ContentLibrary.UIModule
 	{
 		None,
 		Uppercase,
-		Lowercase
+		Lowercase,
+		Default = None,
 	}
 }

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Briteto;
 using Briteto.ContentLibrary.InputModule;
+using Briteto.VELNETIX;
 
 namespace Briteto.ContentLibrary.ScreensModule
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using WebResults;
+using static Briteto.VELNETIX.WebResults;
 using Newtonsoft.Json;
 
 namespace Briteto.VELNETIX

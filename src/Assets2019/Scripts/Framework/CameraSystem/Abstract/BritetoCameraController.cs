@@ -89,14 +89,16 @@ namespace Briteto.ContentLibrary.CameraModule
 		/// <summary>
 		/// Get fully calculated rotation and position of the camera.
 		/// </summary>
-		public virtual void GetOrientation(ref Quaternion rotation, ref Vector3 position)
+		public virtual void GetOrientation(out Quaternion rotation, out Vector3 position)
 		{
 			rotation = cameraTransform.rotation;
 			position = cameraTransform.position;
 		}
 
-		public virtual void GetOrientationModifier(ref Quaternion rotationModifier, ref Vector3 positionModifier)
+		public virtual void GetOrientationModifier(out Quaternion rotationModifier, out Vector3 positionModifier)
 		{
+			rotationModifier = Quaternion.identity;
+			positionModifier = Vector3.zero;
 		}
 
 		public virtual float GetFOV()

@@ -49,7 +49,7 @@ namespace Briteto.VELNETIX
 		public void RefreshColor()
 		{
 			// Don't use the local copy of the event status, as it could be an old value
-			bool hasEventJumped = RaceData.HasEventJumped(useLocalCopyOfYesterday: false);
+			bool hasEventJumped = RaceData.HasEventJumped(serverConfirmed: false);
 
 			if ((raceResults != null) && (eventStatus >= EventStatus.NO_PLACINGS_ABANDONED))
 			{
@@ -102,7 +102,7 @@ namespace Briteto.VELNETIX
 			var scrRacing = ScreenRacing.Instance;
 			if (scrRacing != null)
 			{
-				scrRacing.SetVeiwMode(ScreenRacing.RaceViewMode.MeetingsByDate, isOneStepRevert: (!scrRacing.raceActive), isTwoStepRevert: scrRacing.raceActive);
+				scrRacing.SetVeiwMode(ScreenRacing.RaceViewMode.MeetingsByDate, enteringRace: (!scrRacing.raceActive), keepCanvas: scrRacing.raceActive);
 				scrRacing.SetViewModeButtonVisiblility(false);
 			}
 

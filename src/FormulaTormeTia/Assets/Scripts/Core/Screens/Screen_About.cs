@@ -25,7 +25,7 @@ namespace Briteto.VELNETIX
         {
             base.Awake();
 
-            currentVersionText.SetFormatArg(newArg: GameConstants.Version);
+            currentVersionText.SetFormatArg(0, GameConstants.Version);
             upToDateGroup.SetCanvasActive(true);
             updateAvailableGroup.SetCanvasActive(false);
             upToDateGroup.GetComponent<RectTransform>().localScale = Vector3.one;

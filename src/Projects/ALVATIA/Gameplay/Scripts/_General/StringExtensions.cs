@@ -3,9 +3,9 @@ namespace Briteto
 	public static class StringExtensions
 	{
 		/// <summary>
-		/// The string's hash (see HashId), taken of the lower-cased string when ignoreCase is set.
+		/// The string's hash (see HashId): spaces removed and, by default, case-insensitive.
 		/// </summary>
-		public static int ToHash(this string value, bool ignoreCase = false)
+		public static int ToHash(this string value, bool ignoreCase = true)
 		{
 			return HashId.HashString(value, ignoreCase);
 		}

@@ -310,7 +310,7 @@ namespace Briteto.VELNETIX
         {
             if (meetingListDownloadingChangedCallbacks != null)
                 meetingListDownloadingChangedCallbacks(false);
-            if(response.Error == WWWDataResponse.WWWDataErrorType.None)
+            if(response.Error == WWWError.None)
             {
                 MeetingListResponse meetingListResponse = null;
                 try

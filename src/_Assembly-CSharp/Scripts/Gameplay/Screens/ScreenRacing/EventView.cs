@@ -487,7 +487,7 @@ namespace Briteto.VELNETIX
                     PremiumPriceText.SetText("");
                     DatabaseManager.GetRemainingUnlocks(response =>
                     {
-                        if (response.Error == WWWProcessor.ResponseError.NoError && response.result == 3)
+                        if (response.Error == WWWError.None && response.result == 3)
                         {
                             UnlockQueryCache = response.GetJsonData<RemainingUnlocksResponse>();
                             if (UnlockQueryCache != null)

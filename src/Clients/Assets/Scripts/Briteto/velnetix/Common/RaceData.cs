@@ -15,6 +15,7 @@ namespace Briteto.VELNETIX
         public enum RaceDataFlags
         {
             NoFlags = 0,
+            None = NoFlags,
             HasSpeedFigure = 1 << 0,
             HasTrackLocation = 1 << 1,
             HasMarginToFirst = 1 << 2,
@@ -637,7 +638,7 @@ namespace Briteto.VELNETIX
             cachedStraightBetsList.Remove(betEntrySelection);
         }
 
-        public void RemoveStraightBet(RaceHorse activeRaceHorse, BetType betType, bool deleteBetSlip)
+        public void RemoveStraightBet(RaceHorse activeRaceHorse, BetType betType, bool deleteBetSlip = true)
         {
             if (betType.IsStraightBet())
             {

@@ -1,4 +1,3 @@
-using ContentLibrary;
 using Briteto;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.UIModule;

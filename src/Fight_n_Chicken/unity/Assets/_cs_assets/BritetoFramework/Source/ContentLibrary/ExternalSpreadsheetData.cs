@@ -17,10 +17,16 @@ namespace Briteto.Spreadsheet
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
     public sealed class ItemNameAttribute : Attribute
     {
-        private readonly string fullName;
-        private readonly string longName;
-        private readonly string shortName;
+        private string fullName;
+        private string longName;
+        private string shortName;
         private readonly string hiddenName;
+
+        public string Title { get { return fullName; } set { fullName = value; } }
+
+        public string TitleShort { get { return shortName; } set { shortName = value; } }
+
+        public string TitleLong { get { return longName; } set { longName = value; } }
 
         public string FullName {
             get { return fullName; }
@@ -56,6 +62,13 @@ namespace Briteto.Spreadsheet
         public readonly bool CanChangeVisibility = true;
         public readonly bool LocalisedData = false;
 
+        public bool Comparisons { get; set; }
+        public bool Checklist { get; set; }
+        public bool TextIndicator { get; set; }
+        public bool AscendingSort { get; set; }
+        public bool DescendingSort { get; set; }
+        public bool IncludeExcludeList { get; set; }
+
         public FilterDisplayAttribute(bool canSort = true, bool sortAscending = true, bool visibleData = true, bool visibleCategory = true,
             bool canChangeVisibility = true, bool localisedData = false)
         {
@@ -83,8 +96,10 @@ namespace Briteto.Spreadsheet
     [AttributeUsage(AttributeTargets.Property, AllowMultiple = false)]
     public sealed class PreferredSizeAttribute : Attribute
     {
-        public readonly float Width;
+        public float Width;
         public readonly float Height;
+
+        public float width { get { return Width; } set { Width = value; } }
 
         public PreferredSizeAttribute(float width = -1f, float height = -1f) {
             Width = width;
@@ -157,6 +172,8 @@ namespace Briteto.Spreadsheet
 
         [SerializeField]
         private Image backgroundImage = null;
+
+        public Image Background { get { return backgroundImage; } }
 
         public UnityEngine.Events.UnityEvent OnElementsRearranged = new UnityEngine.Events.UnityEvent();
 

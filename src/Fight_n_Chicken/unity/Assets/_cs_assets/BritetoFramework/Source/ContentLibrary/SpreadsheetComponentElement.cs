@@ -117,7 +117,7 @@ namespace Briteto.Spreadsheet {
             }
         }
 
-        public void SetTextHorizonalAlignment(Briteto.VELNETIX.DataTypes.UI.HorizontalAlignment alignment) {
+        public void SetTextHorizonalAlignment(DataTypes.UI.HorizontalAlignment alignment) {
         }
 
         private Coroutine flashRoutine = null;

@@ -162,7 +162,7 @@ namespace Briteto.VELNETIX
 			else
 			{
 				jockeyDataRow.SetActive(true);
-				if(selectedHorse.Jockey.Affiliation == RacingAffiliation.None)
+				if(selectedHorse.Jockey.Affiliation == Affilation.None)
 				{
 					jockeyField.SetText("{0}", selectedHorse.Jockey.Name);
 				}
@@ -176,7 +176,7 @@ namespace Briteto.VELNETIX
 			{
 				trainersField.SetText(NO_VALUE_FIELD, false);
 			}
-			else if (selectedHorse.Trainer.Affiliation == RacingAffiliation.None)
+			else if (selectedHorse.Trainer.Affiliation == Affilation.None)
 			{
 				trainersField.SetText("{0}", selectedHorse.Trainer.Name);
 			}

@@ -1,0 +1,7 @@
+namespace Briteto.ContentLibrary {
+	public enum ForceDescriptionType {
+		Direct,
+		DirectPoint,
+		Explosion
+	}
+}

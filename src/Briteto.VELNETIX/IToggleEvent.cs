@@ -1,0 +1,7 @@
+namespace Briteto.VELNETIX
+{
+	public interface IToggleEvent
+	{
+		bool IsOn { get; set; }
+	}
+}

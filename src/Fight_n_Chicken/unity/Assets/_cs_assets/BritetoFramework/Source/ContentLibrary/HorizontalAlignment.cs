@@ -1,0 +1,9 @@
+namespace DataTypes.UI
+{
+    public enum HorizontalAlignment
+    {
+        LEFT,
+        CENTER,
+        RIGHT
+    }
+}

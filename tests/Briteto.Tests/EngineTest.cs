@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Briteto.Tests
+{
+	// Each test starts on an empty engine with its own persistent data folder; the engine is static, so tests run one at a time.
+	public abstract class EngineTest : IDisposable
+	{
+		protected readonly string PersistentPath = Path.Combine(Path.GetTempPath(), "briteto-tests-" + Guid.NewGuid().ToString("N"));
+
+		protected EngineTest()
+		{
+			Directory.CreateDirectory(PersistentPath);
+			Environment.SetEnvironmentVariable("BRITETO_PERSISTENT_PATH", PersistentPath);
+			EngineLoop.Reset();
+		}
+
+		public virtual void Dispose()
+		{
+			EngineLoop.Reset();
+			try { Directory.Delete(PersistentPath, true); } catch (IOException) { }
+		}
+
+		protected static void Frames(int count)
+		{
+			for (int i = 0; i < count; i++)
+				EngineLoop.Step();
+		}
+
+		// Steps frames until the condition holds, giving the server's replies real time to arrive.
+		protected static void StepUntil(Func<bool> condition, float seconds = 10f)
+		{
+			var deadline = DateTime.UtcNow.AddSeconds(seconds);
+			while (!condition())
+			{
+				Assert.True(DateTime.UtcNow < deadline, "condition not met in time");
+				EngineLoop.Step();
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+	}
+}
