@@ -245,6 +245,11 @@ namespace Briteto.VELNETIX
             Send(Request(DistributionAPI.RequestType.GetEventOdds, "eventId", eventId, "vendorIds", vendorIds), callback);
         }
 
+        public static void GetEventWeather(string eventId, Action<WWWDataResponse> callback)
+        {
+            Send(Request(DistributionAPI.RequestType.GetEventWeather, "eventId", eventId), callback);
+        }
+
         #endregion
 
         #region Images
