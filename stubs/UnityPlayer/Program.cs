@@ -75,14 +75,22 @@ public static class Program
 	{
 		yield return t;
 		foreach (Transform child in t)
-			if (child.gameObject.activeSelf)
+			if (Shown(child))
 				foreach (var d in Walk(child))
 					yield return d;
 	}
 
+	// Active and not hidden by a switched-off Canvas or a see-through CanvasGroup (how screens and panels hide).
+	static bool Shown(Transform t)
+	{
+		var canvas = t.GetComponent<Canvas>();
+		var group = t.GetComponent<CanvasGroup>();
+		return t.gameObject.activeSelf && (canvas == null || canvas.enabled) && (group == null || group.alpha > 0f);
+	}
+
 	static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
-	// An active GameObject at that hierarchy path (from a root, or ending the path of one), or with that unique name.
+	// A shown GameObject at that hierarchy path (from a root, or ending the path of one), or with that unique name.
 	static GameObject Find(string path)
 	{
 		var all = Roots().SelectMany(r => Walk(r.transform)).ToList();
@@ -151,7 +159,7 @@ public static class Program
 		if (text != null && !string.IsNullOrEmpty(text.text)) output.Append(": \"").Append(text.text).Append('"');
 		output.Append('\n');
 		foreach (Transform child in t)
-			if (child.gameObject.activeSelf)
+			if (Shown(child))
 				Print(child, depth + 1, output);
 	}
 }

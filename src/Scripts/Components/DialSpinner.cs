@@ -48,8 +48,10 @@ namespace Briteto.VELNETIX
         {
             base.Awake();
 
-            upButton.onClick.AddListener(SpinUp);
-            downButton.onClick.AddListener(SpinDown);
+            if (upButton)
+                upButton.onClick.AddListener(SpinUp);
+            if (downButton)
+                downButton.onClick.AddListener(SpinDown);
             RefreshText();
         }
 

@@ -9,6 +9,5 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
 
         public Vector3 direction { get => dir; set => dir = value.normalized; }
-        public override string ToString() => string.Format("Origin: {0}, Dir: {1}", origin, dir);
     }
 }
