@@ -242,9 +242,7 @@ namespace UnityEngine
                     foreach (var c in child.comps.ToArray()) if (!(c is Transform)) Fill(c, child, null, depth + 1);
                 }
                 else if (typeof(Object).IsAssignableFrom(ft)) { var b = Blank(ft, f.Name); if (b != null) f.SetValue(owner, b); }
-                else if (ft.IsArray) f.SetValue(owner, Array.CreateInstance(ft.GetElementType(), 0));
-                else if (ft == typeof(string)) f.SetValue(owner, "");
-                else if (!ft.IsValueType) f.SetValue(owner, Serial.New(ft));
+                else if (Serial.Empty(ft) is object empty) f.SetValue(owner, empty);
             }
         }
 

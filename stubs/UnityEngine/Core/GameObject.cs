@@ -54,6 +54,7 @@ namespace UnityEngine
                 foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     if (req != null && GetComponent(req) == null) AddComponent(req);
             var c = (Component)Activator.CreateInstance(type, true);
+            Serial.FillEmpty(c);
             c.go = this;
             comps.Add(c);
             EngineLoop.ComponentAdded(c);

@@ -45,6 +45,16 @@ namespace UnityEngine
             return t.Assembly == engine && t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false);
         }
 
+        // Unity never leaves a serialized array, string, list or serializable class null: it gets an empty value.
+        internal static object Empty(Type t) => t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : t == typeof(string) ? ""
+            : t.IsValueType || typeof(Object).IsAssignableFrom(t) ? null : New(t);
+
+        internal static void FillEmpty(object owner)
+        {
+            foreach (var f in Fields(owner.GetType(), false))
+                if (f.GetValue(owner) == null && Empty(f.FieldType) is object empty) f.SetValue(owner, empty);
+        }
+
         internal static object New(Type t)
         {
             if (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)

@@ -20,19 +20,18 @@ namespace UnityEngine
             get
             {
                 // From the rotation matrix of Y * X * Z: m12 = -sin(x); m02, m22 give y; m10, m11 give z.
-                float m12 = 2f * (y * z - w * x);
-                double ex, ey, ez = 0;
-                if (Math.Abs(m12) < 0.99999f)
+                double qx = x, qy = y, qz = z, qw = w, m12 = 2 * (qy * qz - qw * qx), ex, ey, ez = 0;
+                if (Math.Abs(m12) < 0.9999995)
                 {
                     ex = Math.Asin(-m12);
-                    ey = Math.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-                    ez = Math.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
+                    ey = Math.Atan2(2 * (qx * qz + qw * qy), 1 - 2 * (qx * qx + qy * qy));
+                    ez = Math.Atan2(2 * (qx * qy + qw * qz), 1 - 2 * (qx * qx + qz * qz));
                 }
                 else
                 {
                     // Gimbal lock: z folds into y.
-                    ex = m12 < 0f ? Math.PI / 2 : -Math.PI / 2;
-                    ey = Math.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z));
+                    ex = m12 < 0 ? Math.PI / 2 : -Math.PI / 2;
+                    ey = Math.Atan2(-2 * (qx * qz - qw * qy), 1 - 2 * (qy * qy + qz * qz));
                 }
                 return new Vector3(To360(ex), To360(ey), To360(ez));
             }

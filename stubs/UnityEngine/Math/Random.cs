@@ -5,7 +5,6 @@ namespace UnityEngine
     public static class Random
     {
         // A saved point of the sequence: the seed and how many values were drawn since.
-        [Serializable]
         public struct State
         {
             internal int seed;
@@ -54,8 +53,8 @@ namespace UnityEngine
         {
             get
             {
-                float z = Range(-1f, 1f), angle = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(1f - z * z);
-                return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
+                double z = Range(-1f, 1f), angle = Range(0f, 2f * Mathf.PI), r = Math.Sqrt(1 - z * z);
+                return new Vector3((float)(r * Math.Cos(angle)), (float)(r * Math.Sin(angle)), (float)z);
             }
         }
     }

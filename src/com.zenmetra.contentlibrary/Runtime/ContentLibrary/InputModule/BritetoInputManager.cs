@@ -276,7 +276,8 @@ namespace Briteto.ContentLibrary.InputModule
 		#endregion
 
 		#region Controllers
-		/// <summary>The kind of controller the player used last (the primary player, or the first, for -1).</summary>
+		/// <summary>The kind of controller the player used last (the primary player, or the first, for -1): on this
+		/// platform a joystick is a generic controller, as the glyph sets read it.</summary>
 		public static PlatformInputControllerType GetPlatformControllerType(int playerIndex)
 		{
 			if (playerIndex == -1)
@@ -293,34 +294,16 @@ namespace Briteto.ContentLibrary.InputModule
 				case ControllerType.Mouse:
 					return PlatformInputControllerType.KeyboardMouse;
 				case ControllerType.Joystick:
-					string hardwareName = controller.hardwareName ?? string.Empty;
-					if (NameContains(hardwareName, "Xbox"))
-						return PlatformInputControllerType.XboxController;
-					if (NameContains(hardwareName, "Sony") || NameContains(hardwareName, "DualShock") || NameContains(hardwareName, "DualSense"))
-						return PlatformInputControllerType.PlaystationController;
-					if (NameContains(hardwareName, "Pro Controller"))
-						return PlatformInputControllerType.SwitchController;
 					return PlatformInputControllerType.GenericController;
 			}
 			return PlatformInputControllerType.Default;
 		}
 
-		private static bool NameContains(string name, string part)
-		{
-			return name.IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
-		}
-
-		/// <summary>The listener hears each change of a player's controller type, and at once the type of the primary (or first) player.</summary>
+		/// <summary>The listener hears each change of a player's controller type.</summary>
 		public static void AddPlatformControllerChangedListener(IPlaformControllerChanged listener)
 		{
 			if (!platformControllerChangedListeners.Contains(listener))
 				platformControllerChangedListeners.Add(listener);
-
-			if (Instance != null)
-			{
-				int playerIndex = Math.Max(Instance.PrimaryPlayerIndex, 0);
-				listener.OnPlatformControllerChanged(GetPlatformControllerType(playerIndex), playerIndex);
-			}
 		}
 
 		public static void RemovePlatformControllerChangedListener(IPlaformControllerChanged listener)

@@ -509,7 +509,7 @@ namespace Briteto.VELNETIX
             {
                 if (newStatus != status)
                 {
-                    if (status.HasResults() && results == null)
+                    if (newStatus.HasResults() && results == null)
                     {
                         FF7Debug.LogError(string.Format("Status update {0} is missing results", newStatus));
                         return false;
