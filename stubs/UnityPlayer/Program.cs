@@ -27,6 +27,7 @@ public static class Program
 				continue;
 			string[] parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
 			string command = parts[0];
+			string rest = line.Substring(command.Length).Trim();
 			if (command == "quit")
 				return Quit();
 			try
@@ -34,9 +35,9 @@ public static class Program
 				switch (command)
 				{
 					case "wait": Run(float.Parse(parts[1], CultureInfo.InvariantCulture)); break;
-					case "click": Click(Find(parts[1])); break;
+					case "click": Click(Find(rest)); break;
 					case "type": Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
-					case "show": Show(parts.Length > 1 ? Find(parts[1]) : null); break;
+					case "show": Show(rest.Length > 0 ? Find(rest) : null); break;
 					default: Console.WriteLine("unknown command: " + command); break;
 				}
 			}
@@ -98,7 +99,7 @@ public static class Program
 		if (match.Count == 0)
 			match = all.Where(t => PathOf(t).EndsWith("/" + path)).ToList();
 		if (match.Count == 0)
-			throw new Exception("no active object " + path);
+			throw new Exception("nothing shown at " + path);
 		if (match.Count > 1)
 			throw new Exception(path + " is not unique: " + string.Join(", ", match.Select(PathOf)));
 		return match[0].gameObject;

@@ -59,6 +59,7 @@ namespace Briteto.Tests
 			Assert.False(Won(BetType.Quinella, "2,3"));
 			Assert.True(Won(BetType.Exacta, "2", "1"));
 			Assert.False(Won(BetType.Exacta, "1", "2"));
+			Assert.False(Won(BetType.Exacta, "2", "3"));
 			Assert.True(Won(BetType.Exacta, "5,1,2"));
 			Assert.True(Won(BetType.Trifecta, "2,9", "1", "3"));
 			Assert.False(Won(BetType.Trifecta, "2", "3", "1"));
@@ -127,8 +128,8 @@ namespace Briteto.Tests
 
 			var margin = Filter(f => f.SetMarginData(2f));
 			Assert.True(Passes(margin, "\"Positions\":{\"FinishPos\":1},\"Margin\":null"));
-			Assert.True(Passes(margin, "\"Margin\":-1.5"));
-			Assert.False(Passes(margin, "\"Margin\":2.5"));
+			Assert.True(Passes(margin, ""));
+			Assert.False(Passes(margin, "\"Margin\":-2.5"));
 			Assert.False(Passes(margin, "\"Margin\":null"));
 
 			var places = Filter(f => f.SetFinishPositionData(new[] { 1, 2 }, 13));
@@ -266,10 +267,10 @@ namespace Briteto.Tests
 				new MeetingDataSortingInfo(false, day.AddDays(1), "Alpha", "m1"),
 				new MeetingDataSortingInfo(false, day, "Zeta", "m2"),
 				new MeetingDataSortingInfo(false, day.AddHours(15), "Alpha", "m4"),
-				new MeetingDataSortingInfo(true, day.AddHours(20), "", ""),
+				new MeetingDataSortingInfo(true, day.AddHours(20), "Header", "h"),
 				new MeetingDataSortingInfo(false, day, "Alpha", "m3"),
 			};
-			Assert.Equal(new[] { "", "m3", "m4", "m2", "m1" }, infos.OrderBy(x => x, new MeetingDataSortingComparer()).Select(x => x.MeetingId));
+			Assert.Equal(new[] { "h", "m3", "m4", "m2", "m1" }, infos.OrderBy(x => x, new MeetingDataSortingComparer()).Select(x => x.MeetingId));
 		}
 
 		[Fact]

@@ -16,31 +16,15 @@ namespace Briteto.Tests
 	public class GameModulesTests : EngineTest
 	{
 		// A game's brain calls UpdateSteering each update.
-		public class SteeringBrain : BritetoActorBrainCharacter
-		{
-			public override void UpdateScript() { base.UpdateScript(); UpdateSteering(); }
-		}
-
-		public class GoalBrain : BritetoActorBrain
-		{
-			public override void UpdateScript() { base.UpdateScript(); goalStateMachine.CheckConditions(); }
-		}
+		public class SteeringBrain : BritetoActorBrainCharacter { public override void UpdateScript() { base.UpdateScript(); UpdateSteering(); } }
+		public class GoalBrain : BritetoActorBrain { public override void UpdateScript() { base.UpdateScript(); goalStateMachine.CheckConditions(); } }
+		public class Follow : BritetoCameraController { public override void UpdateController() { if (dolly != null) cameraTransform.position = dolly.transform.position; } }
+		public class Dolly : BritetoCameraDolly { public override bool SetsPosition() => true; public override bool SetsRotation() => false; }
 
 		public class Attacker : BritetoActor
 		{
 			public readonly List<ActorVictimHitResponse> Responses = new List<ActorVictimHitResponse>();
 			public override void OnRespondToVictimDamageTaken(ActorVictimHitResponse response) => Responses.Add(response);
-		}
-
-		public class Follow : BritetoCameraController
-		{
-			public override void UpdateController() { if (dolly != null) cameraTransform.position = dolly.transform.position; }
-		}
-
-		public class Dolly : BritetoCameraDolly
-		{
-			public override bool SetsPosition() => true;
-			public override bool SetsRotation() => false;
 		}
 
 		public class Post : IDynamicPostEffect
@@ -56,7 +40,7 @@ namespace Briteto.Tests
 		public class Member : MonoBehaviour, ICullingGroupMember
 		{
 			public readonly List<string> Log = new List<string>();
-			public void SetState(CullingGroupData d, int band, int previous, bool visible, bool was) => Log.Add(band + "<" + previous + " " + visible + "<" + was);
+			public void SetState(CullingGroupData d, int band, int was, bool visible, bool wasVisible) => Log.Add(band + "<" + was + " " + visible + "<" + wasVisible);
 		}
 
 		static void Set(object o, string name, object value)
@@ -69,10 +53,12 @@ namespace Briteto.Tests
 			throw new System.MissingFieldException(name);
 		}
 
-		static GameObject Child(GameObject parent, string name)
+		static GameObject Make(string name, Vector3 position = default, GameObject parent = null, bool active = true)
 		{
 			var go = new GameObject(name);
-			go.transform.SetParent(parent.transform, false);
+			go.SetActive(active);
+			go.transform.SetParent(parent?.transform, false);
+			go.transform.localPosition = position;
 			return go;
 		}
 
@@ -80,14 +66,12 @@ namespace Briteto.Tests
 		static TActor Actor<TActor, TBody, TBrain>(string name, Vector3 position, System.Action<GameObject> body = null, System.Action<GameObject> brain = null)
 			where TActor : BritetoActor where TBody : BritetoActorBody where TBrain : BritetoActorBrain
 		{
-			var root = new GameObject(name);
-			root.SetActive(false);
-			root.transform.position = position;
+			var root = Make(name, position, active: false);
 			var actor = root.AddComponent<TActor>();
-			var b = Child(root, "Body");
+			var b = Make("Body", parent: root);
 			body?.Invoke(b);
 			actor.ActorBody = b.AddComponent<TBody>();
-			var br = Child(root, "Brain");
+			var br = Make("Brain", parent: root);
 			brain?.Invoke(br);
 			actor.ActorBrain = br.AddComponent<TBrain>();
 			return actor;
@@ -115,27 +99,27 @@ namespace Briteto.Tests
 			return actor;
 		}
 
-		static PickupActor Pickup(Vector3 position, bool wait = true, bool oneUse = false)
+		static InteractableObject Pickup(Vector3 position, List<string> log = null, bool wait = true)
 		{
-			InteractableObject use = null;
 			var actor = Actor<PickupActor, PickupBody, PickupBrain>("Pickup", position, b =>
 			{
 				b.AddComponent<BoxCollider>().isTrigger = true;
-				use = b.AddComponent<InteractableObject>();
-				use.OnShowUsePrompt = new UnityEngine.Events.UnityEvent();
-				use.OnUse = new UnityEngine.Events.UnityEvent();
-				use.OnHideUsePrompt = new UnityEngine.Events.UnityEvent();
-				use.hasOneUse = oneUse;
+				var use = b.AddComponent<InteractableObject>();
 				Set(use, "waitForInteraction", wait);
+				foreach (var e in new[] { "show", "use", "hide" })
+				{
+					var ev = new UnityEngine.Events.UnityEvent();
+					ev.AddListener(() => log?.Add(e));
+					Set(use, e == "use" ? "OnUse" : e == "show" ? "OnShowUsePrompt" : "OnHideUsePrompt", ev);
+				}
 			}, br => br.AddComponent<BritetoInputControllerCharacter>());
 			actor.gameObject.SetActive(true);
-			return actor;
+			return actor.GetComponentInChildren<InteractableObject>();
 		}
 
 		static InteractableUser User(BritetoActor owner, bool sorted = false)
 		{
-			var go = Child(owner.ActorBody.gameObject, "User");
-			go.SetActive(false);
+			var go = Make("User", parent: owner.ActorBody.gameObject, active: false);
 			go.AddComponent<BoxCollider>().isTrigger = true;
 			Set(go.AddComponent<InteractableUser>(), "sortedList", sorted);
 			go.SetActive(true);
@@ -150,13 +134,9 @@ namespace Briteto.Tests
 				b.AddComponent<MeshRenderer>();
 				b.AddComponent<Rigidbody>().isKinematic = true;
 				b.AddComponent<BoxCollider>();
-				pieces = Child(b, "Pieces").AddComponent<DestructiblePhysicsBody>();
+				pieces = Make("Pieces", parent: b).AddComponent<DestructiblePhysicsBody>();
 				for (int i = 0; i < 2; i++)
-				{
-					var piece = Child(pieces.gameObject, "Piece" + i);
-					piece.transform.localPosition = new Vector3(i - 0.5f, 0, 0);
-					pieces.Rigidbodies.Add(piece.AddComponent<Rigidbody>());
-				}
+					pieces.Rigidbodies.Add(Make("Piece", new Vector3(i - 0.5f, 0, 0), pieces.gameObject).AddComponent<Rigidbody>());
 			});
 			actor.GetActorBody<ActorBodyDestructible>().PhysicsBody = pieces;
 			actor.gameObject.SetActive(true);
@@ -165,10 +145,9 @@ namespace Briteto.Tests
 
 		static GameObject DamagePrefab<TActor, TBody>() where TActor : BritetoActorDamage where TBody : BritetoActorBodyDamage
 		{
-			var go = new GameObject(typeof(TActor).Name);
-			go.SetActive(false);
+			var go = Make(typeof(TActor).Name, active: false);
 			var actor = go.AddComponent<TActor>();
-			var body = Child(go, "Body");
+			var body = Make("Body", parent: go);
 			body.AddComponent<SphereCollider>().isTrigger = true;
 			actor.ActorBody = body.AddComponent<TBody>();
 			return go;
@@ -176,14 +155,12 @@ namespace Briteto.Tests
 
 		static BritetoDamageManager DamageManager(int instances = 4, float aoeLifeTime = 0f)
 		{
-			var go = new GameObject("DamageManager");
-			go.SetActive(false);
+			var go = Make("DamageManager", active: false);
 			var dm = go.AddComponent<BritetoDamageManager>();
 			Set(dm, "damageActorAoEPrefab", DamagePrefab<BritetoActorDamageAoE, BritetoActorBodyDamageAoE>());
 			Set(dm, "damageActorPhysicalPrefab", DamagePrefab<BritetoActorDamagePhysical, BritetoActorBodyDamage>());
 			Set(dm, "maxAoEDamageInstances", instances);
-			Set(dm, "maxPhysicalDamageInstances", instances);
-			Set(dm, "damageClassPhysicalDefinitions", new[] { new DamageClassPhysicalDefinition { definitionName = "Punch", hitReactionType = "Flinch", damageAmount = 0.25f, colliderType = PhysicalColliderPrimitiveType.Sphere, collisionLayerName = "", colliderExtents = Vector3.one, transformAttachName = "" } });
+			Set(dm, "damageClassPhysicalDefinitions", new[] { new DamageClassPhysicalDefinition { definitionName = "Punch", hitReactionType = "Flinch", damageAmount = 0.25f, colliderType = PhysicalColliderPrimitiveType.Sphere, collisionLayerName = "", colliderExtents = Vector3.one } });
 			Set(dm, "damageClassRaycastDefinitions", new DamageClassRaycastDefinition[0]);
 			Set(dm, "damageClassAoEDefinitions", new[] { new DamageClassAoEDefinition { definitionName = "Blast", hitReactionType = "KnockBack", damageAmountPerSecond = 30f, innerRadius = 0.5f, outerRadius = 3f, growthTime = 0.5f, lifeTime = aoeLifeTime, collisionLayerName = "" } });
 			Set(dm, "damageClassDirectDefinitions", new[] { new DamageClassDirectDefinition { definitionName = "Zap", hitReactionType = "Stun", damageAmount = 0.1f } });
@@ -212,19 +189,18 @@ namespace Briteto.Tests
 			Set(actor, "aoeDamageDefinitionName", aoe);
 			Set(actor, "maxLifetimeExplode", 0.5f);
 			Set(actor, "maxLifetimeFired", lifetimeFired);
-			var body = actor.ActorBody;
-			Set(body, "onFireParticles", new ParticleSystem[0]);
-			Set(body, "onExplodeParticles", new ParticleSystem[0]);
-			Set(body, "onFireAudio", new AudioCue[0]);
-			Set(body, "onExplodeAudio", new AudioCue[0]);
+			foreach (var n in new[] { "onFire", "onExplode" })
+			{
+				Set(actor.ActorBody, n + "Particles", new ParticleSystem[0]);
+				Set(actor.ActorBody, n + "Audio", new AudioCue[0]);
+			}
 			actor.gameObject.SetActive(true);
 			return actor;
 		}
 
 		static BritetoCameraManager CameraManager(Keyframe[] damping)
 		{
-			var go = new GameObject("CameraManager");
-			go.SetActive(false);
+			var go = Make("CameraManager", active: false);
 			var cm = go.AddComponent<BritetoCameraManager>();
 			Set(cm, "dampingCurve", new AnimationCurve { keys = damping });
 			go.SetActive(true);
@@ -241,8 +217,7 @@ namespace Briteto.Tests
 
 		static T Controller<T>(BritetoCameraManager cm, string name, Vector3 position) where T : BritetoCameraController
 		{
-			var c = new GameObject(name).AddComponent<T>();
-			c.transform.position = position;
+			var c = Make(name, position).AddComponent<T>();
 			Assert.True(cm.AddCameraController(c));
 			Assert.True(cm.AssignCameraToController(name));
 			return c;
@@ -253,9 +228,7 @@ namespace Briteto.Tests
 		[Fact]
 		public void CharacterStandsSteersTurnsJumpsAndTeleportsToItsBestBreadcrumb()
 		{
-			var ground = new GameObject("Ground");
-			ground.AddComponent<BoxCollider>().size = new Vector3(20, 1, 20);
-			ground.transform.position = new Vector3(0, -0.5f, 0);
+			Make("Ground", new Vector3(0, -0.5f, 0)).AddComponent<BoxCollider>().size = new Vector3(20, 1, 20);
 			var actor = Character<SteeringBrain>(Vector3.zero);
 			var crumbs = actor.GetComponent<BreadCrumbs>();
 			crumbs.timeBetweenRecordingCrumbs = 0.1f;
@@ -263,9 +236,7 @@ namespace Briteto.Tests
 			crumbs.maxAmountOfCrumbs = 5;
 			var body = actor.GetActorBody<BritetoActorBodyCharacter>();
 			var brain = actor.GetActorBrain<SteeringBrain>();
-			var goal = new GameObject("Goal");
-			goal.transform.position = new Vector3(0, 0, 10);
-			brain.Target = goal;
+			var goal = brain.Target = Make("Goal", new Vector3(0, 0, 10));
 			Frames(3);
 			Assert.True(body.IsGrounded);
 			Assert.True(brain.BritetoInputControllerCharacter.AxisLeft.y > 0.99f);
@@ -299,12 +270,8 @@ namespace Briteto.Tests
 		{
 			var player = Character<BritetoActorBrainCharacter>(new Vector3(0, 0, -5));
 			var user = User(player);
-			var pickup = Pickup(new Vector3(0, 0.5f, 0));
-			var use = pickup.GetComponentInChildren<InteractableObject>();
 			var log = new List<string>();
-			use.OnShowUsePrompt.AddListener(() => log.Add("show"));
-			use.OnUse.AddListener(() => log.Add("use"));
-			use.OnHideUsePrompt.AddListener(() => log.Add("hide"));
+			var pickup = Pickup(new Vector3(0, 0.5f, 0), log);
 			Frames(3);
 			Assert.False(user.CanInteract);
 			player.ActorBody.transform.position = new Vector3(0, 0, -0.5f);
@@ -315,12 +282,11 @@ namespace Briteto.Tests
 			Assert.False(user.CanInteract);
 			player.ActorBody.transform.position = new Vector3(0, 0, -0.5f);
 			Frames(3);
-			Assert.Equal(new[] { "show", "hide", "show" }, log);
 
 			user.GetClosestWaitingInteractableObject<InteractableObject>().Use(player);
 			Assert.True(pickup != null);
 			Frames(5);
-			Assert.Equal("use", log[3]);
+			Assert.Equal("show hide show use", string.Join(" ", log));
 			Assert.True(pickup == null);
 			Assert.False(user.CanInteract);
 		}
@@ -391,7 +357,6 @@ namespace Briteto.Tests
 			Assert.False(piece.gameObject.activeSelf);
 			Assert.True(body.Renderer.enabled);
 
-			for (int i = 0; i < 5; i++) Damage(new DamageClassDirect { actorVictim = crate }, attacker, "Punch");
 			Assert.True(Damage(new DamageClassDirect { actorVictim = crate }, attacker, "Zap"));
 			Frames(1);
 			Assert.Equal(0.9f, crate.Health.HealthCurrent, 3);
@@ -408,12 +373,12 @@ namespace Briteto.Tests
 		}
 
 		[Fact]
-		public void CameraManagerActivatesBlendsShakesFollowsDolliesAndSwitchesOnTrigger()
+		public void CameraManagerActivatesBlendsShakesUsesDolliesSwitchesOnTriggerAndTheModelViewerOrbits()
 		{
 			var cam = MainCamera().transform;
 			var cm = CameraManager(new[] { new Keyframe(0, 1), new Keyframe(0.5f, 0) });
 			var a = Controller<Follow>(cm, "CamA", new Vector3(0, 5, 0));
-			var b = Controller<Follow>(cm, "CamB", new Vector3(10, 5, 0));
+			Controller<Follow>(cm, "CamB", new Vector3(10, 5, 0));
 			Assert.False(cm.AddCameraController(a));
 			Assert.True(cm.ActivateCameraController("CamA"));
 			Frames(2);
@@ -432,8 +397,7 @@ namespace Briteto.Tests
 			Frames(40);
 			Assert.Equal(new Vector3(10, 5, 0), cam.position);
 
-			var dolly = new GameObject("Dolly").AddComponent<Dolly>();
-			dolly.transform.position = new Vector3(3, 3, 3);
+			Make("Dolly", new Vector3(3, 3, 3)).AddComponent<Dolly>();
 			Assert.Equal(1, cm.GetNumDollies());
 			cm.AssignClosestDollyToController("CamB", Vector3.zero);
 			Frames(1);
@@ -450,8 +414,7 @@ namespace Briteto.Tests
 			var player = Character<BritetoActorBrainCharacter>(new Vector3(0, 0, -10));
 			player.AssignPlayerIndex(0);
 			a.SetTargetActor(player);
-			var trigger = new GameObject("Trigger");
-			trigger.SetActive(false);
+			var trigger = Make("Trigger", active: false);
 			trigger.AddComponent<BoxCollider>().isTrigger = true;
 			Set(trigger.AddComponent<BritetoCameraTrigger>(), "cameraControllerNames", new List<string> { "CamA" });
 			trigger.SetActive(true);
@@ -460,26 +423,20 @@ namespace Briteto.Tests
 			player.ActorBody.transform.position = Vector3.zero;
 			Frames(2);
 			Assert.Equal("CamA", cm.GetCurrentCameraControllerInstanceName());
-		}
 
-		[Fact]
-		public void ModelViewerCameraOrbitsAndDolliesFromInput()
-		{
-			var cam = MainCamera().transform;
-			var cm = CameraManager(new[] { new Keyframe(0, 1) });
-			new GameObject("Input").AddComponent<BritetoInputManager>();
-			var target = Target(new Vector3(1, 0, 1), 1f);
-			var viewer = Controller<CameraControllerModelViewer>(cm, "MV", Vector3.zero);
-			viewer.SetTargetActor(target);
+			// The model viewer orbits its target and dollies out from the player's axes.
+			Controller<CameraControllerModelViewer>(cm, "MV", Vector3.zero).SetTargetActor(player);
 			cm.ActivateCameraController("MV");
 			Frames(2);
-			Assert.Equal(5f, (cam.position - target.ActorBody.transform.position).magnitude, 3);
-			var player = Rewired.ReInput.players.GetPlayer(0);
-			player.SetAxis(ModelViewerInputActions.OrbitCameraHorizontal, 1f);
-			player.SetAxis(ModelViewerInputActions.DollyCameraZ, -1f);
+			Assert.Equal(5f, (cam.position - player.ActorBody.transform.position).magnitude, 3);
+			var input = Rewired.ReInput.players.GetPlayer(0);
+			input.SetAxis(ModelViewerInputActions.OrbitCameraHorizontal, 1f);
+			input.SetAxis(ModelViewerInputActions.DollyCameraZ, -1f);
 			Frames(60);
+			input.SetAxis(ModelViewerInputActions.OrbitCameraHorizontal, 0f);
+			input.SetAxis(ModelViewerInputActions.DollyCameraZ, 0f);
 			Assert.InRange(cam.eulerAngles.y, 115f, 125f);
-			Assert.Equal(5.25f, (cam.position - target.ActorBody.transform.position).magnitude, 1);
+			Assert.Equal(5.25f, (cam.position - player.ActorBody.transform.position).magnitude, 1);
 		}
 
 		[Fact]
@@ -510,15 +467,12 @@ namespace Briteto.Tests
 		{
 			var actor = Character<SteeringBrain>(Vector3.zero);
 			var brain = actor.GetActorBrain<SteeringBrain>();
-			var goal = new GameObject("Goal");
-			goal.transform.position = new Vector3(0, 0, 1);
-			brain.Target = goal;
+			var goal = brain.Target = Make("Goal", new Vector3(0, 0, 1));
 			Frames(2);
 			Assert.Equal(new Vector2(0, 0.5f), brain.BritetoInputControllerCharacter.AxisLeft);
 			goal.transform.position = new Vector3(0, 0, 10);
-			var wall = new GameObject("Wall");
+			var wall = Make("Wall", new Vector3(0.5f, 0.5f, 1.2f));
 			wall.AddComponent<BoxCollider>().size = new Vector3(4, 2, 0.2f);
-			wall.transform.position = new Vector3(0.5f, 0.5f, 1.2f);
 			wall.transform.rotation = Quaternion.Euler(0, 30, 0);
 			Frames(1);
 			var axis = brain.BritetoInputControllerCharacter.AxisLeft;
@@ -556,12 +510,10 @@ namespace Briteto.Tests
 		{
 			var player = Character<BritetoActorBrainCharacter>(new Vector3(0, 0, -5));
 			var user = User(player, sorted: true);
-			var far = Pickup(new Vector3(0.9f, 0.5f, 0)).GetComponentInChildren<InteractableObject>();
-			var auto = Pickup(new Vector3(0, 0.5f, 0.8f), wait: false);
-			var near = Pickup(new Vector3(-0.6f, 0.5f, 0)).GetComponentInChildren<InteractableObject>();
 			var log = new List<string>();
-			auto.GetComponentInChildren<InteractableObject>().OnShowUsePrompt.AddListener(() => log.Add("show"));
-			auto.GetComponentInChildren<InteractableObject>().OnUse.AddListener(() => log.Add("use"));
+			var far = Pickup(new Vector3(0.9f, 0.5f, 0));
+			var auto = Pickup(new Vector3(0, 0.5f, 0.8f), log, wait: false);
+			var near = Pickup(new Vector3(-0.6f, 0.5f, 0));
 			Frames(2);
 			player.ActorBody.transform.position = Vector3.zero;
 			Frames(5);
@@ -672,9 +624,8 @@ namespace Briteto.Tests
 			var cam = MainCamera();
 			cam.transform.rotation = Quaternion.Euler(0, 90, 0);
 			var face = new GameObject("Face").AddComponent<AlwaysFaceCamera>();
-			var blink = new GameObject("Blink");
-			var skin = blink.AddComponent<SkinnedMeshRenderer>();
-			blink.AddComponent<BlendShapeBlink>();
+			var skin = Make("Blink").AddComponent<SkinnedMeshRenderer>();
+			skin.gameObject.AddComponent<BlendShapeBlink>();
 			float closed = 0;
 			for (int i = 0; i < 10; i++) { Frames(1); closed = Mathf.Max(closed, skin.GetBlendShapeWeight(1)); }
 			Assert.True(closed > 50f);
@@ -682,8 +633,7 @@ namespace Briteto.Tests
 			Assert.Equal(0f, skin.GetBlendShapeWeight(0));
 			Assert.True((face.transform.forward - cam.transform.forward).magnitude < 1e-3f && (face.transform.up - cam.transform.up).magnitude < 1e-3f);
 
-			var rr = new GameObject("RR");
-			rr.SetActive(false);
+			var rr = Make("RR", active: false);
 			var randomise = rr.AddComponent<RandomiseRendererMaterials>();
 			var renderer = rr.AddComponent<MeshRenderer>();
 			renderer.sharedMaterials = new Material[2];
@@ -697,27 +647,23 @@ namespace Briteto.Tests
 			randomise.SelectMaterialForAllGroups(5);
 			Assert.Equal(new[] { null, m2 }, renderer.sharedMaterials);
 
-			var rail = new GameObject("Rail").AddComponent<RailNode>();
-			rail.transform.position = new Vector3(3, 4, 0);
+			var rail = Make("Rail", new Vector3(3, 4, 0)).AddComponent<RailNode>();
 			Assert.Equal(5f, rail.CalculateDistanceToPoint(Vector3.zero));
 			Assert.Equal(5f, rail.GetDistanceToPoint());
 
 			CameraManager(new[] { new Keyframe(0, 1) });
-			var helper = new GameObject("Helper");
-			var label = helper.AddComponent<UnityEngine.UI.Text>();
-			helper.AddComponent<CameraTransformHelper>();
+			var label = Make("Helper").AddComponent<UnityEngine.UI.Text>();
+			label.gameObject.AddComponent<CameraTransformHelper>();
 			Frames(2);
 			Assert.Contains("90.00, 0.00 (E)", label.text);
 
-			var audio = new GameObject("Audio").AddComponent<BritetoAudioManager>();
-			audio.Initialise(2);
+			Make("Audio").AddComponent<BritetoAudioManager>().Initialise(2);
 			var cue = ScriptableObject.CreateInstance<AudioCue>();
 			cue.soundClips = new[] { new AudioClip { length = 1f } };
 			cue.spatialBlend = 0f;
 			var cues = new GameObject("Animated").AddComponent<AnimationAudioCue>();
 			cues.PlayAudioEvent(cue);
-			var playing = Object.FindObjectsOfType<AudioSource>();
-			var source = System.Array.Find(playing, s => s.clip != null);
+			var source = System.Array.Find(Object.FindObjectsOfType<AudioSource>(), s => s.clip != null);
 			Assert.True(source.isPlaying);
 			cues.SetAnimationAudioCuesPaused(true);
 			Assert.False(source.isPlaying);

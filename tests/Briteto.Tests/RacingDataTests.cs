@@ -163,6 +163,7 @@ namespace Briteto.Tests
 
 			past.TimeUtc = pastStart.AddHours(-1);
 			future.TimeUtc = futureStart.AddHours(1);
+			Frames(3700);
 			WaitReal(0.3);
 			Assert.Equal(futureStart.AddHours(1), future.TimeUtc);
 

@@ -231,7 +231,8 @@ namespace UnityEngine
                 if ((given != null && given.Contains(f.Name)) || f.GetValue(owner) != null) continue;
                 if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract)
                 {
-                    if (depth >= 3) continue;
+                    // the engine's own components keep their internal references null when an asset leaves them out
+                    if (depth >= 3 || f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
                     var child = new GameObject(f.Name);
                     if (host != null) { if (host.tf is RectTransform) child.tf.ToRect(); child.tf.Attach(host.tf); }
                     Object value = ft == typeof(GameObject) ? child

@@ -42,7 +42,7 @@ namespace UnityEngine
         {
             float angle = (float)(radians * Mathf.Rad2Deg) % 360f;
             if (angle < 0f) angle += 360f;
-            return angle >= 360f ? 0f : angle;
+            return angle >= 360f ? 0f : angle + 0f;
         }
 
         static Quaternion AngleAxis(float angle, float ax, float ay, float az)

@@ -201,6 +201,11 @@ namespace Briteto.VELNETIX
                 MeetingData meetingData = HasData(response) ? response.GetJsonData<MeetingData>() : null;
                 if (meetingData != null)
                 {
+                    // Races come without their track (RaceData.TrackData is not sent): they take their meeting's
+                    foreach (RaceData race in meetingData.Races ?? new RaceData[0])
+                    {
+                        race.TrackData = meetingData.Track;
+                    }
                     downloadedMeetings[meetingId] = meetingData;
                 }
                 callback?.Invoke(meetingData);

@@ -1,0 +1,513 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Briteto.ContentLibrary.UIModule;
+using Briteto.VELNETIX;
+using Briteto.VELNETIX.FantasyBooki;
+using Newtonsoft.Json.Linq;
+using RacingServer;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Briteto.Tests
+{
+	// Issue 8's jobs: bet selection and slip, calculator, active bets, history, graphs, fantasy bookie, odds model, offline history.
+	public class BettingTests : EngineTest
+	{
+		RacingServerHost server;
+		GameObject shelf;
+
+		// The checkout's assets, also when the tests are built outside it (--artifacts-path).
+		public BettingTests() => Environment.SetEnvironmentVariable("BRITETO_DATA_PATH", Path.GetFullPath(Path.Combine(SourceDir(), "../../src/Assets")));
+
+		static string SourceDir([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
+
+		public override void Dispose()
+		{
+			base.Dispose();
+			if (server != null) { Thread.Sleep(100); server.Dispose(); }
+		}
+
+		#region Setup
+		[Serializable] public class Ref { public GameObject p; }
+
+		// A prefab of src/Assets/Data by name, instantiated as the program does.
+		static GameObject Prefab(string name) => UnityEngine.Object.Instantiate(JsonUtility.FromJson<Ref>("{\"p\":\"" + name + "\"}").p);
+
+		static T Add<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
+
+		static FieldInfo Field(object o, string field)
+		{
+			for (var t = o.GetType(); t != null; t = t.BaseType)
+			{
+				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (f != null) return f;
+			}
+			throw new ArgumentException(field);
+		}
+
+		static void Set(object o, string field, object value) => Field(o, field).SetValue(o, value);
+
+		static T Get<T>(object o, string field) => (T)Field(o, field).GetValue(o);
+
+		// A component asleep on an inactive shelf (as a prefab), its given fields set (a function of its transform makes a
+		// child) and its left-out serialized references given blank children, as the stand-in does for a prefab's.
+		T Make<T>(Transform parent = null, params object[] fields) where T : Component
+		{
+			if (shelf == null) { shelf = new GameObject("Shelf"); shelf.SetActive(false); }
+			var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+			go.transform.SetParent(parent ?? shelf.transform, false);
+			var c = go.AddComponent<T>();
+			for (int i = 0; i < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1] is Func<Transform, object> child ? child(go.transform) : fields[i + 1]);
+			Fill(c, 0);
+			return c;
+		}
+
+		static void Fill(Component c, int depth)
+		{
+			for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					var ft = f.FieldType == typeof(Graphic) ? typeof(Image) : f.FieldType;
+					if (f.GetValue(c) != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+					if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (depth < 3 && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
+					{
+						var child = new GameObject(f.Name);
+						child.transform.SetParent(c.transform, false);
+						var value = ft == typeof(GameObject) ? (object)child : ft == typeof(Transform) ? child.transform : child.AddComponent(ft);
+						f.SetValue(c, value);
+						if (value is Component v && !(v is Transform)) Fill(v, depth + 1);
+					}
+				}
+		}
+
+		static T Wake<T>(T c) where T : Component { c.transform.SetParent(null, false); return c; }
+
+		T[] Many<T>(int count, Transform parent) where T : Component => Enumerable.Range(0, count).Select(i => Make<T>(parent)).ToArray();
+
+		// A text's first format argument (shown unlocalised through a "{0}" text).
+		static string Arg(BritetoTextMeshProAddOn text)
+		{
+			text.ShouldLocalise = false;
+			text.SetText("{0}");
+			return text.DisplayText;
+		}
+
+		// The managers as GameManager makes them (its manager prefabs where they hold data), then its Initialise calls.
+		void StartServerAndManagers(string affiliates = null)
+		{
+			server = RacingServerHost.Start();
+			Environment.SetEnvironmentVariable("BRITETO_SERVER_URL", server.Url);
+			Add<BritetoBehaviourManager>();
+			Add<DatabaseManager>();
+			Add<EventDataManager>();
+			Add<SessionManager>();
+			Add<OddsManager>();
+			Add<RaceResultsManager>();
+			DataModelTests.CreateFilterManager();
+			Prefab("StaticReferences");
+			Prefab("ScreenManagerTormeTia");
+			var manager = Prefab("AffiliateManager").GetComponent<AffiliateManager>();
+			if (affiliates != null) JsonUtility.FromJsonOverwrite(affiliates, manager);
+			var time = Add<TimeManager>();
+			Add<ProfileManager>().Initialise();
+			BritetoBehaviourManager.RemoveUpdate(ProfileManager.Instance);
+			time.Initialise();
+			manager.Initialise();
+		}
+
+		static AffiliateFantasyBooki Booki => AffiliateManager.GetAffiliate<AffiliateFantasyBooki>();
+
+		static WWWDataResponse Call(Action<Action<WWWDataResponse>> request)
+		{
+			WWWDataResponse response = null;
+			request(r => response = r);
+			StepUntil(() => response != null);
+			return response;
+		}
+
+		// Logs in as the login screen does; the vendor list that follows rebuilds the affiliates.
+		static void LogIn(bool guest = false)
+		{
+			if (SessionManager.IsLoggedIn()) SessionManager.EndSession("test");
+			var before = Booki;
+			var login = Call(r => { if (guest) DatabaseManager.GuestLogin(r); else DatabaseManager.UserLogin("demo@example.com", "Password1", r); });
+			ProfileManager.Instance.LoadProfile(login.data, "betting-" + Guid.NewGuid());
+			SessionManager.BeginSession();
+			StepUntil(() => Booki != null && Booki != before);
+			Frames(2);
+		}
+
+		static float ServerBalance() => (float)JObject.Parse(Call(r => DatabaseManager.UserLogin("demo@example.com", "Password1", r)).data)["FantasyBooki"]["Balance"];
+
+		static string Meeting(int day, string location) => DateTime.UtcNow.Date.AddDays(day).ToString("yyyyMMdd") + "_" + location;
+
+		static MeetingData Download(string meetingId)
+		{
+			MeetingData meeting = null;
+			EventDataManager.Instance.RequestMeetingData(meetingId, onMeetingDownloadedCallback: m => meeting = m);
+			StepUntil(() => meeting != null);
+			foreach (var r in meeting.Races) r.TrackData ??= meeting.Track; // TEMP until racing-data sets it
+			return meeting;
+		}
+
+		static BetEntrySelectionUpdated Selection(BetType type, RaceData race, int vendor, params int[] horses)
+		{
+			var selection = new BetEntrySelectionUpdated();
+			selection.Initialise(type, race, vendor);
+			foreach (int horse in horses) selection.AddEntry(horse, 0, false);
+			return selection;
+		}
+
+		static PlayerBets Bet(RaceData race, BetType type, int stake, int vendor, params int[] horses)
+		{
+			var selection = Selection(type, race, vendor, horses);
+			return PlayerBets.CreateNewBet(selection, DatabaseManager.LoginRegionId, stake, selection.CalculateTotalStake(stake));
+		}
+
+		static PlayerBets[] Place(params PlayerBets[] bets)
+		{
+			Booki.PlaceBets(bets);
+			StepUntil(() => bets.All(b => !b.Status.IsPendingServerValidation()));
+			return bets;
+		}
+
+		// The bet screen as the gameplay scene loads it, with the screens it opens (overlay, slip error, guest refusal).
+		ScreenBetManagement OpenBetScreen()
+		{
+			var screens = ScreenManagerTormeTia.Instance;
+			screens.Screens[GameConstants.ScreenOverlayNameHash] = Wake(Make<ScreenOverlay>());
+			screens.Screens[GameConstants.ScreenBetSlipErrorNameHash] = Wake(Make<ScreenBetSlipError>());
+			screens.Screens[GameConstants.ScreenGuestDisallowedNameHash] = Wake(Make<ScreenGuestDisallowed>());
+			var slip = Make<BetSlipItemUpdated>();
+			var template = Make<ScreenBetManagement>(null, "BetSlipItemPrefabs", Enumerable.Repeat(slip, (int)BetType.Count).ToArray(),
+				"activeBetsContent", (Func<Transform, object>)(t => Make<PanelActiveBets>(t, "EventGroupPrefab", Make<ActiveBetsMeetingGroup>(),
+					"EventPrefab", Make<ActiveBetsEventGroup>(), "OpenBetSlipPrefab", Make<ActiveBetSlip>())));
+			var screen = screens.LoadScreen<ScreenBetManagement>(template.gameObject, "PF_ScreenBetManagement");
+			Frames(2);
+			return screen;
+		}
+
+		static bool Enabled(int screenHash) => ScreenManagerTormeTia.Instance.GetScreen(screenHash).Enabled;
+
+		static EventOdds OddsOf(RaceData race)
+		{
+			EventOdds odds = null;
+			OddsManager.Instance.WatchRaceForOdds(race.Id, (o, v) => { if (o.EventId == race.Id.EventId) odds = o; }, true);
+			StepUntil(() => odds != null);
+			return odds;
+		}
+		#endregion
+
+		[Fact]
+		public void BetSlipPricesEachSelectionAndPlacesTheSlipsWithTheFantasyBookie()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var screen = OpenBetScreen();
+			var race = Download(Meeting(1, "AUS_NSW_ROS")).Races[0];
+			int vendor = OddsManager.Instance.GetPreferedOddVendorId(PreferedOddVendor.PreferedOddVendor1);
+
+			// As the horse summary's bet buttons do: a straight bet per runner, one exotic selection per type and vendor.
+			var win = new BetEntrySelectionUpdated();
+			win.Initialise(BetType.Win, race, vendor);
+			win.AddEntry(2);
+			race.AddStraightBet(win);
+			var trifecta = race.GetExoticBetEntrySelectionData(BetType.Trifecta, vendor);
+			trifecta.AddEntry(1);
+			var slips = screen.GetComponentsInChildren<BetSlipItemUpdated>();
+			Assert.Equal(2, slips.Length);
+			Assert.False(slips[1].IsSlipValid());
+			trifecta.AddEntry(2);
+			trifecta.AddEntry(3);
+			Assert.Equal((2, 2, 12), (slips[0].Stake, slips[0].TotalStake, slips[1].TotalStake));
+
+			StepUntil(() => slips[0].Odds > 0f);
+			Assert.Equal(OddsOf(race).BookmakerOdds[vendor].HorseOdds[1].Top1, slips[0].Odds);
+			Assert.Equal(2 * slips[0].Odds, slips[0].PotentialReturn);
+
+			screen.ButtonEvent_PlaceBets();
+			Assert.Equal(1000f - 14f, Booki.AccountBalance);
+			StepUntil(() => Booki.GetBetCount() == 2);
+			Frames(1);
+			Assert.Empty(screen.GetComponentsInChildren<BetSlipItemUpdated>());
+			Assert.Empty(race.GetStraightBetEntrySelectionDataList());
+			var bets = Enumerable.Range(0, 2).Select(Booki.GetBetByIndex).OrderBy(b => b.Type).ToArray();
+			Assert.All(bets, b => Assert.True(b.Status == BetStatus.Active && b.BetId != null && b.OddVendorId == vendor));
+			Assert.Equal(("2", "1,2,3", 12), (bets[0].GetFullEntryString(), bets[1].GetFullEntryString(), bets[1].TotalStake));
+			Assert.Equal(986f, ServerBalance());
+		}
+
+		[Fact]
+		public void SlipStakeKeepsToTheAffiliatesLimitsAndPlacingChecksBalanceAndGuests()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var screen = OpenBetScreen();
+			var race = Download(Meeting(1, "AUS_NSW_ROS")).Races[0];
+			Set(Booki, "useOddStreamStakeRestrictions", false);
+			Set(Booki, "minStake", 5f);
+			Set(Booki, "maxStake", 2000f);
+			Selection(BetType.Place, race, 1).AddEntry(3);
+			var slip = screen.GetComponentInChildren<BetSlipItemUpdated>();
+			slip.ButtonEvent_SetStake("1");
+			Assert.Equal(5, slip.Stake);
+			slip.ButtonEvent_SetStake("5000");
+			Assert.Equal(2000, slip.TotalStake);
+
+			slip.ButtonEvent_PlaceBet();
+			Assert.True(Enabled(GameConstants.ScreenBetSlipErrorNameHash));
+			slip.ButtonEvent_SetStake("900");
+			screen.ButtonEvent_PlaceBets();
+			Assert.Equal(100f, Booki.AccountBalance);
+
+			LogIn(guest: true);
+			Selection(BetType.Win, race, 1).AddEntry(3);
+			Assert.Single(screen.GetComponentsInChildren<BetSlipItemUpdated>());
+			screen.ButtonEvent_PlaceBets();
+			Assert.True(Enabled(GameConstants.ScreenGuestDisallowedNameHash));
+			Assert.Equal((1000f, 0), (Booki.AccountBalance, Booki.GetBetCount()));
+		}
+
+		[Fact]
+		public void ActiveBetsGroupByMeetingAndRaceShowPoolOddsAndCancel()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var screen = OpenBetScreen();
+			var ros = Download(Meeting(1, "AUS_NSW_ROS"));
+			var bel = Download(Meeting(1, "USA_NY_BEL"));
+			var bets = Place(Bet(ros.Races[0], BetType.Win, 5, 1, 2), Bet(ros.Races[0], BetType.Exacta, 2, 1, 1, 3), Bet(ros.Races[1], BetType.Win, 4, 2, 3), Bet(bel.Races[0], BetType.Win, 3, 2, 1));
+			var panel = screen.GetComponentInChildren<PanelActiveBets>();
+			var indicator = Get<BritetoTextMeshProAddOn>(panel, "activeBetsIndicatorText");
+			StepUntil(() => indicator.RawText == "4");
+
+			var meetings = panel.GetComponentsInChildren<ActiveBetsMeetingGroup>();
+			Assert.Equal(new[] { (1f, 3f, 1), (3f, 13f, 2) }, meetings.Select(m => (m.TotalPendingBets, m.TotalPendingStake, m.GetEventCountForMeeting())));
+			Assert.Equal(new object[] { "Belmont Park", "Rosehill" }, meetings.Select(m => m.GetSortingValue()));
+			Assert.True(screen.DoActiveBetsExistForEvent(ros.Races[1].Id));
+			Assert.False(screen.DoActiveBetsExistForEvent(bel.Races[1].Id));
+
+			screen.EnableAndShowBetsForEvent(ros.Races[1].Id);
+			var races = meetings[1].GetComponentsInChildren<ActiveBetsEventGroup>();
+			Assert.Equal(new object[] { 1, 2 }, races.Select(r => r.GetSortingValue()));
+			Assert.Equal(new[] { false, true }, races.Select(r => Get<GameObject>(r, "contentObject").activeSelf));
+			Assert.False(Get<GameObject>(meetings[0], "contentObject").activeSelf);
+
+			var toteSlip = panel.GetComponentsInChildren<ActiveBetSlip>().Single(s => s.BetData == bets[0]);
+			var oddsText = Get<BritetoTextMeshProAddOn>(toteSlip, "oddsText");
+			StepUntil(() => Arg(oddsText) != "?");
+			Assert.Equal(OddsOf(ros.Races[0]).BookmakerOdds[1].HorseOdds[1].Top1.ToString("n"), Arg(oddsText));
+
+			toteSlip.CancelBet();
+			StepUntil(() => indicator.RawText == "3");
+			Assert.Equal(BetStatus.Cancelled, bets[0].Status);
+			Assert.Equal((2f, 8f), (meetings[1].TotalPendingBets, meetings[1].TotalPendingStake));
+			Assert.DoesNotContain(panel.GetComponentsInChildren<ActiveBetSlip>(), s => s.BetData == bets[0]);
+			Assert.Equal(1000f - 11f, Booki.AccountBalance);
+			Assert.Equal(989f, ServerBalance());
+		}
+
+		[Fact]
+		public void AffiliatesOfTheRegionLoadAndTheFantasyBookieAccountShowsResetsAndLogsOut()
+		{
+			StartServerAndManagers("{\"AusRegionAffiliatesPrefabs\":[{\"name\":\"US\",\"regionId\":\"NorthAmerica\",\"affiliatePrefab\":\"AffiliateFantasyBooki\"}]}");
+			var manager = AffiliateManager.Instance;
+			Assert.Equal((1, 1, "Fantasy\u00A0Booki"), (manager.GetAffiliateDescriptorCount(), manager.GetAffiliateCount(), Booki.Name));
+			Assert.Same(Booki, manager.PrimaryAffiliate);
+			var primaries = new List<Affiliate>();
+			manager.SubscribeToPrimaryAffiliateChanged(primaries.Add);
+			var display = Wake(Make<PrimaryAffiliateDisplay>());
+			LogIn();
+			Assert.Equal(new Affiliate[] { Booki }, primaries);
+			var screen = Wake(Make<ScreenAffiliateFantasyBooki>());
+			string Shown(string text) => Arg(Get<BritetoTextMeshProAddOn>(screen, text));
+			Assert.Equal(("Demo User", "1,000.00"), (Shown("accountNameText"), Shown("accountBalanceText")));
+			Place(Bet(Download(Meeting(1, "AUS_NSW_ROS")).Races[0], BetType.Win, 50, 1, 1));
+			Assert.Equal(("Demo User", "$950.00"), (Get<BritetoTextMeshProAddOn>(display, "accountUserNameText").RawText, Get<BritetoTextMeshProAddOn>(display, "accountBalanceText").RawText));
+
+			var answers = new List<string>();
+			AsyncFunctionComplete answer = (ok, message, args) => answers.Add(ok + " " + message + " " + string.Join(",", args));
+			screen.ResetBalance_OnClick(answer);
+			StepUntil(() => answers.Count == 1);
+			Assert.Equal(("True ui_fb_resetBalance_success ", 1000f, "1,000.00"), (answers[0], Booki.AccountBalance, Shown("accountBalanceText")));
+			Assert.InRange(Booki.BalanceResetDateUTC, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+			screen.ResetBalance_OnClick(answer);
+			StepUntil(() => answers.Count == 2);
+			Assert.Equal(("False ui_fb_resetBalance_fail 12", 1000f), (answers[1], Booki.AccountBalance));
+
+			SessionManager.EndSession("ui_logout");
+			Assert.Equal((null, 0), (Booki.AccountUserName, Booki.GetBetCount()));
+			ScreenManagerTormeTia.Instance.Screens[GameConstants.ScreenGuestDisallowedNameHash] = Wake(Make<ScreenGuestDisallowed>());
+			LogIn(guest: true);
+			screen = Wake(Make<ScreenAffiliateFantasyBooki>());
+			screen.Enable(true);
+			screen.ResetBalance_OnClick(answer);
+			Assert.Equal("False ui_guest_disallowed ", answers[2]);
+			Assert.True(Enabled(GameConstants.ScreenGuestDisallowedNameHash) && !screen.Enabled);
+		}
+
+		[Fact]
+		public void FantasyBookieBalanceTakesStakesReturnsFailuresAndCancelsAndAddsDividends()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var yesterday = Download(Meeting(-1, "AUS_NSW_RAN"));
+			var race = yesterday.Races[0];
+			server.UtcNow = () => DateTime.UtcNow.Date.AddDays(-1).AddHours(1);
+			var bets = Place(Enumerable.Range(1, 6).Select(n => Bet(race, BetType.Win, 10, 2, n)).ToArray());
+			var cancelled = Place(Bet(race, BetType.Win, 7, 2, 1))[0];
+			Assert.Equal(1000f - 67f, Booki.AccountBalance);
+			Booki.CancelBet(cancelled);
+			Assert.Equal(BetStatus.Cancelling, cancelled.Status);
+			StepUntil(() => cancelled.Status == BetStatus.Cancelled);
+			Assert.Equal((940f, 6), (Booki.AccountBalance, Booki.GetBetCount()));
+
+			server.UtcNow = () => DateTime.UtcNow;
+			var refused = Bet(yesterday.Races[1], BetType.Win, 50, 2, 1);
+			Booki.PlaceBets(new[] { refused });
+			Assert.Equal(890f, Booki.AccountBalance);
+			StepUntil(() => refused.Status == BetStatus.FailedToCreate);
+			Assert.Equal(940f, Booki.AccountBalance);
+			Booki.CancelBet(bets[0]);
+			StepUntil(() => bets[0].Status != BetStatus.Cancelling);
+			Assert.Equal((BetStatus.Active, 940f), (bets[0].Status, Booki.AccountBalance));
+
+			StepUntil(() => bets.All(b => b.Status.IsPaidOut()));
+			Assert.Single(bets, b => b.Status == BetStatus.Win && b.Dividends > 10f);
+			Assert.Equal(940f + bets.Sum(b => b.Dividends), Booki.AccountBalance, 2);
+			Assert.Equal(Booki.AccountBalance, ServerBalance(), 2);
+		}
+
+		[Fact]
+		public void BetSelectionKeepsItsGroupsKnowsABoxAndRefusesAnIncompleteSelection()
+		{
+			var trifecta = Selection(BetType.Trifecta, null, -1, 3, 1, 2, 2);
+			trifecta.AddEntry(9, 3, false);
+			Assert.True(trifecta.IsBoxed);
+			Assert.Equal(new[] { new[] { 1, 2, 3 } }, trifecta.GetEntrySelectionForBetSlip());
+			Assert.Equal(new[] { "1, 2, 3", "", "" }, trifecta.CreateEntrySelectionText());
+			Assert.Equal(6 * 5, trifecta.CalculateTotalStake(5));
+
+			trifecta.AddEntry(4, 1, false);
+			Assert.False(trifecta.IsBoxed);
+			Assert.False(trifecta.IsCompleteAndValidSelection());
+			Assert.Equal(0, trifecta.CalculateTotalStake(5));
+			trifecta.AddEntry(1, 2, false);
+			Assert.True(trifecta.IsCompleteAndValidSelection());
+			Assert.Equal(new[] { new[] { 1, 2, 3 }, new[] { 4 }, new[] { 1 } }, trifecta.GetEntrySelectionForBetSlip());
+			Assert.Equal(2 * 5, trifecta.CalculateTotalStake(5));
+
+			var exacta = Selection(BetType.Exacta, null, -1, 1, 2);
+			exacta.AddEntry(2, 1, false);
+			exacta.AddEntry(1, 1, false);
+			Assert.True(exacta.IsBoxed);
+			Assert.False(Selection(BetType.Quinella, null, -1, 4).IsCompleteAndValidSelection());
+		}
+
+		// Counts the ways to fill the positions from the groups (group 1 alone is boxed), no runner in two positions.
+		static int Combinations(int positions, List<int>[] groups)
+		{
+			var used = groups.Skip(1).All(g => g.Count == 0) ? Enumerable.Repeat(groups[0], positions) : groups;
+			IEnumerable<int[]> ways = new[] { new int[0] };
+			foreach (var group in used)
+				ways = ways.SelectMany(w => group.Where(n => !w.Contains(n)).Select(n => w.Append(n).ToArray())).ToList();
+			return ways.Count();
+		}
+
+		[Fact]
+		public void StakeTotalIsCombinationsTimesStakeForEveryBetType()
+		{
+			List<int> L(params int[] n) => n.ToList();
+			var one = new[] { L(4) };
+			Assert.Equal(new[] { 3, 3, 3, 6, 6, 9 }, new[] { BetType.Win, BetType.Place, BetType.Show, BetType.WinPlace, BetType.WinShow, BetType.WinPlaceShow }.Select(t => t.CalculateStakeTotal(3, one)));
+			Assert.Equal(10 * 2, BetType.Quinella.CalculateStakeTotal(2, L(1, 2, 3, 4, 5)));
+			Assert.Equal(0, BetType.Quinella.CalculateStakeTotal(2, L(1)));
+			Assert.Equal(0, BetType.Win.CalculateStakeTotal(2, L()));
+			Assert.Equal(0, BetType.Exacta.CalculateStakeTotal(2, L(1), L(1)));
+			Assert.Equal(0, BetType.Invalid.CalculateStakeTotal(2, L(1)));
+
+			var random = new System.Random(8);
+			foreach (var (type, positions) in new[] { (BetType.Exacta, 2), (BetType.Trifecta, 3), (BetType.FirstFour, 4) })
+				for (int i = 0; i < 150; i++)
+				{
+					var groups = Enumerable.Range(0, positions).Select(g => Enumerable.Range(1, 8).Where(n => random.Next(g == 0 ? 2 : 4) == 0).ToList()).ToArray();
+					if (i % 3 == 0) for (int g = 1; g < positions; g++) groups[g].Clear();
+					int expected = Combinations(positions, groups);
+					Assert.Equal(expected * 2, type.CalculateStakeTotal(2, out int combinations, groups));
+					Assert.Equal(expected, combinations);
+				}
+		}
+
+		[Fact]
+		public void OfflineHistoryJobReadsTheFirstZipEntryOnItsThreadAndReportsCorruptFiles()
+		{
+			string zip = Path.Combine(PersistentPath, "history.zip"), corrupt = Path.Combine(PersistentPath, "corrupt.zip");
+			using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+				foreach (var (name, text) in new[] { ("bets.json", "{\"bets\":[1,2]}"), ("other.json", "{}") })
+					using (var writer = new StreamWriter(archive.CreateEntry(name).Open())) writer.Write(text);
+			File.WriteAllText(corrupt, "not a zip");
+
+			var jobs = new[] { zip, corrupt, Path.Combine(PersistentPath, "missing.zip") }.Select(p => new ThreadedJobExtractJsonString(p)).ToArray();
+			var host = Add<Image>();
+			foreach (var job in jobs) job.StartAndWait(host);
+			StepUntil(() => jobs.All(j => j.IsDone));
+
+			Assert.Equal("{\"bets\":[1,2]}", jobs[0].ExtractedJsonString);
+			Assert.Equal(new[] { ThreadedJobExtractJsonString.ZipExtractionResult.Success, ThreadedJobExtractJsonString.ZipExtractionResult.FileCorrupt, ThreadedJobExtractJsonString.ZipExtractionResult.FileCorrupt },
+				jobs.Select(j => j.ExtractionResult));
+			Assert.Null(jobs[1].ExtractedJsonString);
+		}
+
+		[Fact]
+		public void OddsMergeIntoTheHeldOddsCountWinTrendsAndKeepTheBestExoticPayout()
+		{
+			var held = new EntryOdds(5f, 2f, 1.5f);
+			var tote = new EventOdds("R1");
+			tote.BookmakerOdds[1] = new BookmakerRaceOdds("Tote", 1, true, OddPools.Top1 | OddPools.Top3, new List<EntryOdds> { held, new EntryOdds() });
+			EventOdds Update(string id, float win, float show, bool open) => new EventOdds(id)
+			{
+				Scratchings = { "2" },
+				BookmakerOdds = { [1] = new BookmakerRaceOdds("Tote", 1, open, OddPools.Top1, new List<EntryOdds> { new EntryOdds(win, 2f, show), new EntryOdds(3f, 2f, 1f) }) }
+			};
+
+			tote.MergeOdds(Update("R1", 6f, 1.6f, true));
+			tote.MergeOdds(Update("R1", 7f, 1.7f, false));
+			Assert.Same(held, tote.BookmakerOdds[1].HorseOdds[0]);
+			Assert.Equal((7f, 1.7f, 2f), (held.Top1, held.Top3, held.OddTrends));
+			Assert.True(held.DidWinOddsIncrease() && held.DidPlaceOddsIncrease());
+			Assert.Equal(0f, tote.BookmakerOdds[1].HorseOdds[1].OddTrends);
+			Assert.False(tote.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top1));
+			Assert.Equal(new[] { "2" }, tote.Scratchings);
+
+			tote.MergeOdds(Update("R1", 4f, 1.2f, true));
+			tote.MergeOdds(Update("R1", 4f, 1.2f, true));
+			Assert.Equal(-1f, held.OddTrends);
+			Assert.True(tote.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top1) && !tote.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top3));
+			var other = Update("R2", 9f, 9f, true);
+			other.BookmakerOdds[2] = other.BookmakerOdds[1];
+			tote.MergeOdds(other);
+			Assert.Equal((4f, 1), (held.Top1, tote.BookmakerOdds.Count));
+			var fixedOdds = Update("R1", 4f, 1.2f, true);
+			fixedOdds.BookmakerOdds[2] = fixedOdds.BookmakerOdds[1];
+			fixedOdds.BookmakerOdds.Remove(1);
+			tote.MergeOdds(fixedOdds);
+			Assert.Equal(new[] { 1, 2 }, tote.BookmakerOdds.Keys.OrderBy(k => k));
+
+			var payouts = new ExoticPayouts();
+			payouts.SetPayout(BetType.Win, 5f);
+			payouts.SetPayout(BetType.Trifecta, 50f);
+			payouts.SetPayout(BetType.Trifecta, 40f, onlyUpdateIfBest: true);
+			payouts.SetPayout(BetType.FirstFour, 80f, onlyUpdateIfBest: true);
+			payouts.SetPayout(BetType.FirstFour, 90f, onlyUpdateIfBest: true);
+			Assert.Equal(new float?[] { null, null, 50f, 90f, null }, new[] { BetType.Win, BetType.Quinella, BetType.Trifecta, BetType.FirstFour, BetType.Exacta }.Select(payouts.GetPayout));
+		}
+	}
+}
