@@ -42,14 +42,12 @@ namespace Briteto.Tests
 
 		static T Add<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 
+		const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
 		static FieldInfo Field(object o, string field)
 		{
-			for (var t = o.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (f != null) return f;
-			}
-			throw new ArgumentException(field);
+			for (var t = o.GetType(); ; t = t.BaseType)
+				if (t.GetField(field, Declared) is FieldInfo f) return f;
 		}
 
 		static void Set(object o, string field, object value) => Field(o, field).SetValue(o, value);
@@ -72,12 +70,10 @@ namespace Briteto.Tests
 		static void Fill(Component c, int depth)
 		{
 			for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
-				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				foreach (var f in t.GetFields(Declared))
 				{
 					var ft = f.FieldType == typeof(Graphic) ? typeof(Image) : f.FieldType;
-					if (f.GetValue(c) != null || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
-					if (ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-					else if (depth < 3 && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
+					if (f.GetValue(c) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField))) && depth < 3 && (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft) && !ft.IsAbstract))
 					{
 						var child = new GameObject(f.Name);
 						child.transform.SetParent(c.transform, false);
@@ -89,8 +85,6 @@ namespace Briteto.Tests
 		}
 
 		static T Wake<T>(T c) where T : Component { c.transform.SetParent(null, false); return c; }
-
-		T[] Many<T>(int count, Transform parent) where T : Component => Enumerable.Range(0, count).Select(i => Make<T>(parent)).ToArray();
 
 		// A text's first format argument (shown unlocalised through a "{0}" text).
 		static string Arg(BritetoTextMeshProAddOn text)
@@ -154,7 +148,6 @@ namespace Briteto.Tests
 			MeetingData meeting = null;
 			EventDataManager.Instance.RequestMeetingData(meetingId, onMeetingDownloadedCallback: m => meeting = m);
 			StepUntil(() => meeting != null);
-			foreach (var r in meeting.Races) r.TrackData ??= meeting.Track; // TEMP until racing-data sets it
 			return meeting;
 		}
 
@@ -204,187 +197,21 @@ namespace Briteto.Tests
 			StepUntil(() => odds != null);
 			return odds;
 		}
-		#endregion
 
-		[Fact]
-		public void BetSlipPricesEachSelectionAndPlacesTheSlipsWithTheFantasyBookie()
+		// Win bets on yesterday's Randwick R1, then Belmont R1, then Place bets on Randwick R2, each on every runner, placed while
+		// the server's clock stood before the races; settled at the next login: one winner a Win race, two a Place race.
+		PlayerBets[] SettledBets()
 		{
-			StartServerAndManagers();
-			LogIn();
-			var screen = OpenBetScreen();
-			var race = Download(Meeting(1, "AUS_NSW_ROS")).Races[0];
-			int vendor = OddsManager.Instance.GetPreferedOddVendorId(PreferedOddVendor.PreferedOddVendor1);
-
-			// As the horse summary's bet buttons do: a straight bet per runner, one exotic selection per type and vendor.
-			var win = new BetEntrySelectionUpdated();
-			win.Initialise(BetType.Win, race, vendor);
-			win.AddEntry(2);
-			race.AddStraightBet(win);
-			var trifecta = race.GetExoticBetEntrySelectionData(BetType.Trifecta, vendor);
-			trifecta.AddEntry(1);
-			var slips = screen.GetComponentsInChildren<BetSlipItemUpdated>();
-			Assert.Equal(2, slips.Length);
-			Assert.False(slips[1].IsSlipValid());
-			trifecta.AddEntry(2);
-			trifecta.AddEntry(3);
-			Assert.Equal((2, 2, 12), (slips[0].Stake, slips[0].TotalStake, slips[1].TotalStake));
-
-			StepUntil(() => slips[0].Odds > 0f);
-			Assert.Equal(OddsOf(race).BookmakerOdds[vendor].HorseOdds[1].Top1, slips[0].Odds);
-			Assert.Equal(2 * slips[0].Odds, slips[0].PotentialReturn);
-
-			screen.ButtonEvent_PlaceBets();
-			Assert.Equal(1000f - 14f, Booki.AccountBalance);
-			StepUntil(() => Booki.GetBetCount() == 2);
-			Frames(1);
-			Assert.Empty(screen.GetComponentsInChildren<BetSlipItemUpdated>());
-			Assert.Empty(race.GetStraightBetEntrySelectionDataList());
-			var bets = Enumerable.Range(0, 2).Select(Booki.GetBetByIndex).OrderBy(b => b.Type).ToArray();
-			Assert.All(bets, b => Assert.True(b.Status == BetStatus.Active && b.BetId != null && b.OddVendorId == vendor));
-			Assert.Equal(("2", "1,2,3", 12), (bets[0].GetFullEntryString(), bets[1].GetFullEntryString(), bets[1].TotalStake));
-			Assert.Equal(986f, ServerBalance());
-		}
-
-		[Fact]
-		public void SlipStakeKeepsToTheAffiliatesLimitsAndPlacingChecksBalanceAndGuests()
-		{
-			StartServerAndManagers();
-			LogIn();
-			var screen = OpenBetScreen();
-			var race = Download(Meeting(1, "AUS_NSW_ROS")).Races[0];
-			Set(Booki, "useOddStreamStakeRestrictions", false);
-			Set(Booki, "minStake", 5f);
-			Set(Booki, "maxStake", 2000f);
-			Selection(BetType.Place, race, 1).AddEntry(3);
-			var slip = screen.GetComponentInChildren<BetSlipItemUpdated>();
-			slip.ButtonEvent_SetStake("1");
-			Assert.Equal(5, slip.Stake);
-			slip.ButtonEvent_SetStake("5000");
-			Assert.Equal(2000, slip.TotalStake);
-
-			slip.ButtonEvent_PlaceBet();
-			Assert.True(Enabled(GameConstants.ScreenBetSlipErrorNameHash));
-			slip.ButtonEvent_SetStake("900");
-			screen.ButtonEvent_PlaceBets();
-			Assert.Equal(100f, Booki.AccountBalance);
-
-			LogIn(guest: true);
-			Selection(BetType.Win, race, 1).AddEntry(3);
-			Assert.Single(screen.GetComponentsInChildren<BetSlipItemUpdated>());
-			screen.ButtonEvent_PlaceBets();
-			Assert.True(Enabled(GameConstants.ScreenGuestDisallowedNameHash));
-			Assert.Equal((1000f, 0), (Booki.AccountBalance, Booki.GetBetCount()));
-		}
-
-		[Fact]
-		public void ActiveBetsGroupByMeetingAndRaceShowPoolOddsAndCancel()
-		{
-			StartServerAndManagers();
-			LogIn();
-			var screen = OpenBetScreen();
-			var ros = Download(Meeting(1, "AUS_NSW_ROS"));
-			var bel = Download(Meeting(1, "USA_NY_BEL"));
-			var bets = Place(Bet(ros.Races[0], BetType.Win, 5, 1, 2), Bet(ros.Races[0], BetType.Exacta, 2, 1, 1, 3), Bet(ros.Races[1], BetType.Win, 4, 2, 3), Bet(bel.Races[0], BetType.Win, 3, 2, 1));
-			var panel = screen.GetComponentInChildren<PanelActiveBets>();
-			var indicator = Get<BritetoTextMeshProAddOn>(panel, "activeBetsIndicatorText");
-			StepUntil(() => indicator.RawText == "4");
-
-			var meetings = panel.GetComponentsInChildren<ActiveBetsMeetingGroup>();
-			Assert.Equal(new[] { (1f, 3f, 1), (3f, 13f, 2) }, meetings.Select(m => (m.TotalPendingBets, m.TotalPendingStake, m.GetEventCountForMeeting())));
-			Assert.Equal(new object[] { "Belmont Park", "Rosehill" }, meetings.Select(m => m.GetSortingValue()));
-			Assert.True(screen.DoActiveBetsExistForEvent(ros.Races[1].Id));
-			Assert.False(screen.DoActiveBetsExistForEvent(bel.Races[1].Id));
-
-			screen.EnableAndShowBetsForEvent(ros.Races[1].Id);
-			var races = meetings[1].GetComponentsInChildren<ActiveBetsEventGroup>();
-			Assert.Equal(new object[] { 1, 2 }, races.Select(r => r.GetSortingValue()));
-			Assert.Equal(new[] { false, true }, races.Select(r => Get<GameObject>(r, "contentObject").activeSelf));
-			Assert.False(Get<GameObject>(meetings[0], "contentObject").activeSelf);
-
-			var toteSlip = panel.GetComponentsInChildren<ActiveBetSlip>().Single(s => s.BetData == bets[0]);
-			var oddsText = Get<BritetoTextMeshProAddOn>(toteSlip, "oddsText");
-			StepUntil(() => Arg(oddsText) != "?");
-			Assert.Equal(OddsOf(ros.Races[0]).BookmakerOdds[1].HorseOdds[1].Top1.ToString("n"), Arg(oddsText));
-
-			toteSlip.CancelBet();
-			StepUntil(() => indicator.RawText == "3");
-			Assert.Equal(BetStatus.Cancelled, bets[0].Status);
-			Assert.Equal((2f, 8f), (meetings[1].TotalPendingBets, meetings[1].TotalPendingStake));
-			Assert.DoesNotContain(panel.GetComponentsInChildren<ActiveBetSlip>(), s => s.BetData == bets[0]);
-			Assert.Equal(1000f - 11f, Booki.AccountBalance);
-			Assert.Equal(989f, ServerBalance());
-		}
-
-		[Fact]
-		public void AffiliatesOfTheRegionLoadAndTheFantasyBookieAccountShowsResetsAndLogsOut()
-		{
-			StartServerAndManagers("{\"AusRegionAffiliatesPrefabs\":[{\"name\":\"US\",\"regionId\":\"NorthAmerica\",\"affiliatePrefab\":\"AffiliateFantasyBooki\"}]}");
-			var manager = AffiliateManager.Instance;
-			Assert.Equal((1, 1, "Fantasy\u00A0Booki"), (manager.GetAffiliateDescriptorCount(), manager.GetAffiliateCount(), Booki.Name));
-			Assert.Same(Booki, manager.PrimaryAffiliate);
-			var primaries = new List<Affiliate>();
-			manager.SubscribeToPrimaryAffiliateChanged(primaries.Add);
-			var display = Wake(Make<PrimaryAffiliateDisplay>());
-			LogIn();
-			Assert.Equal(new Affiliate[] { Booki }, primaries);
-			var screen = Wake(Make<ScreenAffiliateFantasyBooki>());
-			string Shown(string text) => Arg(Get<BritetoTextMeshProAddOn>(screen, text));
-			Assert.Equal(("Demo User", "1,000.00"), (Shown("accountNameText"), Shown("accountBalanceText")));
-			Place(Bet(Download(Meeting(1, "AUS_NSW_ROS")).Races[0], BetType.Win, 50, 1, 1));
-			Assert.Equal(("Demo User", "$950.00"), (Get<BritetoTextMeshProAddOn>(display, "accountUserNameText").RawText, Get<BritetoTextMeshProAddOn>(display, "accountBalanceText").RawText));
-
-			var answers = new List<string>();
-			AsyncFunctionComplete answer = (ok, message, args) => answers.Add(ok + " " + message + " " + string.Join(",", args));
-			screen.ResetBalance_OnClick(answer);
-			StepUntil(() => answers.Count == 1);
-			Assert.Equal(("True ui_fb_resetBalance_success ", 1000f, "1,000.00"), (answers[0], Booki.AccountBalance, Shown("accountBalanceText")));
-			Assert.InRange(Booki.BalanceResetDateUTC, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
-			screen.ResetBalance_OnClick(answer);
-			StepUntil(() => answers.Count == 2);
-			Assert.Equal(("False ui_fb_resetBalance_fail 12", 1000f), (answers[1], Booki.AccountBalance));
-
-			SessionManager.EndSession("ui_logout");
-			Assert.Equal((null, 0), (Booki.AccountUserName, Booki.GetBetCount()));
-			ScreenManagerTormeTia.Instance.Screens[GameConstants.ScreenGuestDisallowedNameHash] = Wake(Make<ScreenGuestDisallowed>());
-			LogIn(guest: true);
-			screen = Wake(Make<ScreenAffiliateFantasyBooki>());
-			screen.Enable(true);
-			screen.ResetBalance_OnClick(answer);
-			Assert.Equal("False ui_guest_disallowed ", answers[2]);
-			Assert.True(Enabled(GameConstants.ScreenGuestDisallowedNameHash) && !screen.Enabled);
-		}
-
-		[Fact]
-		public void FantasyBookieBalanceTakesStakesReturnsFailuresAndCancelsAndAddsDividends()
-		{
-			StartServerAndManagers();
-			LogIn();
-			var yesterday = Download(Meeting(-1, "AUS_NSW_RAN"));
-			var race = yesterday.Races[0];
+			var ran = Download(Meeting(-1, "AUS_NSW_RAN"));
+			var bel = Download(Meeting(-1, "USA_NY_BEL"));
 			server.UtcNow = () => DateTime.UtcNow.Date.AddDays(-1).AddHours(1);
-			var bets = Place(Enumerable.Range(1, 6).Select(n => Bet(race, BetType.Win, 10, 2, n)).ToArray());
-			var cancelled = Place(Bet(race, BetType.Win, 7, 2, 1))[0];
-			Assert.Equal(1000f - 67f, Booki.AccountBalance);
-			Booki.CancelBet(cancelled);
-			Assert.Equal(BetStatus.Cancelling, cancelled.Status);
-			StepUntil(() => cancelled.Status == BetStatus.Cancelled);
-			Assert.Equal((940f, 6), (Booki.AccountBalance, Booki.GetBetCount()));
-
+			foreach (var (race, type) in new[] { (ran.Races[0], BetType.Win), (bel.Races[0], BetType.Win), (ran.Races[1], BetType.Place) })
+				Place(Enumerable.Range(1, race.HorseCount).Select(n => Bet(race, type, 10, 2, n)).ToArray());
 			server.UtcNow = () => DateTime.UtcNow;
-			var refused = Bet(yesterday.Races[1], BetType.Win, 50, 2, 1);
-			Booki.PlaceBets(new[] { refused });
-			Assert.Equal(890f, Booki.AccountBalance);
-			StepUntil(() => refused.Status == BetStatus.FailedToCreate);
-			Assert.Equal(940f, Booki.AccountBalance);
-			Booki.CancelBet(bets[0]);
-			StepUntil(() => bets[0].Status != BetStatus.Cancelling);
-			Assert.Equal((BetStatus.Active, 940f), (bets[0].Status, Booki.AccountBalance));
-
-			StepUntil(() => bets.All(b => b.Status.IsPaidOut()));
-			Assert.Single(bets, b => b.Status == BetStatus.Win && b.Dividends > 10f);
-			Assert.Equal(940f + bets.Sum(b => b.Dividends), Booki.AccountBalance, 2);
-			Assert.Equal(Booki.AccountBalance, ServerBalance(), 2);
+			LogIn();
+			return Enumerable.Range(0, Booki.GetBetCount()).Select(Booki.GetBetByIndex).ToArray();
 		}
+		#endregion
 
 		[Fact]
 		public void BetSelectionKeepsItsGroupsKnowsABoxAndRefusesAnIncompleteSelection()
@@ -447,6 +274,346 @@ namespace Briteto.Tests
 		}
 
 		[Fact]
+		public void BetSlipPricesEachSelectionAndPlacesTheSlipsWithTheFantasyBookie()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var screen = OpenBetScreen();
+			var race = Download(Meeting(1, "AUS_NSW_ROS")).Races[0];
+			int vendor = OddsManager.Instance.GetPreferedOddVendorId(PreferedOddVendor.PreferedOddVendor1);
+
+			// As the horse summary's bet buttons do: a straight bet per runner, one exotic selection per type and vendor.
+			var win = new BetEntrySelectionUpdated();
+			win.Initialise(BetType.Win, race, vendor);
+			win.AddEntry(2);
+			race.AddStraightBet(win);
+			var trifecta = race.GetExoticBetEntrySelectionData(BetType.Trifecta, vendor);
+			trifecta.AddEntry(1);
+			var slips = screen.GetComponentsInChildren<BetSlipItemUpdated>();
+			Assert.Equal(2, slips.Length);
+			Assert.False(slips[1].IsSlipValid());
+			trifecta.AddEntry(2);
+			trifecta.AddEntry(3);
+			Assert.Equal((2, 2, 12), (slips[0].Stake, slips[0].TotalStake, slips[1].TotalStake));
+
+			StepUntil(() => slips[0].Odds > 0f);
+			Assert.Equal(OddsOf(race).BookmakerOdds[vendor].HorseOdds[1].Top1, slips[0].Odds);
+			Assert.Equal(2 * slips[0].Odds, slips[0].PotentialReturn);
+
+			screen.ButtonEvent_PlaceBets();
+			Assert.Equal(1000f - 14f, Booki.AccountBalance);
+			StepUntil(() => Booki.GetBetCount() == 2);
+			Frames(1);
+			Assert.Empty(screen.GetComponentsInChildren<BetSlipItemUpdated>());
+			Assert.Empty(race.GetStraightBetEntrySelectionDataList());
+			var bets = Enumerable.Range(0, 2).Select(Booki.GetBetByIndex).OrderBy(b => b.Type).ToArray();
+			Assert.All(bets, b => Assert.True(b.Status == BetStatus.Active && b.BetId != null && b.OddVendorId == vendor));
+			Assert.Equal(("2", "1,2,3", 12), (bets[0].GetFullEntryString(), bets[1].GetFullEntryString(), bets[1].TotalStake));
+			Assert.Equal(986f, ServerBalance());
+		}
+
+		[Fact]
+		public void SlipStakeKeepsToTheAffiliatesLimitsAndPlacingChecksBalanceAndGuests()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var screen = OpenBetScreen();
+			var race = Download(Meeting(1, "AUS_NSW_ROS")).Races[0];
+			Set(Booki, "useOddStreamStakeRestrictions", false);
+			Set(Booki, "minStake", 5f);
+			Set(Booki, "maxStake", 2000f);
+			Selection(BetType.Place, race, 1).AddEntry(3);
+			var slip = screen.GetComponentInChildren<BetSlipItemUpdated>();
+			slip.ButtonEvent_SetStake("1");
+			Assert.Equal(5, slip.Stake);
+			slip.ButtonEvent_SetStake("5000");
+			Assert.Equal(2000, slip.TotalStake);
+
+			slip.ButtonEvent_PlaceBet();
+			Assert.True(Enabled(GameConstants.ScreenBetSlipErrorNameHash));
+			slip.ButtonEvent_SetStake("900");
+			screen.ButtonEvent_PlaceBets();
+			StepUntil(() => Booki.GetBetCount() == 1);
+			Assert.Equal(100f, Booki.AccountBalance);
+
+			LogIn(guest: true);
+			Selection(BetType.Win, race, 1).AddEntry(3);
+			Assert.Single(screen.GetComponentsInChildren<BetSlipItemUpdated>());
+			screen.ButtonEvent_PlaceBets();
+			Assert.True(Enabled(GameConstants.ScreenGuestDisallowedNameHash));
+			Assert.Equal((1000f, 0), (Booki.AccountBalance, Booki.GetBetCount()));
+		}
+
+		[Fact]
+		public void FantasyBookieBalanceTakesStakesReturnsFailuresAndCancelsAndAddsDividends()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var yesterday = Download(Meeting(-1, "AUS_NSW_RAN"));
+			var race = yesterday.Races[0];
+			server.UtcNow = () => DateTime.UtcNow.Date.AddDays(-1).AddHours(1);
+			var bets = Place(Enumerable.Range(1, 6).Select(n => Bet(race, BetType.Win, 10, 2, n)).ToArray());
+			var cancelled = Place(Bet(race, BetType.Win, 7, 2, 1))[0];
+			Assert.Equal(1000f - 67f, Booki.AccountBalance);
+			Booki.CancelBet(cancelled);
+			Assert.Equal(BetStatus.Cancelling, cancelled.Status);
+			StepUntil(() => cancelled.Status == BetStatus.Cancelled);
+			Assert.Equal((940f, 6), (Booki.AccountBalance, Booki.GetBetCount()));
+
+			server.UtcNow = () => DateTime.UtcNow;
+			var refused = Bet(yesterday.Races[1], BetType.Win, 50, 2, 1);
+			Booki.PlaceBets(new[] { refused });
+			Assert.Equal(890f, Booki.AccountBalance);
+			StepUntil(() => refused.Status == BetStatus.FailedToCreate);
+			Assert.Equal(940f, Booki.AccountBalance);
+			Booki.CancelBet(bets[0]);
+			StepUntil(() => bets[0].Status != BetStatus.Cancelling);
+			Assert.Equal((BetStatus.Active, 940f), (bets[0].Status, Booki.AccountBalance));
+
+			StepUntil(() => bets.All(b => b.Status.IsPaidOut()));
+			Assert.Single(bets, b => b.Status == BetStatus.Win && b.Dividends > 10f);
+			Assert.Equal(940f + bets.Sum(b => b.Dividends), Booki.AccountBalance, 2);
+			Assert.Equal(Booki.AccountBalance, ServerBalance(), 2);
+		}
+
+		[Fact]
+		public void BetCalculatorSpreadsTheStakeByOddsOverFlaggedRunnersAndAddsTheWinBets()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var screen = OpenBetScreen();
+			var screens = ScreenManagerTormeTia.Instance;
+			var tabs = Wake(Make<ScreenSideTabs>());
+			screens.Screens[GameConstants.ScreenSideTabsNameHash] = tabs;
+			object Cells<T>(int count = 11) where T : Component => (Func<Transform, object>)(t => Enumerable.Range(0, count).Select(i => Make<T>(t)).ToArray());
+			var grid = new List<object> { "horsePanels", Cells<BetCalcSelectedHorsePanel>(4), "BetCalcPercent", Cells<BritetoTextMeshProAddOn>(), "BetCalcBetRowButton", Cells<Button>() };
+			for (int c = 0; c < 4; c++) grid.AddRange(new[] { "BetCalcHorse" + c + "Bets", Cells<BritetoTextMeshProAddOn>(), "BetCalcHorse" + c + "BetsPanel", Cells<Image>() });
+			var calculator = Wake(Make<ScreenBetCalculator>(null, grid.ToArray()));
+			var meeting = Download(Meeting(1, "AUS_NSW_ROS"));
+			var race = meeting.Races[0];
+			bool unlocked = false;
+			EventDataManager.Instance.RequestFullRaceData(race.Id, true, (id, form) => unlocked = true);
+			StepUntil(() => unlocked && race.HasEntryData());
+
+			// The race screen hands the horses their odds: Fixed Odds Co preferred; Bookie Bros best for runner 1; the tote is no fixed price.
+			BookmakerRaceOdds Odds(string name, int id, params float[] win) => new BookmakerRaceOdds(name, id, true, OddPools.Top1, win.Select(o => new EntryOdds(o, 1f, 1f)).ToList());
+			race.UpdateEventOdds(new EventOdds(race.Id.EventId) { BookmakerOdds = { [1] = Odds("Tote", 1, 50, 50, 50, 50, 50, 50), [2] = Odds("Fixed Odds Co", 2, 2, 4, 5, 6, 7, 8), [3] = Odds("Bookie Bros", 3, 3, 3, 3, 3, 3, 3) } }, new[] { 2 });
+			tabs.ActivateRace(meeting, race);
+			race.Horses[0].SelectHorse(true, race);
+			race.Horses[1].SelectHorse(true, race);
+
+			string Cell(string column, int row) => Get<BritetoTextMeshProAddOn[]>(calculator, column)[row].RawText.Split('\n')[0];
+			var percent = Get<BritetoTextMeshProAddOn[]>(calculator, "BetCalcPercent");
+			Assert.Equal(new[] { "$67", "$33", "$100", "-", "-", "$100" }, new[] { Cell("BetCalcHorse0Bets", 0), Cell("BetCalcHorse1Bets", 0), Cell("BetCalcHorse0Bets", 1), Cell("BetCalcHorse1Bets", 1), Cell("BetCalcHorse0Bets", 2), Cell("BetCalcHorse1Bets", 2) });
+			Assert.Equal(new[] { "132%", "200%", "400%" }, percent.Take(3).Select(p => p.RawText));
+
+			calculator.ToggleUseBestOdds(true);
+			Assert.Equal(("$57", "$43", "171%"), (Cell("BetCalcHorse0Bets", 0), Cell("BetCalcHorse1Bets", 0), percent[0].RawText));
+			var placeRow = Get<Button[]>(calculator, "BetCalcBetRowButton")[0];
+			Assert.True(placeRow.interactable);
+			placeRow.onClick.Invoke();
+			var slips = screen.GetComponentsInChildren<BetSlipItemUpdated>();
+			Assert.Equal(new[] { (57, 57), (43, 43) }, slips.Select(x => (x.Stake, x.TotalStake)));
+			Assert.True(screen.Enabled);
+			screen.ButtonEvent_PlaceBets();
+			StepUntil(() => Booki.GetBetCount() == 2);
+			Assert.Equal(new int?[] { 3, 2 }, Enumerable.Range(0, 2).Select(Booki.GetBetByIndex).OrderBy(b => b.GetEntry()).Select(b => b.OddVendorId));
+		}
+
+		[Fact]
+		public void ActiveBetsGroupByMeetingAndRaceShowPoolOddsAndCancel()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var screen = OpenBetScreen();
+			var ros = Download(Meeting(1, "AUS_NSW_ROS"));
+			var bel = Download(Meeting(1, "USA_NY_BEL"));
+			var bets = Place(Bet(ros.Races[0], BetType.Win, 5, 1, 2), Bet(ros.Races[0], BetType.Exacta, 2, 1, 1, 3), Bet(ros.Races[1], BetType.Win, 4, 2, 3), Bet(bel.Races[0], BetType.Win, 3, 2, 1));
+			var panel = screen.GetComponentInChildren<PanelActiveBets>();
+			var indicator = Get<BritetoTextMeshProAddOn>(panel, "activeBetsIndicatorText");
+			StepUntil(() => indicator.RawText == "4");
+
+			var meetings = panel.GetComponentsInChildren<ActiveBetsMeetingGroup>();
+			Assert.Equal(new[] { (1f, 3f, 1), (3f, 13f, 2) }, meetings.Select(m => (m.TotalPendingBets, m.TotalPendingStake, m.GetEventCountForMeeting())));
+			Assert.Equal(new object[] { "Belmont Park", "Rosehill" }, meetings.Select(m => m.GetSortingValue()));
+			Assert.True(screen.DoActiveBetsExistForEvent(ros.Races[1].Id));
+			Assert.False(screen.DoActiveBetsExistForEvent(bel.Races[1].Id));
+
+			screen.EnableAndShowBetsForEvent(ros.Races[1].Id);
+			var races = meetings[1].GetComponentsInChildren<ActiveBetsEventGroup>();
+			Assert.Equal(new object[] { 1, 2 }, races.Select(r => r.GetSortingValue()));
+			Assert.Equal(new[] { false, true }, races.Select(r => Get<GameObject>(r, "contentObject").activeSelf));
+			Assert.False(Get<GameObject>(meetings[0], "contentObject").activeSelf);
+
+			var toteSlip = panel.GetComponentsInChildren<ActiveBetSlip>().Single(s => s.BetData == bets[0]);
+			var oddsText = Get<BritetoTextMeshProAddOn>(toteSlip, "oddsText");
+			StepUntil(() => Arg(oddsText) != "?");
+			Assert.Equal(OddsOf(ros.Races[0]).BookmakerOdds[1].HorseOdds[1].Top1.ToString("n"), Arg(oddsText));
+
+			toteSlip.CancelBet();
+			StepUntil(() => indicator.RawText == "3");
+			Assert.Equal(BetStatus.Cancelled, bets[0].Status);
+			Assert.Equal((2f, 8f), (meetings[1].TotalPendingBets, meetings[1].TotalPendingStake));
+			Assert.DoesNotContain(panel.GetComponentsInChildren<ActiveBetSlip>(), s => s.BetData == bets[0]);
+			Assert.Equal(1000f - 11f, Booki.AccountBalance);
+			Assert.Equal(989f, ServerBalance());
+		}
+
+		[Fact]
+		public void BetHistoryListsResolvedBetsFilteredByTrackAndDates()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var bets = SettledBets();
+			Assert.Equal((17, 4), (bets.Count(b => b.Status.IsPaidOut()), bets.Count(b => b.Status == BetStatus.Win)));
+			var history = Wake(Make<ScreenBetHistory>());
+			Frames(2);
+			var spreadsheet = Get<Spreadsheet.Spreadsheet>(history, "spreadsheet");
+			PlayerBets[] Listed() => spreadsheet.DataSource.Select(i => (PlayerBets)i.Data).ToArray();
+			Assert.True(bets.ToHashSet().SetEquals(Listed()));
+			var tracks = Get<Dropdown>(history, "trackDropdown");
+			Assert.Equal(new[] { "ui_HistoricalBets_AllTracks", "Belmont Park", "Randwick" }, tracks.options.Select(o => o.text));
+
+			tracks.value = 2;
+			Assert.Equal(3, Listed().Length);
+			Assert.All(Listed(), b => Assert.True(b.VenueName == "Randwick" && b.GetGrossProfit() > 0f));
+			history.ToggleDateRange(true);
+			Assert.Equal(3, Listed().Length);
+			Get<UIWidgets.Calendar>(history, "endDateCalendar").Date = DateTime.Today.AddDays(-2);
+			Assert.Empty(Listed());
+			history.ToggleDateRange(false);
+			tracks.value = 0;
+			Assert.Equal(4, Listed().Length);
+		}
+
+		[Fact]
+		public void HitRateTalliesWinsPerTrackWeightsAndSortsTheRows()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var wins = SettledBets().Where(b => b.GetGrossProfit() != 0f).ToArray();
+			var hitRate = Wake(Make<HistoricalBetsHitRate>(null, "trackRowPrefab", Make<TrackChartRow>()));
+			hitRate.UpdateTrackField(wins);
+			Frames(90);
+			TrackChartRow[] Rows() => Get<Transform>(hitRate, "chartTransformParent").GetComponentsInChildren<TrackChartRow>();
+			string Shown(TrackChartRow r) => r.BettingResults.VenueName + " " + Get<BritetoTextMeshProAddOn>(r, "trackWinNumberText").RawText + " " + Get<RectTransform>(r, "winPercentageTransform").anchorMax.x;
+			Assert.Equal(new[] { "Belmont Park 1/1 0.25", "Randwick 3/3 1" }, Rows().Select(Shown));
+
+			hitRate.ToggleModes();
+			hitRate.ButtonEvent_ChangeSortOrder(2);
+			hitRate.ButtonEvent_ToggleSortOrder();
+			Frames(90);
+			Assert.Equal(new[] { "Randwick 3/3 1", "Belmont Park 1/1 1" }, Rows().Select(Shown));
+
+			hitRate.ClearData();
+			hitRate.UpdateTrackField(wins, DateTime.Today, DateTime.Today);
+			Frames(1);
+			Assert.Empty(Rows());
+		}
+
+		[Fact]
+		public void PlacingsPieGraphTakesTheSlicesItIsGiven()
+		{
+			var graphs = Wake(Make<GraphManager>(null, "PieGraphPrefab", Make<WMG_Pie_Graph>().gameObject));
+			var panel = new GameObject("Placings", typeof(RectTransform)).transform;
+			var pie = graphs.CreatePieGraph(panel, new[] { 3f, 2f, 5f }, new[] { "1st", "2nd", "Other" }, new[] { Color.yellow, Color.grey, Color.red }, true, 0.2f);
+			Assert.Same(panel, pie.transform.parent);
+			Assert.Equal(new[] { 3f, 2f, 5f }, pie.sliceValues);
+			Assert.Equal(new[] { "1st", "2nd", "Other" }, pie.sliceLabels);
+			Assert.Equal((true, 0.2f), (pie.legend.hideLegend, pie.animationDuration));
+			graphs.UpdatePieGraph(pie, new[] { 1f }, new[] { "All" }, new[] { Color.blue });
+			Assert.Equal(new[] { "All" }, pie.sliceLabels);
+			Assert.Equal(new[] { Color.blue }, pie.sliceColors);
+		}
+
+		[Fact]
+		public void AffiliatesOfTheRegionLoadAndTheFantasyBookieAccountShowsResetsAndLogsOut()
+		{
+			StartServerAndManagers("{\"AusRegionAffiliatesPrefabs\":[{\"name\":\"US\",\"regionId\":\"NorthAmerica\",\"affiliatePrefab\":\"AffiliateFantasyBooki\"}]}");
+			var manager = AffiliateManager.Instance;
+			Assert.Equal((1, 1, "Fantasy\u00A0Booki"), (manager.GetAffiliateDescriptorCount(), manager.GetAffiliateCount(), Booki.Name));
+			Assert.Same(Booki, manager.PrimaryAffiliate);
+			var primaries = new List<Affiliate>();
+			manager.SubscribeToPrimaryAffiliateChanged(primaries.Add);
+			var display = Wake(Make<PrimaryAffiliateDisplay>());
+			LogIn();
+			Assert.Equal(new Affiliate[] { Booki }, primaries);
+			var screen = Wake(Make<ScreenAffiliateFantasyBooki>());
+			string Shown(string text) => Arg(Get<BritetoTextMeshProAddOn>(screen, text));
+			Assert.Equal(("Demo User", "1,000.00"), (Shown("accountNameText"), Shown("accountBalanceText")));
+			Place(Bet(Download(Meeting(1, "AUS_NSW_ROS")).Races[0], BetType.Win, 50, 1, 1));
+			Assert.Equal(("Demo User", "$950.00"), (Get<BritetoTextMeshProAddOn>(display, "accountUserNameText").RawText, Get<BritetoTextMeshProAddOn>(display, "accountBalanceText").RawText));
+
+			var answers = new List<string>();
+			AsyncFunctionComplete answer = (ok, message, args) => answers.Add(ok + " " + message + " " + string.Join(",", args));
+			screen.ResetBalance_OnClick(answer);
+			StepUntil(() => answers.Count == 1);
+			Assert.Equal(("True ui_fb_resetBalance_success ", 1000f, "1,000.00"), (answers[0], Booki.AccountBalance, Shown("accountBalanceText")));
+			Assert.InRange(Booki.BalanceResetDateUTC, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+			screen.ResetBalance_OnClick(answer);
+			StepUntil(() => answers.Count == 2);
+			Assert.Equal(("False ui_fb_resetBalance_fail 12", 1000f), (answers[1], Booki.AccountBalance));
+
+			SessionManager.EndSession("ui_logout");
+			Assert.Equal((null, 0), (Booki.AccountUserName, Booki.GetBetCount()));
+			ScreenManagerTormeTia.Instance.Screens[GameConstants.ScreenGuestDisallowedNameHash] = Wake(Make<ScreenGuestDisallowed>());
+			LogIn(guest: true);
+			screen = Wake(Make<ScreenAffiliateFantasyBooki>());
+			screen.Enable(true);
+			screen.ResetBalance_OnClick(answer);
+			Assert.Equal("False ui_guest_disallowed ", answers[2]);
+			Assert.True(Enabled(GameConstants.ScreenGuestDisallowedNameHash) && !screen.Enabled);
+		}
+
+		[Fact]
+		public void OddsMergeIntoTheHeldOddsCountWinTrendsAndKeepTheBestExoticPayout()
+		{
+			var held = new EntryOdds(5f, 2f, 1.5f);
+			var odds = new EventOdds("R1") { BookmakerOdds = { [1] = new BookmakerRaceOdds("Tote", 1, true, OddPools.Top1 | OddPools.Top3, new List<EntryOdds> { held, new EntryOdds() }) } };
+			void Merge(string id, int vendor, float win, float show, bool open) => odds.MergeOdds(new EventOdds(id) { Scratchings = { id },
+				BookmakerOdds = { [vendor] = new BookmakerRaceOdds("Tote", vendor, open, OddPools.Top1, new List<EntryOdds> { new EntryOdds(win, 2f, show), new EntryOdds(3f, 2f, 1f) }) } });
+
+			Merge("R1", 1, 6f, 1.6f, true);
+			Merge("R1", 1, 7f, 1.7f, false);
+			Assert.Same(held, odds.BookmakerOdds[1].HorseOdds[0]);
+			Assert.Equal((7f, 1.7f, 2f, 0f), (held.Top1, held.Top3, held.OddTrends, odds.BookmakerOdds[1].HorseOdds[1].OddTrends));
+			Assert.True(held.DidWinOddsIncrease() && held.DidPlaceOddsIncrease() && !odds.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top1));
+			Merge("R1", 1, 4f, 1.2f, true);
+			Merge("R1", 1, 4f, 1.2f, true);
+			Assert.Equal(-1f, held.OddTrends);
+			Assert.True(odds.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top1) && !odds.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top3));
+			Merge("R2", 2, 9f, 9f, true);
+			Merge("R1", 3, 9f, 9f, true);
+			Assert.Equal((4f, "R1"), (held.Top1, odds.Scratchings.Single()));
+			Assert.Equal(new[] { 1, 3 }, odds.BookmakerOdds.Keys.OrderBy(k => k));
+
+			var payouts = new ExoticPayouts();
+			payouts.SetPayout(BetType.Win, 5f);
+			payouts.SetPayout(BetType.Trifecta, 50f);
+			payouts.SetPayout(BetType.Trifecta, 40f, onlyUpdateIfBest: true);
+			payouts.SetPayout(BetType.FirstFour, 80f, onlyUpdateIfBest: true);
+			payouts.SetPayout(BetType.FirstFour, 90f, onlyUpdateIfBest: true);
+			Assert.Equal(new float?[] { null, null, 50f, 90f, null }, new[] { BetType.Win, BetType.Quinella, BetType.Trifecta, BetType.FirstFour, BetType.Exacta }.Select(payouts.GetPayout));
+		}
+
+		[Fact]
+		public void OddVendorLogosComeFromTheServerAndAreKept()
+		{
+			StartServerAndManagers();
+			LogIn();
+			var vendor = OddsManager.Instance.GetOddVendor(2);
+			Sprite logo = null, again = null, unknown = null;
+			vendor.LoadVendorImage((sprite, v) => logo = sprite);
+			StepUntil(() => logo != null);
+			vendor.LoadVendorImage((sprite, v) => again = sprite);
+			Assert.Same(logo, again);
+			bool answered = false;
+			new OddVendor("Nobody", 9, true, 9, true, 0).LoadVendorImage((sprite, v) => { answered = true; unknown = sprite; });
+			StepUntil(() => answered);
+			Assert.Null(unknown);
+		}
+
+		[Fact]
 		public void OfflineHistoryJobReadsTheFirstZipEntryOnItsThreadAndReportsCorruptFiles()
 		{
 			string zip = Path.Combine(PersistentPath, "history.zip"), corrupt = Path.Combine(PersistentPath, "corrupt.zip");
@@ -464,50 +631,6 @@ namespace Briteto.Tests
 			Assert.Equal(new[] { ThreadedJobExtractJsonString.ZipExtractionResult.Success, ThreadedJobExtractJsonString.ZipExtractionResult.FileCorrupt, ThreadedJobExtractJsonString.ZipExtractionResult.FileCorrupt },
 				jobs.Select(j => j.ExtractionResult));
 			Assert.Null(jobs[1].ExtractedJsonString);
-		}
-
-		[Fact]
-		public void OddsMergeIntoTheHeldOddsCountWinTrendsAndKeepTheBestExoticPayout()
-		{
-			var held = new EntryOdds(5f, 2f, 1.5f);
-			var tote = new EventOdds("R1");
-			tote.BookmakerOdds[1] = new BookmakerRaceOdds("Tote", 1, true, OddPools.Top1 | OddPools.Top3, new List<EntryOdds> { held, new EntryOdds() });
-			EventOdds Update(string id, float win, float show, bool open) => new EventOdds(id)
-			{
-				Scratchings = { "2" },
-				BookmakerOdds = { [1] = new BookmakerRaceOdds("Tote", 1, open, OddPools.Top1, new List<EntryOdds> { new EntryOdds(win, 2f, show), new EntryOdds(3f, 2f, 1f) }) }
-			};
-
-			tote.MergeOdds(Update("R1", 6f, 1.6f, true));
-			tote.MergeOdds(Update("R1", 7f, 1.7f, false));
-			Assert.Same(held, tote.BookmakerOdds[1].HorseOdds[0]);
-			Assert.Equal((7f, 1.7f, 2f), (held.Top1, held.Top3, held.OddTrends));
-			Assert.True(held.DidWinOddsIncrease() && held.DidPlaceOddsIncrease());
-			Assert.Equal(0f, tote.BookmakerOdds[1].HorseOdds[1].OddTrends);
-			Assert.False(tote.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top1));
-			Assert.Equal(new[] { "2" }, tote.Scratchings);
-
-			tote.MergeOdds(Update("R1", 4f, 1.2f, true));
-			tote.MergeOdds(Update("R1", 4f, 1.2f, true));
-			Assert.Equal(-1f, held.OddTrends);
-			Assert.True(tote.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top1) && !tote.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top3));
-			var other = Update("R2", 9f, 9f, true);
-			other.BookmakerOdds[2] = other.BookmakerOdds[1];
-			tote.MergeOdds(other);
-			Assert.Equal((4f, 1), (held.Top1, tote.BookmakerOdds.Count));
-			var fixedOdds = Update("R1", 4f, 1.2f, true);
-			fixedOdds.BookmakerOdds[2] = fixedOdds.BookmakerOdds[1];
-			fixedOdds.BookmakerOdds.Remove(1);
-			tote.MergeOdds(fixedOdds);
-			Assert.Equal(new[] { 1, 2 }, tote.BookmakerOdds.Keys.OrderBy(k => k));
-
-			var payouts = new ExoticPayouts();
-			payouts.SetPayout(BetType.Win, 5f);
-			payouts.SetPayout(BetType.Trifecta, 50f);
-			payouts.SetPayout(BetType.Trifecta, 40f, onlyUpdateIfBest: true);
-			payouts.SetPayout(BetType.FirstFour, 80f, onlyUpdateIfBest: true);
-			payouts.SetPayout(BetType.FirstFour, 90f, onlyUpdateIfBest: true);
-			Assert.Equal(new float?[] { null, null, 50f, 90f, null }, new[] { BetType.Win, BetType.Quinella, BetType.Trifecta, BetType.FirstFour, BetType.Exacta }.Select(payouts.GetPayout));
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Briteto.VELNETIX;
 using Newtonsoft.Json;
@@ -12,20 +13,19 @@ namespace Briteto.Tests
 	// The rules issue 5's jobs rest on: race results and bet types, form filters, and the racing data model.
 	public class DataModelTests : EngineTest
 	{
-		// As its prefab holds it: the built-in presets file referenced by name, read in Awake.
-		internal static FilterManager CreateFilterManager()
-		{
-			var holder = new GameObject("FilterManager");
-			holder.SetActive(false);
-			var filters = holder.AddComponent<FilterManager>();
-			JsonUtility.FromJsonOverwrite("{\"builtInPresetsJson\":\"BuiltInFilterPresets\"}", filters);
-			holder.SetActive(true);
-			return filters;
-		}
+		[Serializable] public class PrefabRef { public GameObject prefab; }
+
+		// A manager prefab of src/Assets/Data by name, instantiated as GameManager does.
+		internal static T Manager<T>() where T : Component =>
+			UnityEngine.Object.Instantiate(JsonUtility.FromJson<PrefabRef>("{\"prefab\":\"" + typeof(T).Name + "\"}").prefab).GetComponent<T>();
+
+		// Its prefab names the built-in presets file; Awake reads it.
+		internal static FilterManager CreateFilterManager() => Manager<FilterManager>();
 
 		static string RaceJson(int number, DateTime utc) =>
-			$"{{\"Id\":{{\"EventId\":\"20240110_AUS_NSW_RAN_{number:00}\"}},\"TimeOffset\":0,\"HasTimeOffset\":true,\"Date\":\"{utc:yyyy-MM-dd}\",\"StartTime\":\"{utc:HH:mm:ss}\"," +
-			"\"TrackConditionFlag\":\"AusTrackRatings\",\"Distance\":{\"unit\":\"Metres\",\"amount\":1200}}";
+			"{\"Id\":{\"EventId\":\"20240110_AUS_NSW_RAN_" + number.ToString("00") + "\"},\"TimeOffset\":0,\"HasTimeOffset\":true,\"Date\":\"" +
+			utc.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "\",\"StartTime\":\"" + utc.ToString("HH:mm:ss", CultureInfo.InvariantCulture) +
+			"\",\"TrackConditionFlag\":\"AusTrackRatings\",\"Distance\":{\"unit\":\"Metres\",\"amount\":1200}}";
 
 		static RaceData Race(DateTime utc) => JsonConvert.DeserializeObject<RaceData>(RaceJson(1, utc));
 

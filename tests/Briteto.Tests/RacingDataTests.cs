@@ -33,24 +33,22 @@ namespace Briteto.Tests
 		static string Meeting(int day, string location) => DateTime.UtcNow.Date.AddDays(day).ToString("yyyyMMdd") + "_" + location;
 		static readonly string Yesterday = Meeting(-1, "AUS_NSW_RAN"), Tomorrow = Meeting(1, "AUS_NSW_ROS");
 
-		static T Add<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
-
-		// The managers as GameManager makes them from its manager prefabs, then the Initialise calls it makes.
+		// The managers GameManager instantiates from its prefabs, in its order, then the Initialise calls it makes.
 		static void CreateManagers()
 		{
-			Add<BritetoBehaviourManager>();
-			Add<DatabaseManager>();
-			Add<EventDataManager>();
-			Add<SessionManager>();
-			Add<OddsManager>();
-			Add<RaceResultsManager>();
+			new GameObject("BritetoBehaviourManager").AddComponent<BritetoBehaviourManager>();
+			DataModelTests.Manager<DatabaseManager>();
+			var profiles = DataModelTests.Manager<ProfileManager>();
+			var time = DataModelTests.Manager<TimeManager>();
+			var affiliates = DataModelTests.Manager<AffiliateManager>();
+			DataModelTests.Manager<EventDataManager>();
+			DataModelTests.Manager<OddsManager>();
+			DataModelTests.Manager<RaceResultsManager>();
+			DataModelTests.Manager<SessionManager>();
 			DataModelTests.CreateFilterManager();
-			var affiliates = Add<AffiliateManager>();
-			JsonUtility.FromJsonOverwrite("{\"AusRegionAffiliatesPrefabs\":[]}", affiliates);
-			var time = Add<TimeManager>();
-			Add<ProfileManager>().Initialise();
+			profiles.Initialise();
 			// Its update renews subscriptions through GameManager's application settings, which these tests do not build.
-			BritetoBehaviourManager.RemoveUpdate(ProfileManager.Instance);
+			BritetoBehaviourManager.RemoveUpdate(profiles);
 			time.Initialise();
 			affiliates.Initialise();
 		}
@@ -110,6 +108,14 @@ namespace Briteto.Tests
 			Assert.All(next, r => Assert.False(r.HasEventJumped()));
 			Assert.True(lastJumped.HasEventJumped() && lastJumped.UserTime < DateTime.Now.AddMinutes(-1));
 			Assert.All(all.Where(r => r.UserTime < DateTime.Now.AddMinutes(-1)), r => Assert.Equal(EventStatus.UnconfirmedClosed, r.Status));
+
+			// The next race to run jumps once its (new) start has passed, and the status subscribers hear of it.
+			var jumped = new List<RaceData>();
+			EventDataManager.SubscribeToEventStatusUpdate((race, results) => jumped.Add(race));
+			next[0].TimeUtc = DateTime.UtcNow.AddMinutes(-2);
+			Frames(1);
+			Assert.Equal(new[] { next[0] }, jumped);
+			Assert.True(next[0].HasEventJumped());
 
 			// A meeting already held is answered at once; one the server does not know arrives as null.
 			Assert.Same(events.GetMeetingData(Yesterday), Download(Yesterday));
@@ -212,14 +218,14 @@ namespace Briteto.Tests
 		public void VendorListKeepsDisplayOrderAndSkipsUnknownPreferredVendors()
 		{
 			CreateManagers();
-			Frames(1);
+			LogIn("vendors-" + Guid.NewGuid());
 			var odds = OddsManager.Instance;
+			StepUntil(() => odds.GetOddVendors().Count == 3);
 			odds.SetNewVendorsList(new List<OddVendor> { new OddVendor("C", 7, true, 3, true, 0), new OddVendor("A", 5, false, 1, null, 0), new OddVendor("B", 6, true, 2, false, 0) });
 			Assert.Equal(new[] { "A", "B", "C" }, odds.GetOddVendors().Select(v => v.Name));
 			Assert.Equal(new[] { "A", "C" }, odds.GetVisibleOddVendors().Select(v => v.Name));
 
-			var profile = new Profile();
-			profile.LoadLocalSaveData("vendors-" + Guid.NewGuid());
+			var profile = ProfileManager.Active;
 			profile.SetDefaultBookieID(new OddVendor("Gone", 9, true, 9, true, 0), 1);
 			profile.SetDefaultBookieID(odds.GetOddVendor("C"), 2);
 			Assert.Equal(7, odds.GetPreferedOddVendorId(PreferedOddVendor.PreferedOddVendor1));
@@ -253,7 +259,7 @@ namespace Briteto.Tests
 		}
 
 		[Fact]
-		public void SessionBeginsOnceAndItsEndClearsCookiesAndTheDownloadCache()
+		public void SessionBeginsOnceAndItsEndLogsOutAffiliatesAndClearsCookiesAndTheDownloadCache()
 		{
 			CreateManagers();
 			var states = new List<string>();
@@ -262,6 +268,9 @@ namespace Briteto.Tests
 			LogIn("session-" + Guid.NewGuid());
 			SessionManager.BeginSession();
 			StepUntil(() => OddsManager.Instance.GetOddVendors().Count == 3);
+			var booki = AffiliateManager.GetAffiliate<AffiliateFantasyBooki>();
+			Assert.Same(booki, AffiliateManager.GetPrimaryAffiliate());
+			Assert.Equal(("Demo User", 1000f), (booki.AccountUserName, booki.AccountBalance));
 			Assert.Equal(WWWError.None, Call(r => DatabaseManager.GetRemainingUnlocks(r)).Error);
 
 			SessionManager.EndSession("ui_TOS_rejected");
@@ -269,6 +278,7 @@ namespace Briteto.Tests
 			Assert.False(SessionManager.IsLoggedIn());
 			Assert.Equal(new[] { "True:", "False:ui_TOS_rejected" }, states);
 			Assert.Null(EventDataManager.Instance.GetMeetingData(Yesterday));
+			Assert.Null(booki.AccountUserName);
 			Assert.Equal(WWWError.NotAuthenticated, Call(r => DatabaseManager.GetRemainingUnlocks(r)).Error);
 		}
 

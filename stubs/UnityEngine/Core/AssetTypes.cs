@@ -13,6 +13,7 @@ namespace UnityEngine
         byte[] data;
         public TextAsset() { data = new byte[0]; }
         internal TextAsset(byte[] bytes) { data = bytes; }
+        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text)) { }
         public string text
         {
             get

@@ -250,7 +250,7 @@ namespace Briteto.VELNETIX
                     {
                         if (trackNamesList[j] == playerBetsList[i].VenueName)
                         {
-                            continue;
+                            break;
                         }
                         else if (j == trackNamesList.Count - 1 && playerBetsList[i].Refunds == 0)
                         {

@@ -650,6 +650,7 @@ namespace Briteto.VELNETIX
                 }
 
                 InitialiseHorseSummaries(activeRace);
+                Singleton<OddsManager>.Instance.ForceOddsCallbackUpdate(); // odds that came before the runners (or were cached) are shown now
 
                 ContentLayoutCanvasGroup.SetCanvasActive(true);
 
