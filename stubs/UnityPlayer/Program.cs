@@ -91,17 +91,24 @@ public static class Program
 
 	static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
-	// A shown GameObject at that hierarchy path (from a root, or ending the path of one), or with that unique name.
+	// A shown GameObject at that hierarchy path (from a root, or ending the path of one), or with that unique name;
+	// a trailing " #n" picks the n-th of several matches (pooled rows share one name).
 	static GameObject Find(string path)
 	{
+		int pick = 0;
+		int hash = path.LastIndexOf(" #", StringComparison.Ordinal);
+		if (hash > 0 && int.TryParse(path.Substring(hash + 2), out pick))
+			path = path.Substring(0, hash);
 		var all = Roots().SelectMany(r => Walk(r.transform)).ToList();
 		var match = all.Where(t => PathOf(t) == path).ToList();
 		if (match.Count == 0)
 			match = all.Where(t => PathOf(t).EndsWith("/" + path)).ToList();
 		if (match.Count == 0)
 			throw new Exception("nothing shown at " + path);
+		if (pick > 0)
+			return pick <= match.Count ? match[pick - 1].gameObject : throw new Exception("only " + match.Count + " shown at " + path);
 		if (match.Count > 1)
-			throw new Exception(path + " is not unique: " + string.Join(", ", match.Select(PathOf)));
+			throw new Exception(path + " is not unique (add #n): " + string.Join(", ", match.Select(PathOf)));
 		return match[0].gameObject;
 	}
 

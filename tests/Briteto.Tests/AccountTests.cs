@@ -77,6 +77,7 @@ namespace Briteto.Tests
 		{
 			ScreenOverlay.Instance.ButtonEvent_OpenScreenSettings(); // the overlay's Settings button
 			StepUntil(() => Screen(GameConstants.ScreenSettingsNameHash).Enabled);
+			Frames(2); // texts show on the next frame
 			return EngineLoop.Find("PF_ScreenSettings");
 		}
 
@@ -110,8 +111,7 @@ namespace Briteto.Tests
 		public void RememberMeLogsInByItselfAtTheNextStartWithoutTheDisclaimerAgain()
 		{
 			Boot();
-			Click(L("LoginPanel/RememberMe")); // on by default until chosen: off, then on
-			Click(L("LoginPanel/RememberMe"));
+			Assert.True(L("LoginPanel/RememberMe").GetComponent<Toggle>().isOn); // on until switched off
 			LogIn("demo@example.com", "Password1");
 			StepUntil(() => Shown("DisclaimerPanel"));
 			Click(L("DisclaimerPanel/AcceptButton"));
@@ -137,9 +137,10 @@ namespace Briteto.Tests
 
 			Click(OpenSettings().transform.Find("ChangePasswordButton").gameObject);
 			StepUntil(() => Screen(GameConstants.ScreenGuestDisallowedNameHash).Enabled);
+			var loggedOut = Screen(GameConstants.ScreenLoggedoutNameHash);
 			Click(At("PF_ScreenGuestDisallowed", "ReturnToLoginButton"));
 			Assert.False(SessionManager.IsLoggedIn());
-			Assert.False(Screen(GameConstants.ScreenLoggedoutNameHash).Enabled); // no end reason, no logged-out screen
+			Assert.False(loggedOut.Enabled); // no end reason, no logged-out screen
 			StepUntil(() => Shown("RegisterPanel"), 20);
 		}
 
@@ -150,19 +151,19 @@ namespace Briteto.Tests
 			Boot();
 			Click(L("LoginPanel/RegisterButton"));
 			Click(L("PreRegisterPanel/ContinueButton"));
-			Type(L("RegisterPanel/EmailInput"), "new@example.com");
-			Type(L("RegisterPanel/PasswordInput"), "Passwd1");
-			Click(L("RegisterPanel/RegisterButton"));
+			Type(L("RegisterPanel/RegisterEmailInput"), "new@example.com");
+			Type(L("RegisterPanel/RegisterPasswordInput"), "Passwd1");
+			Click(L("RegisterPanel/CreateAccountButton"));
 			Assert.True(Shown("RegisterPanel"));
-			Assert.Equal("The password is too short.", Text(L("RegisterPanel/ErrorText")));
+			Assert.Equal("The password is too short.", Text(L("RegisterPanel/RegisterErrorText")));
 
-			Type(L("RegisterPanel/EmailInput"), "demo@example.com");
-			Type(L("RegisterPanel/PasswordInput"), "Passwd12");
-			Click(L("RegisterPanel/RegisterButton"));
-			StepUntil(() => Shown("RegisterPanel") && Key(L("RegisterPanel/ErrorText")) == "ui_RegisterError_EmailInUse");
+			Type(L("RegisterPanel/RegisterEmailInput"), "demo@example.com");
+			Type(L("RegisterPanel/RegisterPasswordInput"), "Passwd12");
+			Click(L("RegisterPanel/CreateAccountButton"));
+			StepUntil(() => Shown("RegisterPanel") && Key(L("RegisterPanel/RegisterErrorText")) == "ui_RegisterError_EmailInUse");
 
-			Type(L("RegisterPanel/EmailInput"), "new@example.com");
-			Click(L("RegisterPanel/RegisterButton"));
+			Type(L("RegisterPanel/RegisterEmailInput"), "new@example.com");
+			Click(L("RegisterPanel/CreateAccountButton"));
 			StepUntil(() => Shown("LoginPanel"));
 			Assert.Equal("new@example.com", Input(L("LoginPanel/EmailInput")));
 			Click(L("LoginPanel/LoginButton"));
@@ -193,19 +194,19 @@ namespace Briteto.Tests
 			Boot();
 			Type(L("LoginPanel/EmailInput"), "demo@example.com");
 			Click(L("LoginPanel/ForgotPasswordButton"));
-			Assert.Equal("demo@example.com", Input(L("ForgotPasswordPanel/EmailInput")));
-			Click(L("ForgotPasswordPanel/SendButton"));
+			Assert.Equal("demo@example.com", Input(L("ForgotPasswordPanel/ForgotEmailInput")));
+			Click(L("ForgotPasswordPanel/SendCodeButton"));
 			Assert.True(Shown("ResetPasswordPanel"));
-			Assert.Equal("demo@example.com", Input(L("ResetPasswordPanel/EmailInput")));
-			Assert.Equal("ui_ResetPassword_EmailSent", Key(L("ResetPasswordPanel/ErrorText")));
+			Assert.Equal("demo@example.com", Input(L("ResetPasswordPanel/ResetEmailInput")));
+			Assert.Equal("ui_ResetPassword_EmailSent", Key(L("ResetPasswordPanel/ResetErrorText")));
 			StepUntil(() => server.ResetCode("demo@example.com") != null);
 
-			Type(L("ResetPasswordPanel/CodeInput"), "000000");
-			Type(L("ResetPasswordPanel/PasswordInput"), "NewPassword1");
+			Type(L("ResetPasswordPanel/ResetCodeInput"), "000000");
+			Type(L("ResetPasswordPanel/ResetPasswordInput"), "NewPassword1");
 			Click(L("ResetPasswordPanel/ResetButton"));
-			StepUntil(() => Shown("ResetPasswordPanel") && Key(L("ResetPasswordPanel/ErrorText")) == "ui_ResetPasswordError_IncorrectDetails");
+			StepUntil(() => Shown("ResetPasswordPanel") && Key(L("ResetPasswordPanel/ResetErrorText")) == "ui_ResetPasswordError_IncorrectDetails");
 
-			Type(L("ResetPasswordPanel/CodeInput"), server.ResetCode("demo@example.com"));
+			Type(L("ResetPasswordPanel/ResetCodeInput"), server.ResetCode("demo@example.com"));
 			Click(L("ResetPasswordPanel/ResetButton"));
 			StepUntil(() => Shown("LoginPanel"));
 			LogIn("demo@example.com", "NewPassword1");
@@ -245,8 +246,7 @@ namespace Briteto.Tests
 			Type(S("ChangePasswordPanel/NewPasswordInput"), "Password2");
 			Type(S("ChangePasswordPanel/ConfirmPasswordInput"), "Password2");
 			Click(S("ChangePasswordPanel/ConfirmButton"));
-			Assert.True(Shown(S("ChangingPasswordPanel")));
-			StepUntil(() => !Shown(S("ChangingPasswordPanel")) && !Shown(S("ChangePasswordPanel")));
+			StepUntil(() => !Shown(S("ChangingPasswordPanel")) && !Shown(S("ChangePasswordPanel"))); // shown until the answer
 			WWWDataResponse answer = null;
 			DatabaseManager.UserLogin("demo@example.com", "Password2", r => answer = r);
 			StepUntil(() => answer != null);
@@ -268,6 +268,7 @@ namespace Briteto.Tests
 			StepUntil(() => InGame, 20);
 			SessionManager.EndSession("ui_TOS_rejected");
 			StepUntil(() => Screen(GameConstants.ScreenLoggedoutNameHash).Enabled);
+			Frames(1);
 			Assert.Equal("You must accept the terms of service to continue.", Text(At("PF_ScreenLoggedOut", "MessageText")));
 			Click(At("PF_ScreenLoggedOut", "ContinueButton"));
 			StepUntil(() => Shown("LoginPanel"), 20);

@@ -37,8 +37,10 @@ namespace Briteto.Tests
 		#region Setup
 		[Serializable] public class Ref { public GameObject p; }
 
-		// A prefab of src/Assets/Data by name, instantiated as the program does.
-		static GameObject Prefab(string name) => UnityEngine.Object.Instantiate(JsonUtility.FromJson<Ref>("{\"p\":\"" + name + "\"}").p);
+		// A prefab of src/Assets/Data by name, and an instance of it as the program makes.
+		static GameObject Asset(string name) => JsonUtility.FromJson<Ref>("{\"p\":\"" + name + "\"}").p;
+
+		static GameObject Prefab(string name) => UnityEngine.Object.Instantiate(Asset(name));
 
 		static T Add<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 
@@ -172,18 +174,13 @@ namespace Briteto.Tests
 			return bets;
 		}
 
-		// The bet screen as the gameplay scene loads it, with the screens it opens (overlay, slip error, guest refusal).
-		ScreenBetManagement OpenBetScreen()
+		// The bet screen from its prefab as the gameplay scene loads it, with the screens it opens (overlay, slip error, guest refusal).
+		static ScreenBetManagement OpenBetScreen()
 		{
 			var screens = ScreenManagerTormeTia.Instance;
-			screens.Screens[GameConstants.ScreenOverlayNameHash] = Wake(Make<ScreenOverlay>());
-			screens.Screens[GameConstants.ScreenBetSlipErrorNameHash] = Wake(Make<ScreenBetSlipError>());
-			screens.Screens[GameConstants.ScreenGuestDisallowedNameHash] = Wake(Make<ScreenGuestDisallowed>());
-			var slip = Make<BetSlipItemUpdated>();
-			var template = Make<ScreenBetManagement>(null, "BetSlipItemPrefabs", Enumerable.Repeat(slip, (int)BetType.Count).ToArray(),
-				"activeBetsContent", (Func<Transform, object>)(t => Make<PanelActiveBets>(t, "EventGroupPrefab", Make<ActiveBetsMeetingGroup>(),
-					"EventPrefab", Make<ActiveBetsEventGroup>(), "OpenBetSlipPrefab", Make<ActiveBetSlip>())));
-			var screen = screens.LoadScreen<ScreenBetManagement>(template.gameObject, "PF_ScreenBetManagement");
+			foreach (var name in new[] { "PF_ScreenOverlay", "PF_ScreenBetSlipError", "PF_ScreenGuestDisallowed" })
+				screens.Screens[name.ToHash()] = Prefab(name).GetComponent<BritetoScreen>();
+			var screen = screens.LoadScreen<ScreenBetManagement>(Asset("PF_ScreenBetManagement"));
 			Frames(2);
 			return screen;
 		}
@@ -236,6 +233,9 @@ namespace Briteto.Tests
 			exacta.AddEntry(2, 1, false);
 			exacta.AddEntry(1, 1, false);
 			Assert.True(exacta.IsBoxed);
+			exacta.AddEntry(3, 0, false);
+			exacta.AddEntry(4, 1, false);
+			Assert.False(exacta.IsBoxed);
 			Assert.False(Selection(BetType.Quinella, null, -1, 4).IsCompleteAndValidSelection());
 		}
 
@@ -383,12 +383,8 @@ namespace Briteto.Tests
 			LogIn();
 			var screen = OpenBetScreen();
 			var screens = ScreenManagerTormeTia.Instance;
-			var tabs = Wake(Make<ScreenSideTabs>());
-			screens.Screens[GameConstants.ScreenSideTabsNameHash] = tabs;
-			object Cells<T>(int count = 11) where T : Component => (Func<Transform, object>)(t => Enumerable.Range(0, count).Select(i => Make<T>(t)).ToArray());
-			var grid = new List<object> { "horsePanels", Cells<BetCalcSelectedHorsePanel>(4), "BetCalcPercent", Cells<BritetoTextMeshProAddOn>(), "BetCalcBetRowButton", Cells<Button>() };
-			for (int c = 0; c < 4; c++) grid.AddRange(new[] { "BetCalcHorse" + c + "Bets", Cells<BritetoTextMeshProAddOn>(), "BetCalcHorse" + c + "BetsPanel", Cells<Image>() });
-			var calculator = Wake(Make<ScreenBetCalculator>(null, grid.ToArray()));
+			var tabs = screens.LoadScreen<ScreenSideTabs>(Asset("PF_ScreenSideTabs"));
+			var calculator = screens.LoadScreen<ScreenBetCalculator>(Asset("PF_ScreenSideBetCalculator"));
 			var meeting = Download(Meeting(1, "AUS_NSW_ROS"));
 			var race = meeting.Races[0];
 			bool unlocked = false;
@@ -445,7 +441,7 @@ namespace Briteto.Tests
 			Assert.Equal(new[] { false, true }, races.Select(r => Get<GameObject>(r, "contentObject").activeSelf));
 			Assert.False(Get<GameObject>(meetings[0], "contentObject").activeSelf);
 
-			var toteSlip = panel.GetComponentsInChildren<ActiveBetSlip>().Single(s => s.BetData == bets[0]);
+			var toteSlip = panel.GetComponentsInChildren<ActiveBetSlip>(true).Single(s => s.BetData == bets[0]);
 			var oddsText = Get<BritetoTextMeshProAddOn>(toteSlip, "oddsText");
 			StepUntil(() => Arg(oddsText) != "?");
 			Assert.Equal(OddsOf(ros.Races[0]).BookmakerOdds[1].HorseOdds[1].Top1.ToString("n"), Arg(oddsText));
@@ -454,9 +450,13 @@ namespace Briteto.Tests
 			StepUntil(() => indicator.RawText == "3");
 			Assert.Equal(BetStatus.Cancelled, bets[0].Status);
 			Assert.Equal((2f, 8f), (meetings[1].TotalPendingBets, meetings[1].TotalPendingStake));
-			Assert.DoesNotContain(panel.GetComponentsInChildren<ActiveBetSlip>(), s => s.BetData == bets[0]);
+			Assert.DoesNotContain(panel.GetComponentsInChildren<ActiveBetSlip>(true), s => s.BetData == bets[0]);
 			Assert.Equal(1000f - 11f, Booki.AccountBalance);
 			Assert.Equal(989f, ServerBalance());
+
+			panel.SortModeChangedCallback(1, SortOrderDropDown.SortOrder.Desc);
+			Assert.Equal(new object[] { bel.Races[0].TimeUtc.Value, ros.Races[1].TimeUtc.Value, ros.Races[0].TimeUtc.Value },
+				panel.GetComponentsInChildren<ActiveBetsEventGroup>().Select(r => r.GetSortingValue()));
 		}
 
 		[Fact]
@@ -466,7 +466,7 @@ namespace Briteto.Tests
 			LogIn();
 			var bets = SettledBets();
 			Assert.Equal((17, 4), (bets.Count(b => b.Status.IsPaidOut()), bets.Count(b => b.Status == BetStatus.Win)));
-			var history = Wake(Make<ScreenBetHistory>());
+			var history = Prefab("PF_ScreenBetHistory").GetComponent<ScreenBetHistory>();
 			Frames(2);
 			var spreadsheet = Get<Spreadsheet.Spreadsheet>(history, "spreadsheet");
 			PlayerBets[] Listed() => spreadsheet.DataSource.Select(i => (PlayerBets)i.Data).ToArray();
@@ -514,7 +514,7 @@ namespace Briteto.Tests
 		[Fact]
 		public void PlacingsPieGraphTakesTheSlicesItIsGiven()
 		{
-			var graphs = Wake(Make<GraphManager>(null, "PieGraphPrefab", Make<WMG_Pie_Graph>().gameObject));
+			var graphs = Wake(Make<GraphManager>(null, "PieGraphPrefab", Asset("PF_PieGraph")));
 			var panel = new GameObject("Placings", typeof(RectTransform)).transform;
 			var pie = graphs.CreatePieGraph(panel, new[] { 3f, 2f, 5f }, new[] { "1st", "2nd", "Other" }, new[] { Color.yellow, Color.grey, Color.red }, true, 0.2f);
 			Assert.Same(panel, pie.transform.parent);
@@ -556,7 +556,7 @@ namespace Briteto.Tests
 
 			SessionManager.EndSession("ui_logout");
 			Assert.Equal((null, 0), (Booki.AccountUserName, Booki.GetBetCount()));
-			ScreenManagerTormeTia.Instance.Screens[GameConstants.ScreenGuestDisallowedNameHash] = Wake(Make<ScreenGuestDisallowed>());
+			ScreenManagerTormeTia.Instance.Screens[GameConstants.ScreenGuestDisallowedNameHash] = Prefab("PF_ScreenGuestDisallowed").GetComponent<BritetoScreen>();
 			LogIn(guest: true);
 			screen = Wake(Make<ScreenAffiliateFantasyBooki>());
 			screen.Enable(true);
@@ -581,10 +581,12 @@ namespace Briteto.Tests
 			Merge("R1", 1, 4f, 1.2f, true);
 			Merge("R1", 1, 4f, 1.2f, true);
 			Assert.Equal(-1f, held.OddTrends);
+			Merge("R1", 1, 5f, 1.2f, true);
+			Assert.Equal(1f, held.OddTrends);
 			Assert.True(odds.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top1) && !odds.BookmakerOdds[1].IsBettingPoolOpen(OddPools.Top3));
 			Merge("R2", 2, 9f, 9f, true);
 			Merge("R1", 3, 9f, 9f, true);
-			Assert.Equal((4f, "R1"), (held.Top1, odds.Scratchings.Single()));
+			Assert.Equal((5f, "R1"), (held.Top1, odds.Scratchings.Single()));
 			Assert.Equal(new[] { 1, 3 }, odds.BookmakerOdds.Keys.OrderBy(k => k));
 
 			var payouts = new ExoticPayouts();

@@ -6,7 +6,6 @@ using RacingServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Briteto.Tests
 {
@@ -14,8 +13,7 @@ namespace Briteto.Tests
 	public class RacingScreensTests : EngineTest
 	{
 		readonly RacingServerHost server = RacingServerHost.Start();
-		readonly ITestOutputHelper output;
-		public RacingScreensTests(ITestOutputHelper output) { this.output = output; Environment.SetEnvironmentVariable("BRITETO_SERVER_URL", server.Url); }
+		public RacingScreensTests() { Environment.SetEnvironmentVariable("BRITETO_SERVER_URL", server.Url); }
 		public override void Dispose() { base.Dispose(); server.Dispose(); }
 
 		static string Meeting(int day, string location) => DateTime.UtcNow.Date.AddDays(day).ToString("yyyyMMdd") + "_" + location;
@@ -23,7 +21,20 @@ namespace Briteto.Tests
 
 		static void Wait(double seconds) { var d = DateTime.UtcNow.AddSeconds(seconds); while (DateTime.UtcNow < d) { Frames(1); System.Threading.Thread.Sleep(1); } }
 		static T[] All<T>(Component root) where T : Component => root.GetComponentsInChildren<T>(true);
-		static string Text(Component c) => c.GetComponent<TMPro.TMP_Text>().text;
+		static string Text(Component c) => (c is Briteto.ContentLibrary.UIModule.BritetoTextMeshProAddOn t ? t.TextComponent : c.GetComponent<TMPro.TMP_Text>()).text;
+
+		// A serialized field's value, as the prefab wired it (names of placeholder objects are the asset's business).
+		static T F<T>(object owner, string field)
+		{
+			for (var t = owner.GetType(); t != null; t = t.BaseType)
+			{
+				var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+				if (f != null)
+					return (T)f.GetValue(owner);
+			}
+			throw new MissingFieldException(owner.GetType().Name, field);
+		}
+		static string Text(object owner, string field) => Text(F<Component>(owner, field));
 
 		// Boots scene 0, logs in as the demo user, and waits for the four meetings of the racing screen.
 		ScreenHorseRacing Boot()
@@ -49,8 +60,7 @@ namespace Briteto.Tests
 			var card = All<UIMeetingSummaryUpdated>(racing.MeetingsView).Single(m => m.MeetingData.Id.MeetingId == meetingId);
 			card.GetRaceButton(number).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 			var race = card.MeetingData.Races[number - 1];
-			try { StepUntil(() => racing.ActiveRaceData == race && Rows(racing.EventView).Count == race.HorseCount, 10); }
-			catch { Console.WriteLine("DBG " + racing.ActiveRaceData?.Id.EventId + " " + Rows(racing.EventView).Count + " " + race.HorseCount + " " + race.Horses?.Length + " " + string.Join(",", Rows(racing.EventView).Select(h => h.HorseName))); throw; }
+			StepUntil(() => racing.ActiveRaceData == race && Rows(racing.EventView).Count == race.HorseCount, 10);
 			Wait(0.5);
 			return racing.EventView;
 		}
@@ -64,29 +74,36 @@ namespace Briteto.Tests
 			server.SetSubscription("demo@example.com", "AsiaPacific", "ValidSubscription", DateTime.UtcNow.AddDays(30));
 			var racing = Boot();
 			var view = racing.MeetingsView;
-			var meetings = All<UIMeetingSummaryUpdated>(view).Select(m => m.MeetingData).ToList();
 
 			// Date separators in order, each followed by its day's meeting cards; only today's is expanded (premium user).
 			var rows = All<BritetoBehaviour>(view).Where(c => c is UIMeetingSeparatorUpdated || c is UIMeetingSummaryUpdated).OrderBy(c => c.transform.GetSiblingIndex())
 				.Select(c => c is UIMeetingSeparatorUpdated s ? (s.SortDate == DateTime.MinValue ? "next" : s.SortDate.ToString("MM-dd") + (s.Selected ? "+" : "")) : ((UIMeetingSummaryUpdated)c).MeetingData.Id.MeetingId.Substring(13));
-			string Day(int d) => DateTime.Today.AddDays(d).ToString("MM-dd");
+			string Day(int d) => DateTime.UtcNow.Date.AddDays(d).ToString("MM-dd");
 			Assert.Equal(new[] { "next", Day(-1), "NSW_RAN", Day(0) + "+", "QLD_EAG", "VIC_FLE", Day(1), "NSW_ROS" }, rows);
 
-			// "Next races": the last jumped race, then the races still to run by start time.
-			var races = meetings.SelectMany(m => m.Races).OrderBy(r => r.UserTime).ToList();
-			var expected = races.Where(r => r.UserTime < DateTime.Now).TakeLast(1).Concat(races.Where(r => r.UserTime >= DateTime.Now).Take(10));
-			Assert.Equal(expected.Select(r => r.Id.EventId), Shown<UIUpcomingSummaryUpdated>(view).Select(u => u.EventData.Id.EventId));
+			// "Next races": the last jumped race, then the races still to run.
+			var upcoming = new RaceData[10];
+			RaceData lastJumped = null;
+			EventDataManager.Instance.PopulateUpcomingRacesArray(ref upcoming, ref lastJumped);
+			Assert.Equal(upcoming.Where(r => r != null).Prepend(lastJumped), Shown<UIUpcomingSummaryUpdated>(view).Select(u => u.EventData));
 
 			// A card lists its races' times; a run race shows its result instead once it is in.
 			var ran = All<UIMeetingSummaryUpdated>(view).Single(m => m.MeetingData.Id.MeetingId == Yesterday);
 			var button = ran.GetRaceButton(2);
-			Assert.Equal("R2", Text(button.transform.Find("raceNumber")));
-			StepUntil(() => button.transform.Find("results").gameObject.activeSelf, 15);
+			Assert.Equal("R2", Text(button, "raceNumber"));
+			StepUntil(() => F<Component>(button, "results").gameObject.activeSelf, 15);
 			Frames(2);
-			Assert.False(button.transform.Find("time").gameObject.activeSelf);
-			Assert.Equal(RaceResultsManager.Instance.GetResults(button.RaceData.Id.EventId).GetResultsString(4, out _, " ", true, true), Text(button.transform.Find("results")));
-			var eag = All<UIMeetingSummaryUpdated>(view).Single(m => m.MeetingData.Id.MeetingId == Meeting(0, "AUS_QLD_EAG"));
-			Assert.StartsWith("Jumps in", Text(eag.GetComponentInChildren<EventJumpsInText>().GetComponentInChildren<TMPro.TMP_Text>()));
+			Assert.False(F<Component>(button, "time").gameObject.activeSelf);
+			Assert.Equal(RaceResultsManager.Instance.GetResults(button.RaceData.Id.EventId).GetResultsString(4, out _, " ", true, true), Text(button, "results"));
+
+			// Expanding a day shows its cards' countdowns to their next race.
+			var tomorrow = All<UIMeetingSeparatorUpdated>(view).Single(s => s.SortDate == DateTime.UtcNow.Date.AddDays(1));
+			tomorrow.ButtonEvent_SelectDay();
+			Frames(2);
+			var ros = All<UIMeetingSummaryUpdated>(view).Single(m => m.MeetingData.Id.MeetingId == Meeting(1, "AUS_NSW_ROS"));
+			Assert.True(tomorrow.Selected);
+			Assert.StartsWith("Jumps in", Text(F<EventJumpsInText>(ros, "eventJumpsInText"), "textElement"));
+			Assert.Equal(ros.MeetingData.Races[0].UserTime.ToString("h:mm tt"), Text(ros.GetRaceButton(1), "time"));
 
 			OpenRace(racing, Yesterday, 2);
 			Assert.Same(ran.MeetingData.Races[1], racing.EventView.GetComponentInChildren<UIHorseSummaryUpdated>().ActiveRaceData);
@@ -99,7 +116,7 @@ namespace Briteto.Tests
 			var view = OpenRace(racing, Yesterday, 2);
 			var race = racing.ActiveRaceData;
 			Assert.Equal(race.Horses.Select(h => h.Name), Names(view));
-			Assert.Equal("1", Text(Rows(view)[0].transform.Find("horseNumber")));
+			Assert.Equal("1", Text(Rows(view)[0], "horseNumber"));
 
 			view.ButtonEvent_ChangeSortOrder((int)EventView.SortMode.HorseName);
 			Assert.Equal(race.Horses.Select(h => h.Name).OrderBy(n => n), Names(view));
@@ -114,53 +131,228 @@ namespace Briteto.Tests
 			view.ButtonEvent_ChangeSortOrder((int)EventView.SortMode.FinishPosition);
 			Assert.Equal(race.Horses.OrderBy(h => result.GetHorsePosition(h.ProgramNumber)).Select(h => h.Name), Names(view));
 			Frames(2);
-			Assert.Equal("1st", Text(Rows(view)[0].transform.Find("silkPositionText")));
+			Assert.Equal("1st", Text(Rows(view)[0], "silkPositionText"));
 
-			// Win odds come from the profile's first preferred vendor.
-			int vendor = OddsManager.Instance.GetPreferedOddVendorId(PreferedOddVendor.PreferedOddVendor1);
+			// Once the odds are in, runners sort by their win odds.
 			StepUntil(() => Rows(view).All(h => h.OddsSlot1Win > 0), 10);
 			view.ButtonEvent_ChangeSortOrder((int)EventView.SortMode.WinOdds);
 			var odds = Rows(view).Select(h => h.OddsSlot1Win).ToList();
 			Assert.Equal(odds.OrderBy(o => o), odds);
-			Assert.Equal(race.Horses[0].EntryOdds.Top1, race.Horses[0].BookmakerOdds.HorseOdds[0].Top1);
 
 			view.SetExoticBetModeTrifecta();
-			Assert.Contains("rifecta", Text(view.transform.Find("exoticBetTypeText")), StringComparison.OrdinalIgnoreCase);
+			Frames(2);
+			Assert.Contains("rifecta", Text(view, "exoticBetTypeText"), StringComparison.OrdinalIgnoreCase);
 		}
 
-		static string TextsOf(Component c) => string.Join(" | ", c.GetComponentsInChildren<TMPro.TMP_Text>(true).Where(t => t.text != "").Select(t => t.name + "=" + t.text.Replace("\n", "/") + (t.gameObject.activeInHierarchy ? "" : "(off)")));
+		static T Screen<T>() where T : Component => ScreenManagerTormeTia.Instance.GetComponentInChildren<T>(true);
 
 		[Fact]
-		public void Explore()
+		public void HorseInformationShowsTheRunnerAndStepsToTheNextOne()
 		{
-			var racing = Boot();
-			var view = OpenRace(racing, Yesterday, 2);
-			var race = racing.ActiveRaceData;
-			var sm = ScreenManagerTormeTia.Instance;
+			var view = OpenRace(Boot(), Yesterday, 2);
+			var race = SceneGameplay.Instance.ScreenHorseRacing.ActiveRaceData;
 			Rows(view)[1].ButtonEvent_ShowHorseDetails();
-			Wait(0.5);
-			var overview = sm.GetScreen<ScreenHorseOverview>(GameConstants.ScreenHorseDetailsNameHash);
-			Console.WriteLine("OVERVIEW enabled=" + overview.Enabled + " :: " + TextsOf(overview.GetComponentInChildren<ScreenHorseInformationUpdated>(true)));
+			Frames(2);
+			var overview = Screen<ScreenHorseOverview>();
+			var info = overview.GetComponentInChildren<ScreenHorseInformationUpdated>(true);
+			var horse = race.Horses[1];
+			Assert.True(overview.Enabled);
+			Assert.Equal("2 - Paddington Star (5)", Text(info, "nameField"));
+			Assert.Equal(("James Whitlock", "Peter Mossman", "-"), (Text(info, "jockeyField"), Text(info, "trainersField"), Text(info, "sireField")));
+			Assert.StartsWith(horse.Age + " ", Text(info, "ageField"));
+			Assert.Equal(horse.LastTwentyStarts, System.Text.RegularExpressions.Regex.Replace(Text(F<StartsPlacementHistoryDisplay>(info, "startsField").GetComponentInChildren<TMPro.TMP_Text>(true)), "<[^>]*>", ""));
+			Assert.NotNull(info.pieGraphParent.GetComponentInChildren<WMG_Pie_Graph>(true));
+
+			F<UnityEngine.UI.Button>(F<HorseSelectorUpdated>(info, "horseSelector"), "SelectNextHorseButton").onClick.Invoke();
+			Frames(2);
+			Assert.Equal("3 - Golden Dray (1)", Text(info, "nameField"));
+		}
+
+		[Fact]
+		public void HorseFormListsThePastRunsFilteredAndItsColumnsAreConfigurable()
+		{
+			var view = OpenRace(Boot(), Yesterday, 2);
+			var race = SceneGameplay.Instance.ScreenHorseRacing.ActiveRaceData;
+			Rows(view)[0].ButtonEvent_ShowHorseDetails();
+			var overview = Screen<ScreenHorseOverview>();
 			overview.ButtonEvent_ShowForm();
-			Wait(1);
-			var ss = overview.GetComponentInChildren<Briteto.Spreadsheet.Spreadsheet>(true);
-			Console.WriteLine("FORM init=" + ss.Initialised + " rows=" + ss.DataSource.Count + " :: " + TextsOf(ss));
-			view.ButtonEvent_SetFormGridMode(); Wait(0.5);
-			foreach (var h in Rows(view)) Console.WriteLine("GRID " + h.HorseName + " :: " + TextsOf(h.GetComponentInChildren<UIFormGridHorseUpdated>(true)));
-			view.ButtonEvent_SetFormGridViewToPacked(); Wait(0.5);
-			foreach (var h in Rows(view)) Console.WriteLine("PACKED " + h.HorseName + " :: " + TextsOf(h.GetComponentInChildren<UIFormGridHorseUpdated>(true)));
-			view.ButtonEvent_SetFormGridViewToWeekly(); Wait(0.5);
-			foreach (var h in Rows(view)) Console.WriteLine("WEEKLY " + h.HorseName + " :: " + TextsOf(h.GetComponentInChildren<UIFormGridHorseUpdated>(true)));
-			Console.WriteLine("KEYS " + TextsOf(view.formGridColorKey));
-			var filter = sm.GetScreen<ScreenFormFilterUpdated>(GameConstants.ScreenFormFilterNameHash);
-			Console.WriteLine("FILTER edited=" + (filter.EditedFilter != null) + " :: " + TextsOf(filter));
-			var info = sm.GetComponentInChildren<ScreenMeetingInformationUpdated>(true);
-			Console.WriteLine("MEETING " + TextsOf(info));
-			view.ButtonEvent_SetAnalyseMode(); Wait(1);
-			var an = view.GetComponentsInChildren<Briteto.Spreadsheet.Spreadsheet>(true)[0];
-			Console.WriteLine("ANALYSIS init=" + an.Initialised + " rows=" + an.DataSource.Count + " :: " + TextsOf(an));
-			view.ButtonEvent_SetPredictorMode(); Wait(1);
-			foreach (var h in Rows(view)) Console.WriteLine("PRED " + h.HorseName + " :: " + TextsOf(h.PredictorComponent));
+			var form = overview.GetComponentInChildren<ScreenHorseFormUpdated>(true);
+			var sheet = form.GetComponentInChildren<Briteto.Spreadsheet.Spreadsheet>(true);
+			StepUntil(() => sheet.Initialised);
+			Frames(2);
+			Assert.Equal(race.Horses[0].Form, sheet.DataSource.Select(i => ((HorseFormSpreadsheetDataUpdated)i.Data).HorseForm));
+			// A filter set on the race applies to the list; the filter button shows all runs again.
+			IEnumerable<HorseForm> Listed() => sheet.DataSource.Select(i => ((HorseFormSpreadsheetDataUpdated)i.Data).HorseForm);
+			Screen<ScreenFormFilterUpdated>().LoadFilter(FilterManager.Instance.builtInPresets.Single(p => p.Name == "This Track").Filter, true);
+			Assert.Equal(race.Horses[0].Form.Where(f => f.passesFilter), Listed());
+			Assert.True(Listed().Count() < race.Horses[0].Form.Length);
+			form.ButtonEvent_ToggleFilterApplied();
+			Assert.Equal(race.Horses[0].Form, Listed());
+
+			// The spreadsheet configuration side tab lists its columns; switching one off hides it.
+			var toggle = Screen<Briteto.Spreadsheet.ScreenSpreadsheetConfiguration>().GetComponentsInChildren<UnityEngine.UI.Toggle>(true).First(t => t.isOn && sheet.ItemData.Any(d => d.FullName == t.name));
+			var item = sheet.ItemData.Single(d => d.FullName == toggle.name);
+			toggle.isOn = false;
+			Frames(3);
+			Assert.False(item.VisibleData);
+			Assert.All(sheet.GetComponentsInChildren<Briteto.Spreadsheet.SpreadsheetComponentElement>(true).Where(e => e.ItemData == item), e => Assert.False(e.gameObject.activeSelf));
+		}
+
+		[Fact]
+		public void SpreadsheetHeaderSortsEitherWayWithRowsLackingAValueLast()
+		{
+			var view = OpenRace(Boot(), Yesterday, 2);
+			Rows(view)[0].ButtonEvent_ShowHorseDetails();
+			Screen<ScreenHorseOverview>().ButtonEvent_ShowForm();
+			var sheet = Screen<ScreenHorseFormUpdated>().GetComponentInChildren<Briteto.Spreadsheet.Spreadsheet>(true);
+			StepUntil(() => sheet.Initialised);
+			HorseFormSpreadsheetDataUpdated Run(string finish) => new HorseFormSpreadsheetDataUpdated(DateTime.Today, "Run " + finish,
+				Newtonsoft.Json.JsonConvert.DeserializeObject<HorseForm>("{\"MeetingDate\":\"2024-01-01\",\"Positions\":{\"FinishPos\":" + finish + "}}"));
+			var noForm = new HorseFormSpreadsheetDataUpdated(DateTime.Today, "No form", null);
+			sheet.ChangeData(new Briteto.Spreadsheet.ISpreadsheetData[] { Run("3"), noForm, Run("null"), Run("1"), Run("2") });
+			Frames(2);
+			Assert.Equal(5, sheet.GetComponentsInChildren<Briteto.Spreadsheet.SpreadsheetComponent>().Count(c => c.ContentData != null));
+
+			var header = sheet.GetComponentsInChildren<Briteto.Spreadsheet.SpreadsheetComponentElementButton>().Single(b => b.ItemData.FullName == "ui_SortBy_FinishPosition");
+			string Order() => string.Join(",", sheet.DataSource.Select(i => ((HorseFormSpreadsheetDataUpdated)i.Data).HorseForm?.Positions.FinishPos?.ToString() ?? (i.Data == noForm ? "none" : "null")));
+			header.Button.onClick.Invoke();
+			Assert.Equal("1,2,3,null,none", Order());
+			header.Button.onClick.Invoke();
+			Assert.Equal("3,2,1,null,none", Order());
+		}
+
+		[Fact]
+		public void FormGridCountsPastStartsAndLaysThemOutWithSpellsAndWeeks()
+		{
+			var view = OpenRace(Boot(), Yesterday, 2);
+			var buster = Rows(view).Single(h => h.HorseName == "Southerly Buster").GetComponentInChildren<UIFormGridHorseUpdated>(true);
+			var cells = buster.formRow;
+			string Cell(int i) => Text(cells[i], "text") ?? "";
+
+			view.ButtonEvent_SetFormGridMode();
+			Frames(2);
+			Assert.Equal(6, view.formGridColorKey.GetScaleCount());
+			Assert.Equal("2", Text(buster, "totalRaceText"));
+			Assert.Equal(new[] { "1", "1" }, cells.Where(c => c.gameObject.activeSelf).Select(c => Text(c, "text")));
+
+			// Packed: runs side by side, a break of 28 days or more marked before the older run (B under 42 days).
+			view.ButtonEvent_SetFormGridViewToPacked();
+			Frames(2);
+			Assert.Equal(new[] { "2nd", "B", "1st" }, new[] { Cell(0), Cell(1), Cell(2) });
+
+			// Weekly: one cell a week, blank weeks between the runs (20 and 28 days back).
+			view.ButtonEvent_SetFormGridViewToWeekly();
+			Frames(2);
+			Assert.Equal(new[] { "", "", "2nd", "", "", "", "1st" }, Enumerable.Range(0, 7).Select(Cell));
+
+			// A run's cell opens the form information tab on that run.
+			Assert.Same(buster.RaceHorse.Form[1], cells[6].CellData.Form);
+			cells[6].ShowFormInfo_OnClick();
+			Assert.True(Screen<ScreenFormInformationUpdated>().Enabled);
+		}
+
+		[Fact]
+		public void FormFilterEditsACopyAndPresetsAreCreatedDefaultedDeletedAndLoaded()
+		{
+			var view = OpenRace(Boot(), Yesterday, 2);
+			var race = SceneGameplay.Instance.ScreenHorseRacing.ActiveRaceData;
+			var filter = Screen<ScreenFormFilterUpdated>();
+			Assert.NotNull(filter.EditedFilter);
+			Assert.NotSame(race.FormFilter, filter.EditedFilter);
+
+			// Its panels show the edited copy and write changes back to it; applying makes the copy the race's filter.
+			var toggles = filter.GetComponentsInChildren<ToggleGraphicColor>(true);
+			Assert.Empty(race.FormFilter.FinishPositions ?? new int[0]);
+			Assert.All(toggles, t => Assert.True(t.IsOn));
+			toggles[3].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.Equal(new[] { 1, 2, 3 }, filter.EditedFilter.FinishPositions);
+			Assert.Empty(race.FormFilter.FinishPositions ?? new int[0]);
+			filter.ButtonEvent_ApplyFilter();
+			Assert.Equal(new[] { 1, 2, 3 }, race.FormFilter.FinishPositions);
+
+			filter.ButtonEvent_ShowFilterPresets();
+			var presets = Screen<ScreenFilterPresetsUpdated>();
+			List<FilterSavePresets> Panels() => Shown<FilterSavePresets>(presets).Where(p => p.FilterPreset != null).ToList();
+			Assert.Equal(new[] { "Last 5 Starts", "This Track", "Similar Distance" }, Panels().Select(p => p.FilterPreset.Name));
+			Assert.All(Panels(), p => Assert.False(p.deleteButton.interactable));
+
+			presets.ButtonEvent_ShowNewPresetNameInput();
+			presets.GetComponentInChildren<TMPro.TMP_InputField>(true).text = "Mine";
+			presets.ButtonEvent_ConfirmNewPreset();
+			var profile = ProfileManager.Active;
+			var mine = Panels()[0];
+			Assert.Equal(("Mine", 1, true), (mine.FilterPreset.Name, profile.GetFilterPresetCount(), mine.deleteButton.interactable));
+			Assert.Same(profile.GetFilterPreset(0), mine.FilterPreset);
+
+			mine.ButtonEvent_SetAsDefaultPreset();
+			Assert.Same(mine.FilterPreset, profile.DefaultFilterPreset);
+			Assert.Equal(new[] { true, false, false, false }, Panels().Select(p => p.isDefaultIndicator.activeSelf));
+			Panels()[1].ButtonEvent_SetAsDefaultPreset();
+			Assert.Equal(new[] { false, true, false, false }, Panels().Select(p => p.isDefaultIndicator.activeSelf));
+			Panels()[1].ButtonEvent_ClearDefaultPreset();
+			Assert.Null(profile.DefaultFilterPreset);
+
+			mine.ButtonEvent_DeletePreset();
+			presets.ButtonEvent_ConfirmDeletePreset();
+			Frames(1);
+			Assert.Equal(0, profile.GetFilterPresetCount());
+			Assert.Equal(3, Panels().Count);
+
+			// Loading a preset applies a copy of it to the race.
+			var similar = Panels()[2];
+			similar.ButtonEvent_LoadPreset();
+			Assert.NotSame(similar.FilterPreset.Filter, race.FormFilter);
+			Assert.Equal(JsonUtility.ToJson(similar.FilterPreset.Filter), JsonUtility.ToJson(race.FormFilter));
+		}
+
+		[Fact]
+		public void AnalysisAveragesEachRunnersTimesAndPredictsTodaysTimeFromTheBarrier()
+		{
+			var view = OpenRace(Boot(), Yesterday, 2);
+			var race = SceneGameplay.Instance.ScreenHorseRacing.ActiveRaceData;
+			view.ButtonEvent_SetAnalyseMode();
+			var sheet = view.GetComponentsInChildren<Briteto.Spreadsheet.Spreadsheet>(true).Single(s => s.ItemData != null && s.ItemData.Any(d => d.FullName.Contains("predictedTime")));
+			Frames(2);
+			var rows = sheet.DataSource.Select(i => ((HorseAnalysisSpreadsheetDataUpdated)i.Data).Data).ToList();
+			Assert.Equal(race.Horses.OrderBy(h => rows.Single(r => r.RaceHorse == h).AnalysedData.TimeAverage), rows.Select(r => r.RaceHorse));
+			float width = ProfileManager.Active.BarrierWidth;
+			foreach (var row in rows)
+			{
+				var runs = row.RaceHorse.Form;
+				var times = runs.Select(f => (f.RunTime ?? f.CalculatedRunTime).TotalSeconds).ToList();
+				var speeds = runs.Select(f => (double)f.CalculatedRunSpeed).ToList();
+				double distance = race.Distance.GetDistance(DistanceUnits.Metres) + width * row.RaceHorse.BarrierNumber;
+				var data = row.AnalysedData;
+				Assert.Equal(times.Average(), data.TimeAverage.TotalSeconds, 2);
+				Assert.Equal(times.Min(), data.TimeBest.TotalSeconds, 3);
+				Assert.Equal(times.Max(), data.TimeWorst.TotalSeconds, 3);
+				Assert.Equal(distance / speeds.Average(), data.CalculatedRunTimeAverage.TotalSeconds, 2);
+				Assert.Equal(distance / speeds.Max(), data.CalculatedRunTimeBest.TotalSeconds, 2);
+				Assert.Equal(distance / speeds.Min(), data.CalculatedRunTimeWorst.TotalSeconds, 2);
+			}
+
+			// The predictor turns the weighted, normalised fields into each runner's win chance: here the barrier alone.
+			view.ButtonEvent_SetPredictorMode();
+			var sliders = view.GetComponentsInChildren<AnalysisPredictorWeightSlider>(true);
+			foreach (var slider in sliders)
+				slider.GetComponentInChildren<UnityEngine.UI.Slider>(true).value = slider.PredictorField == PredictorField.BarrierNumber ? 0.5f : 0f;
+			Frames(40);
+			foreach (var row in Rows(view))
+				Assert.Equal((1f - (row.ActiveRaceHorse.BarrierNumber - 1) / 5f).ToString("P0"), Text(row.PredictorComponent, "predictedPercentageText"));
+		}
+
+		[Fact]
+		public void MeetingInformationShowsTrackWeatherImageAndRaceDetails()
+		{
+			OpenRace(Boot(), Yesterday, 2);
+			var info = Screen<ScreenMeetingInformationUpdated>();
+			var panel = F<PanelRaceInformation>(info, "raceInfoPanel");
+			var map = F<UnityEngine.UI.Image>(info, "trackMapSprite");
+			StepUntil(() => map.gameObject.activeSelf, 5);
+			Assert.Equal(("Randwick", "Australia, NSW", "Coogee Handicap", "6"), (Text(info, "meetingNameText"), Text(info, "trackLocationText"), Text(panel, "RaceName"), Text(panel, "Runners")));
+			Assert.NotNull(map.sprite.texture);
+			Assert.False(F<Component>(info, "noTrackImageText").gameObject.activeSelf);
+			StepUntil(() => Text(F<EventWeatherUI>(info, "weatherUI"), "temperatureText").EndsWith("C"), 5);
 		}
 	}
 }

@@ -26,6 +26,7 @@ namespace Briteto.Tests
 
 		public StartAndScreensTests()
 		{
+			DatabaseManager.LoginRegion = DistributionRegion.Australia; // static: a fresh start's region
 			Environment.SetEnvironmentVariable("BRITETO_SERVER_URL", server.Url);
 			Environment.SetEnvironmentVariable("BRITETO_DATA_PATH", Path.GetFullPath(Path.Combine(SourceDir(), "../../src/Assets")));
 		}
@@ -60,7 +61,7 @@ namespace Briteto.Tests
 			StepUntil(() => Screen(GameConstants.ScreenLoginNameHash)?.Enabled == true, 20);
 		}
 
-		// Logs in through the login screen (disclaimer already seen), then waits for the gameplay scene to be up.
+		// Logs in through the login screen (its PanelLogin asks the server).
 		static void LogIn()
 		{
 			GameObject.Find("EmailInput").GetComponent<TMPro.TMP_InputField>().text = "demo@example.com";
@@ -68,6 +69,7 @@ namespace Briteto.Tests
 			Click("LoginButton");
 		}
 
+		// The gameplay scene is up: loading screen hidden, faded up.
 		static void WaitForGameplay() => StepUntil(() => SceneGameplay.Instance != null && !Screens.LoadingScreen.IsShowing && !Screens.IsFading(), 30);
 
 		[Theory]

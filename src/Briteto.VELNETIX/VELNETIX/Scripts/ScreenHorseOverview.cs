@@ -22,6 +22,7 @@ namespace Briteto.VELNETIX
         [Header("Views")]
         [SerializeField] private ScreenHorseInformationUpdated horseInformation = null;
         [SerializeField] private ScreenHorseFormUpdated horseForm = null;
+        [SerializeField] private HorseSelectorUpdated horseSelector = null;
 
         private RaceData activeRace;
         private RaceHorse activeHorse;
@@ -39,6 +40,11 @@ namespace Briteto.VELNETIX
 
                 activeHorse = enableData.Horse;
                 horseInformation.SetData(activeHorse, activeRace);
+                if (horseSelector != null)
+                {
+                    horseSelector.DeactivateRace(activeRace);
+                    horseSelector.ActivateRace(activeRace, activeHorse.ProgramNumber);
+                }
                 ShowInformation();
             }
 
