@@ -25,12 +25,10 @@ namespace Briteto.Tests
 		public AccountTests()
 		{
 			Environment.SetEnvironmentVariable("BRITETO_SERVER_URL", server.Url);
-			Environment.SetEnvironmentVariable("BRITETO_DATA_PATH", Path.GetFullPath(Path.Combine(SourceDir(), "../../src/Assets")));
 		}
 
 		public override void Dispose() { base.Dispose(); server.Dispose(); }
 
-		static string SourceDir([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
 		[Serializable] public class Ref { public GameObject prefab; }
 

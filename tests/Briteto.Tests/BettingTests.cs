@@ -23,10 +23,6 @@ namespace Briteto.Tests
 		RacingServerHost server;
 		GameObject shelf;
 
-		// The checkout's assets, also when the tests are built outside it (--artifacts-path).
-		public BettingTests() => Environment.SetEnvironmentVariable("BRITETO_DATA_PATH", Path.GetFullPath(Path.Combine(SourceDir(), "../../src/Assets")));
-
-		static string SourceDir([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
 		public override void Dispose()
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -16,8 +17,11 @@ namespace Briteto.Tests
 		{
 			Directory.CreateDirectory(PersistentPath);
 			Environment.SetEnvironmentVariable("BRITETO_PERSISTENT_PATH", PersistentPath);
+			Environment.SetEnvironmentVariable("BRITETO_DATA_PATH", Path.GetFullPath(Path.Combine(Path.GetDirectoryName(SourceFile()), "../../src/Assets")));
 			EngineLoop.Reset();
 		}
+
+		static string SourceFile([CallerFilePath] string path = "") => path;
 
 		public virtual void Dispose()
 		{

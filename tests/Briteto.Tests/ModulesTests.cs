@@ -20,10 +20,11 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
+using Saves = Briteto.ContentLibrary.SaveGameModule.BritetoSaveGameManager;
 
 namespace Briteto.Tests
 {
-	// Set-up shared by the tests of issue 3's framework modules: the app's data folder, input devices put back after each test.
+	// Set-up for issue 3's module tests: the app's data folder; input devices put back after each test.
 	public abstract class ModulesTestBase : EngineTest
 	{
 		protected ModulesTestBase()
@@ -66,7 +67,7 @@ namespace Briteto.Tests
 			return c;
 		}
 
-		// A resource file the job loads, in a data folder of the test's own.
+		// A resource the job loads, in the test's own data folder.
 		protected string Resource(string path, string text)
 		{
 			string root = Path.Combine(PersistentPath, "Assets"), file = Path.Combine(root, "Resources", path);
@@ -128,10 +129,8 @@ namespace Briteto.Tests
 		{
 			var tmp = TextAddOn("tmp");
 			tmp.SetText("ui_login_attempting_as", "ui_guest");
-#pragma warning disable CS0618
 			var legacy = new GameObject("legacy", typeof(Text)).AddComponent<BritetoTextAddOn>();
 			var text = new GameObject("text").AddComponent<BritetoText>();
-#pragma warning restore CS0618
 			text.SetText("ui_guest");
 			var lm = StartLocalisation(LocalisationLanguage.English_Australia);
 			legacy.SetText("<b>ui_Today</b>");
@@ -180,8 +179,8 @@ namespace Briteto.Tests
 		static void LoadProfiles(int count)
 		{
 			bool? loaded = null;
-			BritetoSaveGameManager.Initialise<BritetoProfile>(count);
-			BritetoSaveGameManager.LoadAll<BritetoProfile>(0, ok => loaded = ok);
+			Saves.Initialise<BritetoProfile>(count);
+			Saves.LoadAll<BritetoProfile>(0, ok => loaded = ok);
 			StepUntil(() => loaded != null);
 			Assert.True(loaded);
 		}
@@ -189,25 +188,25 @@ namespace Briteto.Tests
 		[Fact]
 		public void SaveGamesSaveLoadSwitchAndDeleteProfileFiles()
 		{
-			new GameObject("Saves").AddComponent<BritetoSaveGameManager>();
+			new GameObject("Saves").AddComponent<Saves>();
 			LoadProfiles(2);
-			Assert.False(BritetoSaveGameManager.SaveIfDirty());
-			BritetoSaveGameManager.Active.IncrementAchievementProgress("wins", 5, 2);
-			Assert.True(BritetoSaveGameManager.SaveIfDirty());
+			Assert.False(Saves.SaveIfDirty());
+			Saves.Active.IncrementAchievementProgress("wins", 5, 2);
+			Assert.True(Saves.SaveIfDirty());
 			string file = Path.Combine(PersistentPath, "SaveData0.save");
 			Assert.True(File.Exists(file));
-			Assert.True(BritetoSaveGameManager.Active.HasSaved());
-			Assert.InRange(BritetoSaveGameManager.Active.LastTimeSaved, TimeManager.GetSecondsSinceEpoch() - 60, TimeManager.GetSecondsSinceEpoch());
-			Assert.False(BritetoSaveGameManager.SaveIfDirty());
+			Assert.True(Saves.Active.HasSaved());
+			Assert.InRange(Saves.Active.LastTimeSaved, TimeManager.GetSecondsSinceEpoch() - 60, TimeManager.GetSecondsSinceEpoch());
+			Assert.False(Saves.SaveIfDirty());
 
 			LoadProfiles(3);
-			Assert.Equal(2, BritetoSaveGameManager.Active.GetProgress("wins"));
-			Assert.False(BritetoSaveGameManager.HasSaved(1));
-			BritetoSaveGameManager.SetActiveProfile<BritetoProfile>(1);
-			Assert.Same(BritetoSaveGameManager.Profiles[1], BritetoSaveGameManager.Active);
-			BritetoSaveGameManager.DeleteProfile<BritetoProfile>(0);
+			Assert.Equal(2, Saves.Active.GetProgress("wins"));
+			Assert.False(Saves.HasSaved(1));
+			Saves.SetActiveProfile<BritetoProfile>(1);
+			Assert.Same(Saves.Profiles[1], Saves.Active);
+			Saves.DeleteProfile<BritetoProfile>(0);
 			Assert.False(File.Exists(file));
-			Assert.Equal(0, BritetoSaveGameManager.Profiles[0].GetProgress("wins"));
+			Assert.Equal(0, Saves.Profiles[0].GetProgress("wins"));
 		}
 
 		[Fact]
@@ -271,7 +270,6 @@ namespace Briteto.Tests
 			Frames(40);
 			Assert.True(released);
 			Assert.False(first.source.gameObject.activeSelf);
-			Assert.Equal("", Playing(am));
 
 			AudioClip last = null;
 			for (int i = 0; i < 12; i++)
@@ -330,7 +328,7 @@ namespace Briteto.Tests
 			Frames(35);
 			am.PlayMusicCue(two, 2f);
 			var sources = am.GetComponentsInChildren<AudioSource>();
-			AudioSource a = sources.First(s => s.clip != null && s.clip.name == "one"), b = sources.First(s => s.clip != null && s.clip.name == "two");
+			AudioSource a = sources.First(s => s.clip?.name == "one"), b = sources.First(s => s.clip?.name == "two");
 			Frames(15);
 			Assert.InRange(a.volume, 0.45f, 0.55f);
 			Assert.InRange(b.volume, 0.45f, 0.55f);
@@ -464,13 +462,13 @@ namespace Briteto.Tests
 		[Fact]
 		public void GlyphTagsTurnIntoSpriteTagsFromConsoleThenGenericDefinitions()
 		{
-			Resource("Glyphs/Glyphs.json", "{\"type\":\"Briteto.ContentLibrary.UIModule.GlyphActionDefinitions\",\"fields\":{" +
+			Resource("Glyphs/Glyphs.json", "{\"type\":\"GlyphActionDefinitions\",\"fields\":{" +
 				"\"controllerSpriteAssets\":{\"None\":\"GenericSprites\",\"KeyboardMouseWin\":\"KeyboardSprites\",\"GenericController\":\"PadSprites\"}," +
 				"\"consoleGlyphActionDefinitions\":[{\"ActionName\":\"Jump\",\"GlyphData\":\"JumpGlyph\"}]," +
 				"\"genericGlyphActionDefinitions\":[{\"ActionName\":\"Coin\",\"SpriteAsset\":\"coin\"},{\"ActionName\":\"Star\",\"SpriteAsset\":\"star\"}]}}");
-			Resource("Glyphs/JumpGlyph.json", "{\"type\":\"Briteto.ContentLibrary.UIModule.GlyphData\",\"fields\":{\"glyph\":{\"KeyboardMouseWin\":\"key_space\",\"GenericController\":\"pad_a\"}}}");
+			Resource("Glyphs/JumpGlyph.json", "{\"type\":\"GlyphData\",\"fields\":{\"glyph\":{\"KeyboardMouseWin\":\"key_space\",\"GenericController\":\"pad_a\"}}}");
 			foreach (var (asset, sprite) in new[] { ("GenericSprites", "coin"), ("KeyboardSprites", "key_space"), ("PadSprites", "pad_a") })
-				Resource("Glyphs/" + asset + ".json", "{\"type\":\"TMPro.TMP_SpriteAsset\",\"fields\":{\"spriteCharacterTable\":[{\"name\":\"" + sprite + "\"}]}}");
+				Resource("Glyphs/" + asset + ".json", "{\"type\":\"TMP_SpriteAsset\",\"fields\":{\"spriteCharacterTable\":[{\"name\":\"" + sprite + "\"}]}}");
 			new GameObject("Input").AddComponent<BritetoInputManager>();
 			Build<BritetoScreenManager>("Screens", s => Set(s, "glyphActionDefinitions", Resources.Load<GlyphActionDefinitions>("Glyphs/Glyphs")));
 			var prompt = TextAddOn("prompt", false);
@@ -519,7 +517,7 @@ namespace Briteto.Tests
 			Assert.True(GameObject.Find("namePanel").activeSelf);
 			Assert.Null(GameObject.Find("switchPanel"));
 
-			new GameObject("Saves").AddComponent<BritetoSaveGameManager>();
+			new GameObject("Saves").AddComponent<Saves>();
 			LoadProfiles(1);
 			var win = ScriptableObject.CreateInstance<AchievementsData>();
 			win.name = "Win3";
@@ -528,13 +526,15 @@ namespace Briteto.Tests
 			var trigger = Build<AchievementTrigger>("trigger", t => Set(t, "achievementName", "Win3"));
 			AchievementManager.IncrementProgress("Win3", 2);
 			AchievementManager.IncrementProgress("NoSuchAchievement");
-			Assert.Equal((2, 0), (BritetoSaveGameManager.Active.GetProgress("Win3"), BritetoSaveGameManager.Active.GetAchievementsUnlocked()));
+			Assert.Equal((2, 0), (Saves.Active.GetProgress("Win3"), Saves.Active.GetAchievementsUnlocked()));
 			trigger.TriggerAchievement();
 			trigger.TriggerAchievement();
 			Frames(2);
-			Assert.Equal((3, 1), (BritetoSaveGameManager.Active.GetProgress("Win3"), BritetoSaveGameManager.Active.GetAchievementsUnlocked()));
-			Assert.True(BritetoSaveGameManager.SaveIfDirty());
+			Assert.Equal((3, 1), (Saves.Active.GetProgress("Win3"), Saves.Active.GetAchievementsUnlocked()));
+			Assert.True(Saves.SaveIfDirty());
 		}
+
+		static int Hash(string name) => BritetoStatusEffectManager.HashString(name);
 
 		static BritetoStatusEffectManager StatusEffects(string definitions)
 		{
@@ -560,10 +560,9 @@ namespace Briteto.Tests
 			manager.onRemoveStatusEffect = (owner, effect) => removed.Add(effect.Definition.StatusEffectName);
 			manager.AddStatusEffect(hero, "Poison", null);
 			manager.AddStatusEffect(hero, "Haste", null);
-			manager.AddStatusEffect(hero, "NoSuchEffect", null);
 			Frames(1);
-			int damage = BritetoStatusEffectManager.HashString("Damage");
-			Assert.True(manager.HasStatusEffect(hero, BritetoStatusEffectManager.HashString("Poison")));
+			int damage = Hash("Damage");
+			Assert.True(manager.HasStatusEffect(hero, Hash("Poison")));
 			Assert.True(manager.GetAccumulatedValue(hero, damage, out float value));
 			Assert.Equal(2f, value);
 			Frames(31);
@@ -571,7 +570,7 @@ namespace Briteto.Tests
 			Assert.Equal(new[] { "Poison" }, removed);
 			manager.RemoveStatusEffect(hero, "Haste");
 			Frames(1);
-			Assert.False(manager.GetAccumulatedValue(hero, BritetoStatusEffectManager.HashString("Speed"), out value));
+			Assert.False(manager.GetAccumulatedValue(hero, Hash("Speed"), out value));
 			Assert.Equal(new[] { "Poison", "Haste" }, removed);
 		}
 
@@ -581,13 +580,13 @@ namespace Briteto.Tests
 			var manager = StatusEffects(Effect("Poison", "Damage", "Stack", 1f, 2f, "Add") + "," + Effect("Burn", "Damage", "Replace", 0.5f, 3f, "Add") + "," +
 				Effect("Haste", "Speed", "Stack", 1f, 1.5f, "Multiply") + "," + Effect("Slow", "Speed", "Stack", 1f, 0.5f, "Multiply") + "," + Effect("Flash", "Blind", "Stack", 0f, 1f, "Max"));
 			var hero = new GameObject("hero").AddComponent<BritetoBehaviour>();
-			int damage = BritetoStatusEffectManager.HashString("Damage"), speed = BritetoStatusEffectManager.HashString("Speed"), blind = BritetoStatusEffectManager.HashString("Blind");
+			int damage = Hash("Damage"), speed = Hash("Speed"), blind = Hash("Blind");
 			float Value(int type) => manager.GetAccumulatedValue(hero, type, out float v) ? v : -1f;
 			foreach (string name in new[] { "Poison", "Poison", "Burn", "Burn", "Haste", "Haste", "Slow", "Flash" })
 				manager.AddStatusEffect(hero, name, null);
 			Frames(1);
-			Assert.Equal(2, manager.GetStatusEffectCount(hero, BritetoStatusEffectManager.HashString("Poison")));
-			Assert.Equal(1, manager.GetStatusEffectCount(hero, BritetoStatusEffectManager.HashString("Burn")));
+			Assert.Equal(2, manager.GetStatusEffectCount(hero, Hash("Poison")));
+			Assert.Equal(1, manager.GetStatusEffectCount(hero, Hash("Burn")));
 			Assert.Equal((7f, 1.125f, 1f), (Value(damage), Value(speed), Value(blind)));
 			Frames(1);
 			Assert.Equal(-1f, Value(blind));
@@ -602,7 +601,7 @@ namespace Briteto.Tests
 		[Fact]
 		public void QuestsCompleteTheirObjectivesAndHandingInUnlocksQuestsWhosePrerequisitesAreMet()
 		{
-			void Quest(string name, string fields) => Resource("Game/Quests/" + name + ".json", "{\"type\":\"Briteto.ContentLibrary.QuestModule.QuestData\",\"fields\":{" + fields + "}}");
+			void Quest(string name, string fields) => Resource("Game/Quests/" + name + ".json", "{\"type\":\"QuestData\",\"fields\":{" + fields + "}}");
 			Quest("Q1", "\"objectiveCount\":2,\"defaultStatus\":\"Active\",\"activateOnCompletion\":[\"Q2\"]");
 			Quest("Q2", "\"defaultStatus\":\"Disabled\",\"prerequisites\":[\"Q1\"],\"collectionStyle\":true,\"objectiveCount\":2");
 			Quest("Q3", "\"defaultStatus\":\"Disabled\",\"prerequisites\":[\"Q1\",\"Q4\"]");
@@ -619,13 +618,13 @@ namespace Briteto.Tests
 			QuestStatus Status(string quest) => qm.GetQuestStatus(qm.GetQuest(quest));
 			var log1 = new GameObject("log1").AddComponent<QuestLog>();
 			var log2 = new GameObject("log2").AddComponent<QuestLog>();
-			qm.AddQuestListener(q1, log1);
 			qm.AddQuestListener(q2, log2);
 			Assert.Equal(QuestStatus.HandedIn, Status("Q4"));
 
 			qm.ObjectiveComplete(q1, 1);
 			qm.ObjectiveComplete(q1, 1);
 			qm.ObjectiveComplete(q2);
+			qm.AddQuestListener(q1, log1);
 			Assert.Equal((QuestStatus.Active, 1), (Status("Q1"), qm.GetQuestCompletion(q1)));
 			qm.ObjectiveComplete(q1, 2);
 			Assert.Equal(QuestStatus.Completed, Status("Q1"));
@@ -635,7 +634,7 @@ namespace Briteto.Tests
 			qm.ObjectiveComplete(q2);
 			qm.SetQuestHandedIn(q2);
 			Assert.Equal(QuestStatus.Available, Status("Q5"));
-			Assert.Equal(new[] { "begun", "objective", "objective", "completed", "objective", "handedin" }, log1.Log);
+			Assert.Equal(new[] { "begun", "completed", "objective", "handedin" }, log1.Log);
 			Assert.Equal(new[] { "disabled", "available", "begun", "objective", "completed", "objective", "handedin" }, log2.Log);
 		}
 

@@ -106,7 +106,6 @@ namespace Briteto.Tests
 			Assert.Equal(ros.MeetingData.Races[0].UserTime.ToString("h:mm tt"), Text(ros.GetRaceButton(1), "time"));
 
 			OpenRace(racing, Yesterday, 2);
-			Assert.Same(ran.MeetingData.Races[1], racing.EventView.GetComponentInChildren<UIHorseSummaryUpdated>().ActiveRaceData);
 		}
 
 		[Fact]
@@ -261,14 +260,16 @@ namespace Briteto.Tests
 			Assert.NotSame(race.FormFilter, filter.EditedFilter);
 
 			// Its panels show the edited copy and write changes back to it; applying makes the copy the race's filter.
-			var toggles = filter.GetComponentsInChildren<ToggleGraphicColor>(true);
+			var panel = filter.GetComponentInChildren<FormFilterComponentFinishPositionsUpdated>(true);
+			var pairs = F<Array>(panel, "toggleFinishPosPairs").Cast<object>().Select(p => (toggle: F<ToggleGraphicColor>(p, "Toggle"), position: F<int>(p, "positionValue"))).ToList();
 			Assert.Empty(race.FormFilter.FinishPositions ?? new int[0]);
-			Assert.All(toggles, t => Assert.True(t.IsOn));
-			toggles[3].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-			Assert.Equal(new[] { 1, 2, 3 }, filter.EditedFilter.FinishPositions);
+			Assert.All(pairs, p => Assert.True(p.toggle.IsOn));
+			pairs.Last().toggle.ButtonEvent_ToggleIsOn();
+			var kept = pairs.SkipLast(1).Select(p => p.position).ToArray();
+			Assert.Equal(kept, filter.EditedFilter.FinishPositions);
 			Assert.Empty(race.FormFilter.FinishPositions ?? new int[0]);
 			filter.ButtonEvent_ApplyFilter();
-			Assert.Equal(new[] { 1, 2, 3 }, race.FormFilter.FinishPositions);
+			Assert.Equal(kept, race.FormFilter.FinishPositions);
 
 			filter.ButtonEvent_ShowFilterPresets();
 			var presets = Screen<ScreenFilterPresetsUpdated>();

@@ -28,7 +28,6 @@ namespace Briteto.Tests
 		{
 			DatabaseManager.LoginRegion = DistributionRegion.Australia; // static: a fresh start's region
 			Environment.SetEnvironmentVariable("BRITETO_SERVER_URL", server.Url);
-			Environment.SetEnvironmentVariable("BRITETO_DATA_PATH", Path.GetFullPath(Path.Combine(SourceDir(), "../../src/Assets")));
 		}
 
 		public override void Dispose()
@@ -38,7 +37,6 @@ namespace Briteto.Tests
 			Environment.SetEnvironmentVariable("BRITETO_SERVER_URL", null);
 		}
 
-		static string SourceDir([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
 		[Serializable] public class Ref { public GameObject prefab; public ScreenGroupData group; }
 
@@ -80,6 +78,7 @@ namespace Briteto.Tests
 			PlayerPrefs.SetString("LanguageUsed1", savedLanguage);
 			SceneManager.LoadScene(0);
 			StepUntil(() => LocalisationManager.Instance != null);
+			// Before its Initialise: a two-language table, so that the language chosen shows (the shipped table has en-AU only).
 			Set(LocalisationManager.Instance, "localisedTextFile", new TextAsset("ID,fr,en-AU\nui_login_successful,Connecté,Logged in\n"));
 			StepUntil(() => Screen(GameConstants.ScreenLoginNameHash)?.Enabled == true, 20);
 

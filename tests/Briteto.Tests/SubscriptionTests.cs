@@ -53,6 +53,13 @@ namespace Briteto.Tests
 
 		static void Click(string path) => Click(Find(path));
 
+		// The overlay's "More" drop down, then one of its buttons.
+		static void More(string button)
+		{
+			Click("PF_ScreenOverlay/LowerButtons/MoreButton");
+			Click("PF_ScreenOverlay/moreDropDown/Content/" + button);
+		}
+
 		static string Text(string path) => Find(path).GetComponent<TMPro.TMP_Text>().text;
 
 		const string Subs = "PF_ScreenSubscriptionManagement/Subscription/";
@@ -90,7 +97,7 @@ namespace Briteto.Tests
 		public void SubscriptionScreenShowsEachRegionAPurchaseEndsUnpaidAndARegionChangeReloadsGameplay()
 		{
 			var gameplay = Boot();
-			ScreenOverlay.Instance.ButtonEvent_OpenSubscriptionManager();
+			More("SubscriptionButton");
 			StepUntil(() => Find("PF_ScreenSubscriptionManagement/RegionContent/RegionPanels").transform.childCount == 2);
 			Wait(0.5);
 			var panels = Find("PF_ScreenSubscriptionManagement/RegionContent/RegionPanels").GetComponentsInChildren<RegionSubscriptionPanel>();
@@ -139,7 +146,7 @@ namespace Briteto.Tests
 			Assert.False(race.RaceData.HasEntryData());
 			Assert.False(ProfileManager.Active.UserAccountDetails.IsPremiumSubscriptionActive);
 
-			ScreenOverlay.Instance.ButtonEvent_OpenSubscriptionManager();
+			More("SubscriptionButton");
 			StepUntil(() => Find("PF_ScreenSubscriptionManagement/RegionContent/RegionPanels").transform.childCount == 2);
 			Wait(0.5);
 			var asiaPacific = Find("PF_ScreenSubscriptionManagement/RegionContent/RegionPanels").GetComponentsInChildren<RegionSubscriptionPanel>()[0];
@@ -192,20 +199,26 @@ namespace Briteto.Tests
 			Boot();
 			Assert.True(Shown("PF_ScreenWhatsNew"));
 			Assert.Equal("1.1.3", PlayerPrefs.GetString("LastLoggedInVersion"));
-			string Page() => Text("PF_ScreenWhatsNew/PageText") + " " + Text("PF_ScreenWhatsNew/Panels/FeaturePanel1/Slide/TitleText") + " " + Text("PF_ScreenWhatsNew/Panels/FeaturePanel2/Slide/TitleText");
-			Assert.Equal("What's New in 1.1.3", Text("PF_ScreenWhatsNew/TitleText"));
+			Button Nav(string name) => Find("PF_ScreenWhatsNew/" + name).GetComponent<Button>();
+			string Page()
+			{
+				StepUntil(() => Nav("PreviousButton").interactable || Nav("NextButton").interactable);
+				return Text("PF_ScreenWhatsNew/PageText") + " " + Text("PF_ScreenWhatsNew/Panels/FeaturePanel1/Slide/TitleText") + " " + Text("PF_ScreenWhatsNew/Panels/FeaturePanel2/Slide/TitleText");
+			}
 			Assert.Equal("2/3 ui_whatsnew_premiumregions_title ui_whatsnew_filterpresets_title", Page());
+			Assert.Equal("What's New in 1.1.3", Text("PF_ScreenWhatsNew/TitleText"));
 
 			// The Android-only feature is left out; the last page's second panel has nothing and stays slid out.
 			Click("PF_ScreenWhatsNew/NextButton");
 			Assert.StartsWith("3/3 ui_whatsnew_spreadsheet_title", Page());
 			Assert.Equal(1f, Find("PF_ScreenWhatsNew/Panels/FeaturePanel2/Slide").GetComponent<RectTransform>().anchorMin.x);
-			Assert.False(Find("PF_ScreenWhatsNew/NextButton").GetComponent<Button>().interactable);
+			Assert.False(Nav("NextButton").interactable);
 			Click("PF_ScreenWhatsNew/PreviousButton");
+			Page();
 			Click("PF_ScreenWhatsNew/PreviousButton");
 			Assert.StartsWith("1/3 ui_whatsnew_betcalculator_title", Page());
 			Assert.Equal("What's New in 1.1.0", Text("PF_ScreenWhatsNew/TitleText"));
-			Assert.False(Find("PF_ScreenWhatsNew/PreviousButton").GetComponent<Button>().interactable);
+			Assert.False(Nav("PreviousButton").interactable);
 			Click("PF_ScreenWhatsNew/CloseButton");
 			Assert.False(Shown("PF_ScreenWhatsNew"));
 		}
@@ -222,7 +235,7 @@ namespace Briteto.Tests
 			Click("PF_ScreenUpdateAvailable/CloseButton");
 			Assert.False(Shown("PF_ScreenUpdateAvailable"));
 
-			ScreenOverlay.Instance.ButtonEvent_OpenAbout();
+			More("AboutButton");
 			Wait(0.5);
 			Assert.Equal("Version 1.1.3", Text("PF_ScreenAbout/CurrentVersionText"));
 			Assert.True(Shown("PF_ScreenAbout/Buttons/UpdateAvailable"));
@@ -244,7 +257,7 @@ namespace Briteto.Tests
 		{
 			var gameplay = Boot();
 			Assert.All(UpcomingRaces(), id => Assert.Contains("_AUS_", id));
-			ScreenOverlay.Instance.ButtonEvent_OpenInGameRegionSelector();
+			More("RegionButton");
 			Wait(0.5);
 			Assert.Equal("c_AsiaPacific", Text("PF_ScreenInGameRegionSelector/CurrentRegionText"));
 			Click("PF_ScreenInGameRegionSelector/RegionButtons/NorthAmericaButton");

@@ -1078,7 +1078,7 @@ namespace Briteto.VELNETIX
 			else
 			{
 				scratchedExitState = null;
-				stateMachine.ChangeState(newState);
+				stateMachine.ChangeState(newState, true);
 			}
 		}
 
