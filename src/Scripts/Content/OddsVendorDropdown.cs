@@ -34,6 +34,8 @@ namespace Briteto.VELNETIX
                     OddsVendorLogo newOddsVendorLogo = UtilityGameObject.InstantiatePrefab(oddsVendorLogoPrefab, oddsVendorSelectorParentTransform);
 
                     newOddsVendorLogo.SetBookmaker(visableOddsVendors[i]);
+                    OddVendor vendor = visableOddsVendors[i];
+                    newOddsVendorLogo.GetComponent<Button>().onClick.AddListener(() => ProfileManager.Active?.SetDefaultBookieID(vendor));
                 }
             }
         }

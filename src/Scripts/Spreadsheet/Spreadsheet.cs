@@ -45,10 +45,10 @@ namespace Briteto.Spreadsheet
         /// <summary>
         /// Makes the columns of the data type T; the header is built over the next frames (Initialised then turns true).
         /// </summary>
-        public void Initialise<T>(SpreadsheetConfigurationType configurationType) where T : ISpreadsheetData
+        public void Initialise<T>(SpreadsheetConfigurationType configurationType, SpreadsheetItemData[] extraItemData = null) where T : ISpreadsheetData
         {
             this.configurationType = configurationType;
-            ItemData = SpreadsheetItemDataTemplate.GetDataTemplate<T>();
+            ItemData = SpreadsheetItemDataTemplate.GetDataTemplate<T>().Concat(extraItemData ?? new SpreadsheetItemData[0]).ToArray();
             for (int i = 0; i < ItemData.Length; i++)
             {
                 ItemData[i].CheckExclusionFlags(exclusionFlags);

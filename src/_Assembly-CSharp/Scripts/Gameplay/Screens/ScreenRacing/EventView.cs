@@ -121,6 +121,11 @@ namespace Briteto.VELNETIX
         Briteto.Spreadsheet.Spreadsheet analysisSpreadsheet;
 
         [SerializeField]
+        Briteto.Spreadsheet.Spreadsheet oddsSpreadsheet;
+        HorseOddsSpreadsheetData[] oddsData;
+        EventIdentifier oddsComparisonRaceId;
+
+        [SerializeField]
         PredictorWeightings predictorWeightings;
 
         // Race analysis Variables
@@ -165,6 +170,7 @@ namespace Briteto.VELNETIX
         State stateFormGrid;
         State statePredictor;
         State stateAnalysis;
+        State stateOddsComparison;
         State statePremiumPreview;
 
         List<UIHorseSummaryUpdated> horseSummaryPool = new List<UIHorseSummaryUpdated>();
@@ -270,6 +276,8 @@ namespace Briteto.VELNETIX
             stateFormGrid = new State(StateFormGrid_Enter, null, StateFormGrid_Exit, "Form Grid");
             statePredictor = new State(StatePredictor_Enter, null, StatePredictor_Exit, "Predictor");
             stateAnalysis = new State(StateAnalysis_Enter, null, StateAnalysis_Exit, "Analysis Spreadsheet");
+            stateOddsComparison = new State(StateOddsComparison_Enter, null, StateOddsComparison_Exit, "Odds Comparison");
+            oddsSpreadsheet.gameObject.SetActive(false);
             statePremiumPreview = new State(StatePremiumPreview_Enter, StatePremiumPreview_Update, StatePremiumPreview_Exit, "Premium");
 
             stateMachine = new StateMachine();
@@ -282,6 +290,7 @@ namespace Briteto.VELNETIX
         protected override void OnDestroy()
         {
             UnregisterRaceCallbacks(activeRace);
+            StopWatchingAllOdds();
             EventDataManager.UnsubscribeToEventStatusUpdate(StatusUpdate);
 
             Singleton<SubsciptionPurchaser>.Instance?.RemoveInitialiseCallback(RefreshPremiumPreviewPrice);
@@ -1749,6 +1758,81 @@ namespace Briteto.VELNETIX
             spreadsheetCanvasGroup.SetCanvasActive(false);
             predictorCanvasGroup.SetCanvasActive(true);
             predictorWeightings.gameObject.SetActive(false);
+        }
+
+        // Odds Comparison: one column per visible odds vendor
+        void StateOddsComparison_Enter(StateMachine stateMachine)
+        {
+            oddsSpreadsheet.gameObject.SetActive(true);
+            var oddsManager = Singleton<OddsManager>.Instance;
+            var vendors = oddsManager.GetVisibleOddVendors();
+            var vendorItems = new SpreadsheetItemData[vendors.Count];
+            for (int i = 0; i < vendors.Count; ++i)
+            {
+                vendorItems[i] = new SpreadsheetItemData(new ItemNameAttribute(vendors[i].Name, hiddenName: "OddsVendor"), new FilterDisplayAttribute(), new MinimumSizeAttribute(), new PreferredSizeAttribute(), 100 + i);
+                vendorItems[i].SetCustomMethodInfo(typeof(HorseOddsSpreadsheetData).GetMethod("Odds_ShowValue"), typeof(HorseOddsSpreadsheetData).GetMethod("Odds_SortValue"), new HorseOddsSpreadsheetData.CustomOddsParameter(vendors[i].Id));
+            }
+            oddsData = activeRace.Horses.Select(h => new HorseOddsSpreadsheetData(activeRace, h, !oddsDisplayWin)).ToArray();
+            oddsSpreadsheet.Initialise<HorseOddsSpreadsheetData>(SpreadsheetConfigurationType.OddsComparison, vendorItems);
+            oddsSpreadsheet.ChangeData(oddsData);
+            StartCoroutine(InitialiseOddsVendorHeaders());
+            StopWatchingAllOdds();
+            oddsComparisonRaceId = activeRace.Id;
+            oddsManager.WatchRaceForOdds(oddsComparisonRaceId, ShowOddsComparison, true, true);
+        }
+
+        void ShowOddsComparison(EventOdds raceOdds, int[] preferedOddVendorIds)
+        {
+            if (oddsData == null || oddsComparisonRaceId == null || oddsComparisonRaceId.EventId != raceOdds.EventId)
+                return;
+            for (int i = 0; i < oddsData.Length; ++i)
+            {
+                int horseIndex = oddsData[i].RaceHorse.HorseNumber;
+                oddsData[i].scratched = oddsData[i].RaceHorse.IsScratched;
+                foreach (var vendorOdds in raceOdds.BookmakerOdds)
+                {
+                    if (0 < horseIndex && horseIndex <= vendorOdds.Value.HorseOdds.Count)
+                    {
+                        oddsData[i].horseOdds[vendorOdds.Key] = vendorOdds.Value.HorseOdds[horseIndex - 1];
+                    }
+                }
+            }
+            oddsSpreadsheet.RefreshContent();
+        }
+
+        void StopWatchingAllOdds()
+        {
+            if (oddsComparisonRaceId != null)
+            {
+                Singleton<OddsManager>.Instance.StopWatchingRaceForOdds(oddsComparisonRaceId, ShowOddsComparison, true);
+                oddsComparisonRaceId = null;
+            }
+        }
+
+        IEnumerator InitialiseOddsVendorHeaders()
+        {
+            // the header and the rows build their cells over a few frames: odds are shown again once they are there
+            yield return new WaitUntil(() => oddsSpreadsheet.Initialised && oddsSpreadsheet.GetComponentsInChildren<SpreadsheetComponent>().All(c => c.ComponentElements != null));
+            foreach (var element in oddsSpreadsheet.GetComponentsInChildren<SpreadsheetComponentElementOddsComparison>(true))
+            {
+                if (element.ItemData.CustomParameterData is HorseOddsSpreadsheetData.CustomOddsParameter)
+                    element.InitialiseAsOddsVendor(vendor => ProfileManager.Active?.SetDefaultBookieID(vendor));
+                else
+                    element.RemoveOddsVendor();
+            }
+            Singleton<OddsManager>.Instance.ForceOddsCallbackUpdate();
+        }
+
+        void StateOddsComparison_Exit(StateMachine stateMachine)
+        {
+            oddsSpreadsheet.gameObject.SetActive(false);
+            oddsData = null;
+            StopWatchingAllOdds();
+        }
+
+        public void ButtonEvent_SetOddsComparisonMode()
+        {
+            ChangeToState(stateOddsComparison);
         }
 
         // Premium Preview
