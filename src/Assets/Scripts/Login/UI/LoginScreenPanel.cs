@@ -153,6 +153,28 @@ namespace Briteto.VELNETIX
             return allInputsFilled;
         }
 
+        /// <summary>
+        /// A new account's email and password checks: shows the error at the field that fails
+        /// </summary>
+        protected bool CheckEmailAndPassword(TMP_InputField emailField, TMP_InputField passwordField)
+        {
+            if (!UtilityEmail.IsValidEmail(emailField.text.Trim()))
+            {
+                SetErrorText("ui_input_error_invalidEmail");
+                ShowInputError(emailField);
+                return false;
+            }
+
+            if (!UtilityPassword.IsValidPassword(passwordField.text))
+            {
+                SetErrorText("ui_input_error_shortPassword", UtilityPassword.MinLength.ToString());
+                ShowInputError(passwordField);
+                return false;
+            }
+
+            return true;
+        }
+
         protected void ShowInputError(TMP_InputField inputField)
         {
             ShowInputError(inputField, false);

@@ -23,19 +23,8 @@ namespace Briteto.VELNETIX
             string email = emailField.text.Trim();
             string password = passwordField.text;
 
-            if (!UtilityEmail.IsValidEmail(email))
-            {
-                SetErrorText("ui_input_error_invalidEmail");
-                ShowInputError(emailField);
+            if (!CheckEmailAndPassword(emailField, passwordField))
                 return;
-            }
-
-            if (!UtilityPassword.IsValidPassword(password))
-            {
-                SetErrorText("ui_input_error_shortPassword", UtilityPassword.MinLength.ToString());
-                ShowInputError(passwordField);
-                return;
-            }
 
             // Name, country and state are asked for after the first log in (missing details)
             DatabaseManager.RegisterNewUser(email, password, string.Empty, string.Empty, string.Empty, string.Empty,
