@@ -224,6 +224,9 @@ namespace Briteto.Tests
 
 			Assert.Equal("m", Text(S("DistanceSpinner/Text")));
 			Assert.Equal("0002", Stake());
+			Click(S("LanguageSpinner/Plus"));
+			Assert.Equal("English (United States)", Text(S("LanguageSpinner/Text")));
+			Click(S("LanguageSpinner/Minus"));
 			Click(S("DistanceSpinner/Plus"));
 			Click(S("WeightSpinner/Plus"));
 			Click(S("DefaultStake/Dial2/Up"));

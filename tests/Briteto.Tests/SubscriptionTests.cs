@@ -102,15 +102,15 @@ namespace Briteto.Tests
 			Wait(0.5);
 			var panels = Find("PF_ScreenSubscriptionManagement/RegionContent/RegionPanels").GetComponentsInChildren<RegionSubscriptionPanel>();
 			Assert.Equal(new[] { RegionId.AsiaPacific, RegionId.NorthAmerica }, panels.Select(p => p.RegionId));
-			Assert.Equal("c_AsiaPacific", Text("PF_ScreenSubscriptionManagement/RegionContent/CurrentRegionText"));
-			Assert.All(panels, p => Assert.Equal("ui_subscription_status_NoSubscription", p.transform.Find("StatusText").GetComponent<TMPro.TMP_Text>().text));
+			Assert.Equal("Asia Pacific", Text("PF_ScreenSubscriptionManagement/RegionContent/CurrentRegionText"));
+			Assert.All(panels, p => Assert.Equal("Not subscribed", p.transform.Find("StatusText").GetComponent<TMPro.TMP_Text>().text));
 
 			// Chargebee (this build's store): the server declines the purchase, the status stays inactive.
 			Click(panels[0].transform.Find("ManageButton").gameObject);
 			Assert.Equal("Subscribe", Text(Subs + "MainContent/PurchaseButton/Text"));
 			Click(Subs + "MainContent/PurchaseButton");
 			StepUntil(() => Shown(Subs + "PurchasedContent"));
-			Assert.Equal("The purchase failed.\nui_iap_failreason_Unknown", Text(Subs + "PurchasedContent/PurchasedText"));
+			Assert.Equal("The purchase failed.\nAn unknown error occurred.", Text(Subs + "PurchasedContent/PurchasedText"));
 			Assert.False(ProfileManager.Active.UserAccountDetails.IsPremiumSubscriptionActive);
 			Assert.Null(ProfileManager.Active.UserAccountDetails.GetSubscription(RegionId.AsiaPacific));
 			Click(Subs + "PurchasedContent/AcknowledgeButton");
@@ -119,7 +119,7 @@ namespace Briteto.Tests
 			// The app store path has no store in this build: it fails unpaid too, with the store's reason.
 			Singleton<SubsciptionPurchaser>.Instance.BuySubscription(RegionId.AsiaPacific);
 			Wait(0.5);
-			Assert.Equal("The purchase failed.\nui_iap_failreason_PurchasingUnavailable", Text(Subs + "PurchasedContent/PurchasedText"));
+			Assert.Equal("The purchase failed.\nPurchasing is not available on this device.", Text(Subs + "PurchasedContent/PurchasedText"));
 			Click(Subs + "PurchasedContent/AcknowledgeButton");
 			Click(Subs + "MainContent/BackButton");
 
@@ -150,7 +150,7 @@ namespace Briteto.Tests
 			StepUntil(() => Find("PF_ScreenSubscriptionManagement/RegionContent/RegionPanels").transform.childCount == 2);
 			Wait(0.5);
 			var asiaPacific = Find("PF_ScreenSubscriptionManagement/RegionContent/RegionPanels").GetComponentsInChildren<RegionSubscriptionPanel>()[0];
-			Assert.Equal("ui_subscription_status_Hold", asiaPacific.transform.Find("StatusText").GetComponent<TMPro.TMP_Text>().text);
+			Assert.Equal("On hold", asiaPacific.transform.Find("StatusText").GetComponent<TMPro.TMP_Text>().text);
 			Click(asiaPacific.transform.Find("ManageButton").gameObject);
 			Assert.Equal("Manage Subscription", Text(Subs + "MainContent/PurchaseButton/Text"));
 			Click(Subs + "MainContent/PurchaseButton");
@@ -205,18 +205,18 @@ namespace Briteto.Tests
 				StepUntil(() => Nav("PreviousButton").interactable || Nav("NextButton").interactable);
 				return Text("PF_ScreenWhatsNew/PageText") + " " + Text("PF_ScreenWhatsNew/Panels/FeaturePanel1/Slide/TitleText") + " " + Text("PF_ScreenWhatsNew/Panels/FeaturePanel2/Slide/TitleText");
 			}
-			Assert.Equal("2/3 ui_whatsnew_premiumregions_title ui_whatsnew_filterpresets_title", Page());
+			Assert.Equal("2/3 Premium Regions Filter Presets", Page());
 			Assert.Equal("What's New in 1.1.3", Text("PF_ScreenWhatsNew/TitleText"));
 
 			// The Android-only feature is left out; the last page's second panel has nothing and stays slid out.
 			Click("PF_ScreenWhatsNew/NextButton");
-			Assert.StartsWith("3/3 ui_whatsnew_spreadsheet_title", Page());
+			Assert.StartsWith("3/3 Spreadsheet View", Page());
 			Assert.Equal(1f, Find("PF_ScreenWhatsNew/Panels/FeaturePanel2/Slide").GetComponent<RectTransform>().anchorMin.x);
 			Assert.False(Nav("NextButton").interactable);
 			Click("PF_ScreenWhatsNew/PreviousButton");
 			Page();
 			Click("PF_ScreenWhatsNew/PreviousButton");
-			Assert.StartsWith("1/3 ui_whatsnew_betcalculator_title", Page());
+			Assert.StartsWith("1/3 Bet Calculator", Page());
 			Assert.Equal("What's New in 1.1.0", Text("PF_ScreenWhatsNew/TitleText"));
 			Assert.False(Nav("PreviousButton").interactable);
 			Click("PF_ScreenWhatsNew/CloseButton");
@@ -259,7 +259,7 @@ namespace Briteto.Tests
 			Assert.All(UpcomingRaces(), id => Assert.Contains("_AUS_", id));
 			More("RegionButton");
 			Wait(0.5);
-			Assert.Equal("c_AsiaPacific", Text("PF_ScreenInGameRegionSelector/CurrentRegionText"));
+			Assert.Equal("Asia Pacific", Text("PF_ScreenInGameRegionSelector/CurrentRegionText"));
 			Click("PF_ScreenInGameRegionSelector/RegionButtons/NorthAmericaButton");
 			Click("PF_ScreenInGameRegionSelector/ApplyButton");
 			Reloaded(gameplay);
