@@ -105,7 +105,11 @@ namespace Briteto.Tests
 			Assert.StartsWith("Jumps in", Text(F<EventJumpsInText>(ros, "eventJumpsInText"), "textElement"));
 			Assert.Equal(ros.MeetingData.Races[0].UserTime.ToString("h:mm tt"), Text(ros.GetRaceButton(1), "time"));
 
-			OpenRace(racing, Yesterday, 2);
+			// A race to come whose odds name a runner scratched: that runner shows scratched, last.
+			var race = OpenRace(racing, Meeting(1, "AUS_NSW_ROS"), 2);
+			StepUntil(() => Rows(race).Last().ActiveRaceHorse.IsScratched, 10);
+			var scratched = Rows(race).Last().transform;
+			Assert.Equal(("Silverwater", true, "Scratched"), (scratched.GetComponent<UIHorseSummaryUpdated>().HorseName, scratched.Find("Scratched").gameObject.activeSelf, Text(scratched.Find("Scratched"))));
 		}
 
 		[Fact]
