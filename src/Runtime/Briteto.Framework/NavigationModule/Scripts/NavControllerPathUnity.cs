@@ -74,6 +74,10 @@ namespace Briteto.ContentLibrary.Navigation
                 // return the velocity
                 calculatedVelocity = directionPosition;
             }
+            else
+            {
+                calculatedVelocity = Vector3.zero;
+            }
 
             // if the nav mesh agent is available, update the nav mesh agent with the new position
             if (navMeshAgent != null && navMeshAgent.autoRepath)
@@ -82,7 +86,6 @@ namespace Briteto.ContentLibrary.Navigation
             }
 
             // true exit by default
-            calculatedVelocity = Vector3.zero;
             return (true);
         }
         public override void SetNavControllerTransform(Transform newTFMNav)
