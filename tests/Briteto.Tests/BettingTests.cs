@@ -532,32 +532,37 @@ namespace Briteto.Tests
 			var primaries = new List<Affiliate>();
 			manager.SubscribeToPrimaryAffiliateChanged(primaries.Add);
 			var display = Wake(Make<PrimaryAffiliateDisplay>());
+			var screens = ScreenManagerTormeTia.Instance;
+			var overlay = Prefab("PF_ScreenOverlay");
 			LogIn();
 			Assert.Equal(new Affiliate[] { Booki }, primaries);
-			var screen = Wake(Make<ScreenAffiliateFantasyBooki>());
+			// The account screen as the gameplay scene loads it, opened from the overlay's More menu.
+			var screen = screens.LoadScreen(manager.GetAffiliateDescriptor(0).ScreenPrefab);
+			overlay.transform.Find("moreDropDown/Content/Fantasy BookiScreenButton").GetComponent<Button>().onClick.Invoke();
+			Assert.True(screen.Enabled);
 			string Shown(string text) => Arg(Get<BritetoTextMeshProAddOn>(screen, text));
 			Assert.Equal(("Demo User", "1,000.00"), (Shown("accountNameText"), Shown("accountBalanceText")));
 			Place(Bet(Download(Meeting(1, "AUS_NSW_ROS")).Races[0], BetType.Win, 50, 1, 1));
 			Assert.Equal(("Demo User", "$950.00"), (Get<BritetoTextMeshProAddOn>(display, "accountUserNameText").RawText, Get<BritetoTextMeshProAddOn>(display, "accountBalanceText").RawText));
 
-			var answers = new List<string>();
-			AsyncFunctionComplete answer = (ok, message, args) => answers.Add(ok + " " + message + " " + string.Join(",", args));
-			screen.ResetBalance_OnClick(answer);
-			StepUntil(() => answers.Count == 1);
-			Assert.Equal(("True ui_fb_resetBalance_success ", 1000f, "1,000.00"), (answers[0], Booki.AccountBalance, Shown("accountBalanceText")));
+			var reset = screen.transform.Find("ResetBalanceButton").GetComponent<Button>();
+			var message = screen.transform.Find("ResetBalanceErrorText").GetComponent<BritetoTextMeshProAddOn>();
+			reset.onClick.Invoke();
+			StepUntil(() => message.RawText == "ui_fb_resetBalance_success");
+			Assert.Equal((1000f, "1,000.00"), (Booki.AccountBalance, Shown("accountBalanceText")));
 			Assert.InRange(Booki.BalanceResetDateUTC, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
-			screen.ResetBalance_OnClick(answer);
-			StepUntil(() => answers.Count == 2);
-			Assert.Equal(("False ui_fb_resetBalance_fail 12", 1000f), (answers[1], Booki.AccountBalance));
+			reset.onClick.Invoke();
+			StepUntil(() => message.RawText == "ui_fb_resetBalance_fail");
+			Assert.Equal(1000f, Booki.AccountBalance);
 
 			SessionManager.EndSession("ui_logout");
-			Assert.Equal((null, 0), (Booki.AccountUserName, Booki.GetBetCount()));
-			ScreenManagerTormeTia.Instance.Screens[GameConstants.ScreenGuestDisallowedNameHash] = Prefab("PF_ScreenGuestDisallowed").GetComponent<BritetoScreen>();
+			Assert.Equal((null, 0, false), (Booki.AccountUserName, Booki.GetBetCount(), screen.Enabled));
+			screens.Screens[GameConstants.ScreenGuestDisallowedNameHash] = Prefab("PF_ScreenGuestDisallowed").GetComponent<BritetoScreen>();
 			LogIn(guest: true);
-			screen = Wake(Make<ScreenAffiliateFantasyBooki>());
-			screen.Enable(true);
-			screen.ResetBalance_OnClick(answer);
-			Assert.Equal("False ui_guest_disallowed ", answers[2]);
+			Prefab("PF_ScreenBetSlipError").transform.Find("ManageFundsButton").GetComponent<Button>().onClick.Invoke();
+			Assert.True(screen.Enabled);
+			reset.onClick.Invoke();
+			Assert.Equal("ui_guest_disallowed", message.RawText);
 			Assert.True(Enabled(GameConstants.ScreenGuestDisallowedNameHash) && !screen.Enabled);
 		}
 

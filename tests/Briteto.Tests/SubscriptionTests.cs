@@ -230,6 +230,7 @@ namespace Briteto.Tests
 			Boot();
 			Assert.False(Shown("PF_ScreenWhatsNew"));
 			Assert.True(Shown("PF_ScreenUpdateAvailable"));
+			Assert.True(Shown("PF_ScreenOverlay/LowerButtons/MoreButton/UpdateAlert"));
 			Click("PF_ScreenUpdateAvailable/GetUpdateButton");
 			Assert.Contains("OpenURL: https://www.product.example/", log.ToString());
 			Click("PF_ScreenUpdateAvailable/CloseButton");

@@ -89,10 +89,18 @@ namespace UnityEngine
             return null;
         }
 
-        // A string value of an Object field: "./path" inside the prefab being loaded, else an asset's file name.
+        // A string value of an Object field: "./path" inside the prefab being loaded, else an asset's file name; a trailing
+        // "#Type" picks that component of the object where the field's type (e.g. Component) does not say which.
         internal static Object Reference(string s, Type t)
         {
             if (s.Length == 0) return null;
+            int hash = s.IndexOf('#');
+            if (hash > 0)
+            {
+                var holder = Reference(s.Substring(0, hash), typeof(GameObject)) as GameObject;
+                var picked = holder == null ? null : Adapt(holder, ResolveType(s.Substring(hash + 1)));
+                return t.IsInstanceOfType(picked) ? picked : null;
+            }
             Object o;
             if (s == "." || s.StartsWith("./"))
             {

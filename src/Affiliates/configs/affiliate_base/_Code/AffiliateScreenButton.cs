@@ -9,7 +9,7 @@ namespace Briteto.VELNETIX
 		[SerializeField] Briteto.ContentLibrary.UIModule.BritetoTextMeshProAddOn nameText = null;
 		[SerializeField] Image icon = null;
 
-		private Type screenType = null;
+		private string screenName = null;
 		private Action onClickEvent = null;
 
 		public void Initialise(AffiliateManager.AffiliateDescriptor affiliateDescriptor, Action extraOnClickEvent)
@@ -20,17 +20,17 @@ namespace Briteto.VELNETIX
 
 			icon.sprite = affiliateDescriptor.Icon;
 
-			screenType = affiliateDescriptor.ScreenPrefab.GetType();
+			screenName = affiliateDescriptor.ScreenPrefab.name;
 
 			onClickEvent = extraOnClickEvent;
 		}
 
 		public void OpenScreen()
 		{
-			var screen = ScreenManager.GetScreen(screenType);
+			var screen = BritetoScreenManager.Instance.GetScreen(screenName);
 			if(screen != null)
 			{
-				screen.Open(null);
+				screen.Enable(false);
 			}
 
 			if (onClickEvent != null)
