@@ -20,7 +20,7 @@ namespace Briteto.Tests
 	// Issue 6's account jobs, used from the program's start as a person uses the login screen and the screens after it.
 	public class AccountTests : EngineTest
 	{
-		readonly RacingServerHost server = RacingServerHost.Start();
+		RacingServerHost server = RacingServerHost.Start();
 
 		public AccountTests()
 		{
@@ -258,16 +258,20 @@ namespace Briteto.Tests
 		}
 
 		[Fact]
-		public void SessionEndWithAReasonShowsLoggedOutWhoseButtonReturnsToLogin()
+		public void ServerForgettingTheSessionEndsItAndLoggedOutShowsWhyWhoseButtonReturnsToLogin()
 		{
 			PlayerPrefs.SetInt("v3DisclaimerSeen", 1);
 			Boot();
 			LogIn("demo@example.com", "Password1");
 			StepUntil(() => InGame, 20);
-			SessionManager.EndSession("ui_TOS_rejected");
+			server.Dispose();
+			server = RacingServerHost.Start(new Uri(server.Url).Port); // restarted: it knows no session
+			Click(At("PF_ScreenOverlay", "LowerButtons/MoreButton"));
+			Click(At("PF_ScreenOverlay", "moreDropDown/Content/Fantasy BookiScreenButton"));
+			Click(At("PF_ScreenAffiliateFantasyBooki", "ResetBalanceButton"));
 			StepUntil(() => Screen(GameConstants.ScreenLoggedoutNameHash).Enabled);
 			Frames(1);
-			Assert.Equal("You must accept the terms of service to continue.", Text(At("PF_ScreenLoggedOut", "MessageText")));
+			Assert.Equal("Your session has ended. Please log in again.", Text(At("PF_ScreenLoggedOut", "MessageText")));
 			Click(At("PF_ScreenLoggedOut", "ContinueButton"));
 			StepUntil(() => Shown("LoginPanel"), 20);
 			Assert.Null(ProfileManager.Active);

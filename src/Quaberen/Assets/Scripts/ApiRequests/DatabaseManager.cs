@@ -14,6 +14,7 @@ namespace Briteto.VELNETIX
     public class DatabaseManager : Singleton<DatabaseManager>
     {
         private const string ServerUrlEnvironmentVariable = "BRITETO_SERVER_URL";
+        private const string SessionEndedReason = "ui_session_ended";
 
         [Header("Server")]
         [SerializeField]
@@ -333,6 +334,12 @@ namespace Briteto.VELNETIX
                 else
                 {
                     response = WWWDataResponse.FromJsonString(text, request.url);
+                }
+
+                // The server no longer knows the session: end it (while one exists) with a reason for the logged-out screen
+                if (response.Error == WWWError.NotAuthenticated || response.Error == WWWError.SessionExpired)
+                {
+                    SessionManager.EndSession(SessionEndedReason);
                 }
 
                 callback?.Invoke(response);
