@@ -233,6 +233,8 @@ namespace Briteto.Tests
 			Click(S("ApplyButton"));
 			var profile = ProfileManager.Active;
 			Assert.Equal((DistanceUnits.Feet, WeightUnits.Pounds, 192), (profile.DistanceUnits, profile.WeightUnits, profile.DefaultStake));
+			Frames(2);
+			Assert.Matches(@"^\d+ft, ", Text(SceneGameplay.Instance.ScreenHorseRacing.MeetingsView.GetComponentInChildren<UIUpcomingSummaryUpdated>().transform.Find("raceButton/raceDescription").gameObject));
 
 			OpenSettings();
 			Click(S("ChangePasswordButton"));

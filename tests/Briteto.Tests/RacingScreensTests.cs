@@ -86,6 +86,7 @@ namespace Briteto.Tests
 			RaceData lastJumped = null;
 			EventDataManager.Instance.PopulateUpcomingRacesArray(ref upcoming, ref lastJumped);
 			Assert.Equal(upcoming.Where(r => r != null).Prepend(lastJumped), Shown<UIUpcomingSummaryUpdated>(view).Select(u => u.EventData));
+			Assert.All(Shown<UIUpcomingSummaryUpdated>(view), u => Assert.StartsWith(u.EventData.Distance.GetDistance(DistanceUnits.Metres) + "m, ", Text(F<Component>(u, "raceButton"), "raceDescription")));
 
 			// A card lists its races' times; a run race shows its result instead once it is in.
 			var ran = All<UIMeetingSummaryUpdated>(view).Single(m => m.MeetingData.Id.MeetingId == Yesterday);
@@ -104,8 +105,13 @@ namespace Briteto.Tests
 			Assert.True(tomorrow.Selected);
 			Assert.StartsWith("Jumps in", Text(F<EventJumpsInText>(ros, "eventJumpsInText"), "textElement"));
 			Assert.Equal(ros.MeetingData.Races[0].UserTime.ToString("h:mm tt"), Text(ros.GetRaceButton(1), "time"));
+			All<UIMeetingSeparatorUpdated>(view).Single(s => s.SortDate == DateTime.UtcNow.Date.AddDays(-1)).ButtonEvent_SelectDay();
+			Frames(2);
+			Assert.Equal("All races run", Text(F<EventJumpsInText>(ran, "eventJumpsInText"), "textElement"));
 
+			// The opened race's button describes it.
 			OpenRace(racing, Yesterday, 2);
+			Assert.Equal("1400m, BM78, Handicap", Text(button, "raceDescription"));
 		}
 
 		[Fact]
@@ -116,6 +122,7 @@ namespace Briteto.Tests
 			var race = racing.ActiveRaceData;
 			Assert.Equal(race.Horses.Select(h => h.Name), Names(view));
 			Assert.Equal("1", Text(Rows(view)[0], "horseNumber"));
+			Assert.Equal("C Wilmot 59kg", Text(Rows(view)[0], "subInformationText"));
 
 			view.ButtonEvent_ChangeSortOrder((int)EventView.SortMode.HorseName);
 			Assert.Equal(race.Horses.Select(h => h.Name).OrderBy(n => n), Names(view));
@@ -191,6 +198,7 @@ namespace Briteto.Tests
 			// The spreadsheet configuration side tab lists its columns; switching one off hides it.
 			var toggle = Screen<Briteto.Spreadsheet.ScreenSpreadsheetConfiguration>().GetComponentsInChildren<UnityEngine.UI.Toggle>(true).First(t => t.isOn && sheet.ItemData.Any(d => d.FullName == t.name));
 			var item = sheet.ItemData.Single(d => d.FullName == toggle.name);
+			Assert.Equal(item.LongName, toggle.GetComponentInChildren<Briteto.ContentLibrary.UIModule.BritetoTextMeshProAddOn>(true).RawText); // its label
 			toggle.isOn = false;
 			Frames(3);
 			Assert.False(item.VisibleData);
@@ -248,6 +256,8 @@ namespace Briteto.Tests
 			Assert.Same(buster.RaceHorse.Form[1], cells[6].CellData.Form);
 			cells[6].ShowFormInfo_OnClick();
 			Assert.True(Screen<ScreenFormInformationUpdated>().Enabled);
+			Frames(1);
+			Assert.Equal("1500m", Text(F<Component>(Screen<ScreenFormInformationUpdated>(), "formView"), "distanceRow"));
 		}
 
 		[Fact]
@@ -345,12 +355,14 @@ namespace Briteto.Tests
 		[Fact]
 		public void MeetingInformationShowsTrackWeatherImageAndRaceDetails()
 		{
-			OpenRace(Boot(), Yesterday, 2);
+			var racing = Boot();
+			OpenRace(racing, Yesterday, 2);
 			var info = Screen<ScreenMeetingInformationUpdated>();
 			var panel = F<PanelRaceInformation>(info, "raceInfoPanel");
 			var map = F<UnityEngine.UI.Image>(info, "trackMapSprite");
 			StepUntil(() => map.gameObject.activeSelf, 5);
-			Assert.Equal(("Randwick", "Australia, NSW", "Coogee Handicap", "6"), (Text(info, "meetingNameText"), Text(info, "trackLocationText"), Text(panel, "RaceName"), Text(panel, "Runners")));
+			Assert.Equal(("Randwick", "Australia, NSW", "Coogee Handicap", "6", "1400m"), (Text(info, "meetingNameText"), Text(info, "trackLocationText"), Text(panel, "RaceName"), Text(panel, "Runners"), Text(panel, "Distance")));
+			Assert.StartsWith("Race 2 - " + racing.ActiveRaceData.UserTime.ToShortTimeString(), Text(panel, "RaceNoAndLocationTime"));
 			Assert.NotNull(map.sprite.texture);
 			Assert.False(F<Component>(info, "noTrackImageText").gameObject.activeSelf);
 			StepUntil(() => Text(F<EventWeatherUI>(info, "weatherUI"), "temperatureText").EndsWith("C"), 5);
