@@ -116,13 +116,16 @@ public static class Program
 	{
 		var toggle = target.GetComponent<Toggle>();
 		var button = target.GetComponent<Button>();
+		var uiSwitch = target.GetComponent<UIWidgets.Switch>();
 		var click = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
 		if (button != null && button.IsInteractable())
 			button.OnPointerClick(click);
 		else if (toggle != null && toggle.IsInteractable())
 			toggle.OnPointerClick(click);
+		else if (uiSwitch != null && uiSwitch.IsInteractable())
+			uiSwitch.OnPointerClick(click);
 		else
-			throw new Exception(target.name + " has no interactable Button or Toggle");
+			throw new Exception(target.name + " has no interactable Button, Toggle or Switch");
 		Run(FrameTime);
 	}
 
@@ -159,6 +162,8 @@ public static class Program
 		if (t.GetComponent<Button>() != null) output.Append(" [button]");
 		var toggle = t.GetComponent<Toggle>();
 		if (toggle != null) output.Append(toggle.isOn ? " [x]" : " [ ]");
+		var uiSwitch = t.GetComponent<UIWidgets.Switch>();
+		if (uiSwitch != null) output.Append(uiSwitch.IsOn ? " [x]" : " [ ]");
 		var tmpInput = t.GetComponent<TMPro.TMP_InputField>();
 		if (tmpInput != null) output.Append(" [input] \"").Append(tmpInput.text).Append('"');
 		var tmp = t.GetComponent<TMPro.TMP_Text>();

@@ -1,6 +1,7 @@
-// Stand-in for UIWidgets' Switch: an on/off control that keeps its state and raises OnValueChanged.
+// Stand-in for UIWidgets' Switch: an on/off control that keeps its state and raises OnValueChanged; a click flips it.
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace UIWidgets
@@ -8,7 +9,7 @@ namespace UIWidgets
 	[System.Serializable]
 	public class SwitchEvent : UnityEvent<bool> { }
 
-	public class Switch : Selectable
+	public class Switch : Selectable, IPointerClickHandler
 	{
 		[SerializeField]
 		private bool isOn;
@@ -24,6 +25,11 @@ namespace UIWidgets
 				isOn = value;
 				OnValueChanged.Invoke(isOn);
 			}
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (IsActive() && IsInteractable()) IsOn = !IsOn;
 		}
 	}
 }
