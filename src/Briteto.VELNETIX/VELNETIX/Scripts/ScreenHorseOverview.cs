@@ -27,6 +27,20 @@ namespace Briteto.VELNETIX
         private RaceData activeRace;
         private RaceHorse activeHorse;
 
+        protected override void Awake()
+        {
+            base.Awake();
+            if (horseSelector != null)
+            {
+                horseSelector.InitialiseCallbacks(HorseSelectedByIndex);
+            }
+        }
+
+        private void HorseSelectedByIndex(int index)
+        {
+            activeHorse = activeRace.Horses[index];
+        }
+
         public override void EnableWithData(object data, bool instant = false)
         {
             var enableData = data as EnableData;
