@@ -1,4 +1,5 @@
-// Stand-in for Graph Maker (WMG_*): graphs keep the series' points, labels and colours they are given; nothing is drawn.
+// Stand-in for Graph Maker (WMG_*): graphs keep the series' points, labels and colours they are given; nothing is drawn
+// (a pie keeps one child a slice with its label and value as text).
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -123,7 +124,26 @@ public class WMG_Pie_Graph : WMG_Graph_Manager
 	public WMG_Legend legend;
 	public GameObject background;
 
+	private readonly List<Text> slices = new List<Text>();
+
 	public void Init() { }
 
-	public void Refresh() { }
+	// One child a slice, its text the slice's label and value.
+	public void Refresh()
+	{
+		slices.RemoveAll(s => s == null);
+		while (slices.Count > sliceValues.Count)
+		{
+			Destroy(slices[slices.Count - 1].gameObject);
+			slices.RemoveAt(slices.Count - 1);
+		}
+		while (slices.Count < sliceValues.Count)
+		{
+			GameObject slice = new GameObject("Slice" + slices.Count);
+			slice.transform.SetParent(transform, false);
+			slices.Add(slice.AddComponent<Text>());
+		}
+		for (int i = 0; i < slices.Count; i++)
+			slices[i].text = (i < sliceLabels.Count ? sliceLabels[i] : "") + ": " + sliceValues[i];
+	}
 }
