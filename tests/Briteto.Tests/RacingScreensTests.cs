@@ -160,11 +160,20 @@ namespace Briteto.Tests
 			Assert.Equal(("James Whitlock", "Peter Mossman", "-"), (Text(info, "jockeyField"), Text(info, "trainersField"), Text(info, "sireField")));
 			Assert.StartsWith(horse.Age + " ", Text(info, "ageField"));
 			Assert.Equal(horse.LastTwentyStarts, System.Text.RegularExpressions.Regex.Replace(Text(F<StartsPlacementHistoryDisplay>(info, "startsField").GetComponentInChildren<TMPro.TMP_Text>(true)), "<[^>]*>", ""));
-			Assert.NotNull(info.pieGraphParent.GetComponentInChildren<WMG_Pie_Graph>(true));
+			string[] Pie() => info.pieGraphParent.GetComponentInChildren<WMG_Pie_Graph>(true).GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(t => t.text).ToArray();
+			Assert.Equal(new[] { "Unplaced: 1", "3rd: 0", "2nd: 1", "1st: 0" }, Pie());
 
 			F<UnityEngine.UI.Button>(F<HorseSelectorUpdated>(info, "horseSelector"), "SelectNextHorseButton").onClick.Invoke();
 			Frames(2);
 			Assert.Equal("3 - Golden Dray (1)", Text(info, "nameField"));
+			Assert.Equal(new[] { "Unplaced: 1", "3rd: 0", "2nd: 0", "1st: 0" }, Pie());
+
+			// The form tab shows the runner stepped to.
+			overview.ButtonEvent_ShowForm();
+			var sheet = overview.GetComponentInChildren<Briteto.Spreadsheet.Spreadsheet>(true);
+			StepUntil(() => sheet.Initialised);
+			Frames(2);
+			Assert.Equal(race.Horses[2].Form, sheet.DataSource.Select(i => ((HorseFormSpreadsheetDataUpdated)i.Data).HorseForm));
 		}
 
 		[Fact]
@@ -268,8 +277,20 @@ namespace Briteto.Tests
 			var kept = pairs.SkipLast(1).Select(p => p.position).ToArray();
 			Assert.Equal(kept, filter.EditedFilter.FinishPositions);
 			Assert.Empty(race.FormFilter.FinishPositions ?? new int[0]);
+			// The distance panel's dials, from 4000 m down to 1400 m: the form grid counts the runs within it.
+			var to = F<DialSpinner[]>(filter.GetComponentInChildren<FormFilterComponentDistanceUpdated>(true), "toDistanceSpinners");
+			for (int i = 0; i < 3; i++) F<UnityEngine.UI.Button>(to[0], "downButton").onClick.Invoke();
+			for (int i = 0; i < 4; i++) F<UnityEngine.UI.Button>(to[1], "upButton").onClick.Invoke();
+			view.ButtonEvent_SetFormGridMode();
+			Frames(2);
+			var buster = Rows(view).Single(h => h.HorseName == "Southerly Buster").GetComponentInChildren<UIFormGridHorseUpdated>(true);
+			Assert.Equal("2", Text(buster, "totalRaceText"));
 			filter.ButtonEvent_ApplyFilter();
+			Frames(2);
 			Assert.Equal(kept, race.FormFilter.FinishPositions);
+			Assert.Equal("1", Text(buster, "totalRaceText"));
+			Assert.Equal("<color=#FFCC00></color>Distance 0 to 1400m, All margins, Weight 50 to 90kg, All locations, All starts, All dates, " +
+				"Finishing positions: 1st, 2nd, 3rd, All track ratings", Text(filter, "filterDetailsText"));
 
 			filter.ButtonEvent_ShowFilterPresets();
 			var presets = Screen<ScreenFilterPresetsUpdated>();
