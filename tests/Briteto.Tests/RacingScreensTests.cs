@@ -36,6 +36,14 @@ namespace Briteto.Tests
 		}
 		static string Text(object owner, string field) => Text(F<Component>(owner, field));
 
+		// Clicks a shown button of the prefab (at that path under the root), as a person does.
+		static void Click(Component root, string path = null)
+		{
+			var button = (path == null ? root.transform : root.transform.Find(path)).GetComponent<UnityEngine.UI.Button>();
+			Assert.True(button.gameObject.activeInHierarchy && button.interactable, path);
+			button.onClick.Invoke();
+		}
+
 		// Boots scene 0, logs in as the demo user, and waits for the four meetings of the racing screen.
 		ScreenHorseRacing Boot()
 		{
@@ -117,24 +125,29 @@ namespace Briteto.Tests
 			Assert.Equal(race.Horses.Select(h => h.Name), Names(view));
 			Assert.Equal("1", Text(Rows(view)[0], "horseNumber"));
 
-			view.ButtonEvent_ChangeSortOrder((int)EventView.SortMode.HorseName);
+			// The sort buttons order the runners and name the order; the arrow reverses it.
+			Click(view, "Sorting/SortByHorseNameButton");
 			Assert.Equal(race.Horses.Select(h => h.Name).OrderBy(n => n), Names(view));
-			view.ButtonEvent_ToggleAcsendingSortOrder();
+			Frames(1);
+			Assert.Equal("Horse", Text(view.transform.Find("Sorting/SortTypeText")));
+			Click(view, "Sorting/AscendingButton");
 			Assert.Equal(race.Horses.Select(h => h.Name).OrderByDescending(n => n), Names(view));
-			view.ButtonEvent_ChangeSortOrder((int)EventView.SortMode.BarrierNo);
+			Click(view, "Sorting/SortByBarrierNoButton");
 			Assert.Equal(race.Horses.OrderBy(h => h.BarrierNumber).Select(h => h.Name), Names(view));
 
-			// Once the results are in, each runner shows its place and can be sorted by it.
+			// Once the results are in, each runner shows its place; the race opened again can be sorted by it.
 			StepUntil(() => race.Horses.All(h => h.FinishPosition > 0), 15);
 			var result = RaceResultsManager.Instance.GetResults(race.Id.EventId);
-			view.ButtonEvent_ChangeSortOrder((int)EventView.SortMode.FinishPosition);
+			Click(racing, "BackToMeetingsButton");
+			view = OpenRace(racing, Yesterday, 2);
+			Click(view, "Sorting/SortByFinishPositionButton");
 			Assert.Equal(race.Horses.OrderBy(h => result.GetHorsePosition(h.ProgramNumber)).Select(h => h.Name), Names(view));
 			Frames(2);
 			Assert.Equal("1st", Text(Rows(view)[0], "silkPositionText"));
 
 			// Once the odds are in, runners sort by their win odds.
 			StepUntil(() => Rows(view).All(h => h.OddsSlot1Win > 0), 10);
-			view.ButtonEvent_ChangeSortOrder((int)EventView.SortMode.WinOdds);
+			Click(view, "Sorting/SortByWinOddsButton");
 			var odds = Rows(view).Select(h => h.OddsSlot1Win).ToList();
 			Assert.Equal(odds.OrderBy(o => o), odds);
 
@@ -228,26 +241,52 @@ namespace Briteto.Tests
 			var cells = buster.formRow;
 			string Cell(int i) => Text(cells[i], "text") ?? "";
 
-			view.ButtonEvent_SetFormGridMode();
+			Click(view, "Tabs/FormTab");
 			Frames(2);
 			Assert.Equal(6, view.formGridColorKey.GetScaleCount());
 			Assert.Equal("2", Text(buster, "totalRaceText"));
 			Assert.Equal(new[] { "1", "1" }, cells.Where(c => c.gameObject.activeSelf).Select(c => Text(c, "text")));
 
 			// Packed: runs side by side, a break of 28 days or more marked before the older run (B under 42 days).
-			view.ButtonEvent_SetFormGridViewToPacked();
+			Click(view, "FormGridControls/PackedButton");
 			Frames(2);
+			Assert.Equal("Packed", Text(view, "formGridViewModeText"));
 			Assert.Equal(new[] { "2nd", "B", "1st" }, new[] { Cell(0), Cell(1), Cell(2) });
 
 			// Weekly: one cell a week, blank weeks between the runs (20 and 28 days back).
-			view.ButtonEvent_SetFormGridViewToWeekly();
+			Click(view, "FormGridControls/WeeklyButton");
 			Frames(2);
 			Assert.Equal(new[] { "", "", "2nd", "", "", "", "1st" }, Enumerable.Range(0, 7).Select(Cell));
 
-			// A run's cell opens the form information tab on that run.
+			// A run's cell opens the form information tab on that run (the one Southerly Buster won).
 			Assert.Same(buster.RaceHorse.Form[1], cells[6].CellData.Form);
-			cells[6].ShowFormInfo_OnClick();
-			Assert.True(Screen<ScreenFormInformationUpdated>().Enabled);
+			Click(cells[6]);
+			Frames(2);
+			var info = Screen<ScreenFormInformationUpdated>();
+			Assert.True(info.Enabled);
+			Assert.StartsWith("Southerly Buster", Text(info.transform.Find("Content/FormView/First/Entry")));
+
+			// The data type switch shows the runs' distances, and in the summary counts them in the key's ranges.
+			Click(view, "FormGridControls/DistanceButton");
+			Frames(1);
+			Assert.Equal(("Distance", "1400m", "1500m"), (Text(view, "formGridViewTypeText"), Cell(2), Cell(6)));
+			Click(view, "FormGridControls/SummaryButton");
+			Frames(1);
+			Assert.Equal(("1300m - 1500m", "1", "1500m - 1700m", "1"), (Text(view.transform.Find("FormGridKey/Key4/Text")), Cell(3), Text(view.transform.Find("FormGridKey/Key5/Text")), Cell(4)));
+			Click(view, "FormGridControls/TrackLocationButton");
+			Frames(1);
+			Assert.Equal("Metropolitan", Text(view.transform.Find("FormGridKey/Key1/Text")));
+
+			// A filter applied on the form filter tab counts only the runs it passes; the grid's filter toggle shows all again.
+			Click(view, "FormGridControls/PositionButton");
+			var filter = Screen<ScreenFormFilterUpdated>();
+			Click(filter, "Content/FinishPositions/Position1Toggle");
+			Click(filter, "Content/ApplyFilterButton");
+			Frames(1);
+			Assert.Equal("1", Text(buster, "totalRaceText"));
+			Click(view, "FormGridControls/FilterButton");
+			Frames(1);
+			Assert.Equal("2", Text(buster, "totalRaceText"));
 		}
 
 		[Fact]

@@ -139,8 +139,8 @@ namespace Briteto.VELNETIX
                     GenerateTrackRatingKeyNames(trackConditionScale.GetValidTrackCondition(), dataType);
                     break;
                 case RaceFormDataType.TrackLocation :
-                    currentFormKeyScale = TrackLocationKeys;
-                    GenerateDiscreetKeyNames(TrackLocationKeys, dataType);
+                    currentFormKeyScale = RegionKeys;
+                    GenerateDiscreetKeyNames(RegionKeys, dataType);
                     break;
                 case RaceFormDataType.Margin:
                     GenerateScaleKeyNames(string.Empty, MarginKeyValues, dataType);
