@@ -130,6 +130,7 @@ public static class Program
 	{
 		var tmp = target.GetComponent<TMPro.TMP_InputField>();
 		var legacy = target.GetComponent<InputField>();
+		var slider = target.GetComponent<Slider>();
 		if (tmp != null)
 		{
 			tmp.text = text;
@@ -140,8 +141,10 @@ public static class Program
 			legacy.text = text;
 			legacy.onEndEdit.Invoke(text);
 		}
+		else if (slider != null)
+			slider.value = float.Parse(text, CultureInfo.InvariantCulture); // as dragged: clamped, raises onValueChanged
 		else
-			throw new Exception(target.name + " has no input field");
+			throw new Exception(target.name + " has no input field or slider");
 		Run(FrameTime);
 	}
 
