@@ -138,9 +138,12 @@ namespace Briteto.Tests
 			var odds = Rows(view).Select(h => h.OddsSlot1Win).ToList();
 			Assert.Equal(odds.OrderBy(o => o), odds);
 
-			view.SetExoticBetModeTrifecta();
+			// The exotics tab's bet type buttons: the type's name and a header per leg.
+			view.transform.Find("Tabs/ExoticsTab").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			view.transform.Find("ExoticHeader/TrifectaButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 			Frames(2);
-			Assert.Contains("rifecta", Text(view, "exoticBetTypeText"), StringComparison.OrdinalIgnoreCase);
+			Assert.Equal("Trifecta", Text(view, "exoticBetTypeText"));
+			Assert.Equal(new[] { "1st", "2nd", "3rd" }, F<GameObject[]>(view, "exoticHeaders").Where(h => h.activeSelf).Select(h => Text(h.GetComponent<TMPro.TMP_Text>())));
 		}
 
 		static T Screen<T>() where T : Component => ScreenManagerTormeTia.Instance.GetComponentInChildren<T>(true);
@@ -330,6 +333,15 @@ namespace Briteto.Tests
 				Assert.Equal(distance / speeds.Average(), data.CalculatedRunTimeAverage.TotalSeconds, 2);
 				Assert.Equal(distance / speeds.Max(), data.CalculatedRunTimeBest.TotalSeconds, 2);
 				Assert.Equal(distance / speeds.Min(), data.CalculatedRunTimeWorst.TotalSeconds, 2);
+			}
+			// Each runner's row of the grid shows its values.
+			var shown = sheet.GetComponentsInChildren<Briteto.Spreadsheet.SpreadsheetComponent>().Where(c => c.ContentData is HorseAnalysisSpreadsheetDataUpdated).ToList();
+			Assert.Equal(race.Horses.Length, shown.Count);
+			foreach (var component in shown)
+			{
+				var data = (HorseAnalysisSpreadsheetDataUpdated)component.ContentData;
+				string Cell(string column) => component.ComponentElements.Single(e => e.ItemData.FullName == column).Text.TextComponent.text;
+				Assert.Equal((data.Data.RaceHorse.Name, data.PredictedTimeAverage), (Cell("ui_configurationdata_horsename_long"), Cell("ui_configurationdata_predictedtimeaverage_long")));
 			}
 
 			// The predictor turns the weighted, normalised fields into each runner's win chance: here the barrier alone.

@@ -110,6 +110,8 @@ namespace Briteto.VELNETIX
         CanvasGroup exoticsTabButton;
         [SerializeField]
         CanvasGroup premiumTabButton;
+        [SerializeField]
+        CanvasGroup oddsTabButton;
 
         [Header("Race Analysis Objects")]
         [SerializeField]
@@ -557,6 +559,8 @@ namespace Briteto.VELNETIX
             exoticsTabButton.GetComponent<RectTransform>().localScale = Vector3.one;
             premiumTabButton.SetCanvasActive(false);
             premiumTabButton.GetComponent<RectTransform>().localScale = Vector3.zero;
+            oddsTabButton.SetCanvasActive(true);
+            oddsTabButton.GetComponent<RectTransform>().localScale = Vector3.one;
 
             // force layout refresh
             screenTogglesGroup.enabled = false;
@@ -573,6 +577,8 @@ namespace Briteto.VELNETIX
             exoticsTabButton.GetComponent<RectTransform>().localScale = Vector3.zero;
             premiumTabButton.SetCanvasActive(true);
             premiumTabButton.GetComponent<RectTransform>().localScale = Vector3.one;
+            oddsTabButton.SetCanvasActive(false);
+            oddsTabButton.GetComponent<RectTransform>().localScale = Vector3.zero;
 
             // force layout refresh
             screenTogglesGroup.enabled = false;
