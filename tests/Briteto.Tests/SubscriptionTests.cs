@@ -144,7 +144,7 @@ namespace Briteto.Tests
 			StepUntil(() => remaining.GetComponent<TMPro.TMP_Text>().text == "3 free previews remaining");
 			Wait(1);
 			Assert.False(race.RaceData.HasEntryData());
-			Assert.False(Shown("PF_ScreenHorseRacing/EventView/Tabs/OddsTab")); // hidden with the other data tabs of the locked preview
+			Assert.False(Shown("PF_ScreenHorseRacing/EventView/Tabs/OddsTab") || Shown("PF_ScreenHorseRacing/EventView/Tabs/PredictorTab")); // hidden with the other data tabs of the locked preview
 			Assert.False(ProfileManager.Active.UserAccountDetails.IsPremiumSubscriptionActive);
 
 			More("SubscriptionButton");

@@ -561,6 +561,8 @@ namespace Briteto.VELNETIX
             premiumTabButton.GetComponent<RectTransform>().localScale = Vector3.zero;
             oddsTabButton.SetCanvasActive(true);
             oddsTabButton.GetComponent<RectTransform>().localScale = Vector3.one;
+            predictorTabButton.SetCanvasActive(true);
+            predictorTabButton.GetComponent<RectTransform>().localScale = Vector3.one;
 
             // force layout refresh
             screenTogglesGroup.enabled = false;
@@ -579,6 +581,8 @@ namespace Briteto.VELNETIX
             premiumTabButton.GetComponent<RectTransform>().localScale = Vector3.one;
             oddsTabButton.SetCanvasActive(false);
             oddsTabButton.GetComponent<RectTransform>().localScale = Vector3.zero;
+            predictorTabButton.SetCanvasActive(false);
+            predictorTabButton.GetComponent<RectTransform>().localScale = Vector3.zero;
 
             // force layout refresh
             screenTogglesGroup.enabled = false;
