@@ -107,13 +107,13 @@ namespace Briteto.Tests
 
 			// Expanding a day shows its cards' countdowns to their next race.
 			var tomorrow = All<UIMeetingSeparatorUpdated>(view).Single(s => s.SortDate == DateTime.UtcNow.Date.AddDays(1));
-			tomorrow.ButtonEvent_SelectDay();
+			Click(tomorrow, "ExpandButton");
 			Frames(2);
 			var ros = All<UIMeetingSummaryUpdated>(view).Single(m => m.MeetingData.Id.MeetingId == Meeting(1, "AUS_NSW_ROS"));
 			Assert.True(tomorrow.Selected);
 			Assert.StartsWith("Jumps in", Text(F<EventJumpsInText>(ros, "eventJumpsInText"), "textElement"));
 			Assert.Equal(ros.MeetingData.Races[0].UserTime.ToString("h:mm tt"), Text(ros.GetRaceButton(1), "time"));
-			All<UIMeetingSeparatorUpdated>(view).Single(s => s.SortDate == DateTime.UtcNow.Date.AddDays(-1)).ButtonEvent_SelectDay();
+			Click(All<UIMeetingSeparatorUpdated>(view).Single(s => s.SortDate == DateTime.UtcNow.Date.AddDays(-1)), "ExpandButton");
 			Frames(2);
 			Assert.Equal("All races run", Text(F<EventJumpsInText>(ran, "eventJumpsInText"), "textElement"));
 
@@ -126,6 +126,8 @@ namespace Briteto.Tests
 			StepUntil(() => Rows(race).Last().ActiveRaceHorse.IsScratched, 10);
 			var scratched = Rows(race).Last().transform;
 			Assert.Equal(("Silverwater", true, "Scratched"), (scratched.GetComponent<UIHorseSummaryUpdated>().HorseName, scratched.Find("Scratched").gameObject.activeSelf, Text(scratched.Find("Scratched"))));
+			// Rows reused from the race opened before show no finish position for a race still to run.
+			Assert.All(Rows(race), r => Assert.Contains(F<Component>(r, "silkPositionText").GetComponentsInParent<CanvasGroup>(), g => g.alpha == 0f));
 		}
 
 		[Fact]
