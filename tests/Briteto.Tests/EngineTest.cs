@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -13,8 +14,15 @@ namespace Briteto.Tests
 	{
 		protected readonly string PersistentPath = Path.Combine(Path.GetTempPath(), "briteto-tests-" + Guid.NewGuid().ToString("N"));
 
+		// GameConstants keeps the persistent path it first saw for the profiles it saves, so a later test's saves land in an
+		// earlier test's folder: each test starts with those folders gone.
+		static readonly List<string> earlierPaths = new List<string>();
+
 		protected EngineTest()
 		{
+			foreach (var earlier in earlierPaths)
+				try { Directory.Delete(earlier, true); } catch (IOException) { }
+			earlierPaths.Add(PersistentPath);
 			Directory.CreateDirectory(PersistentPath);
 			Environment.SetEnvironmentVariable("BRITETO_PERSISTENT_PATH", PersistentPath);
 			Environment.SetEnvironmentVariable("BRITETO_DATA_PATH", Path.GetFullPath(Path.Combine(Path.GetDirectoryName(SourceFile()), "../../src/Assets")));
