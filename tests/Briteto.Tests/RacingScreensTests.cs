@@ -167,8 +167,8 @@ namespace Briteto.Tests
 			Assert.Equal(odds.OrderBy(o => o), odds);
 
 			// The exotics tab's bet type buttons: the type's name and a header per leg.
-			view.transform.Find("Tabs/ExoticsTab").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-			view.transform.Find("ExoticHeader/TrifectaButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Click(view, "Tabs/ExoticsTab");
+			Click(view, "ExoticHeader/TrifectaButton");
 			Frames(2);
 			Assert.Equal("Trifecta", Text(view, "exoticBetTypeText"));
 			Assert.Equal(new[] { "1st", "2nd", "3rd" }, F<GameObject[]>(view, "exoticHeaders").Where(h => h.activeSelf).Select(h => Text(h.GetComponent<TMPro.TMP_Text>())));
