@@ -134,6 +134,8 @@ public static class Program
 		var tmp = target.GetComponent<TMPro.TMP_InputField>();
 		var legacy = target.GetComponent<InputField>();
 		var slider = target.GetComponent<Slider>();
+		var dropdown = target.GetComponent<Dropdown>();
+		var calendar = target.GetComponent<UIWidgets.Calendar>();
 		if (tmp != null)
 		{
 			tmp.text = text;
@@ -146,8 +148,15 @@ public static class Program
 		}
 		else if (slider != null)
 			slider.value = float.Parse(text, CultureInfo.InvariantCulture); // as dragged: clamped, raises onValueChanged
+		else if (dropdown != null)
+		{
+			int option = dropdown.options.FindIndex(o => o.text == text);
+			dropdown.value = option >= 0 ? option : throw new Exception("no option " + text + " in " + target.name);
+		}
+		else if (calendar != null)
+			calendar.Date = DateTime.ParseExact(text, calendar.Format, CultureInfo.InvariantCulture); // as a day is picked
 		else
-			throw new Exception(target.name + " has no input field or slider");
+			throw new Exception(target.name + " has no input field, slider, dropdown or calendar");
 		Run(FrameTime);
 	}
 
@@ -169,6 +178,10 @@ public static class Program
 		if (uiSwitch != null) output.Append(uiSwitch.IsOn ? " [x]" : " [ ]");
 		var tmpInput = t.GetComponent<TMPro.TMP_InputField>();
 		if (tmpInput != null) output.Append(" [input] \"").Append(tmpInput.text).Append('"');
+		var dropdown = t.GetComponent<Dropdown>();
+		if (dropdown != null) output.Append(" [dropdown] ").Append(string.Join(" | ", dropdown.options.Select((o, i) => i == dropdown.value ? "[" + o.text + "]" : o.text)));
+		var calendar = t.GetComponent<UIWidgets.Calendar>();
+		if (calendar != null) output.Append(" [calendar] ").Append(calendar.currentDate);
 		var tmp = t.GetComponent<TMPro.TMP_Text>();
 		if (tmp != null && !string.IsNullOrEmpty(tmp.text)) output.Append(": \"").Append(tmp.text).Append('"');
 		var text = t.GetComponent<Text>();

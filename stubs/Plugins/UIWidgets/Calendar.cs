@@ -1,5 +1,6 @@
-// Stand-in for UIWidgets' Calendar: keeps the date, its range and open state; raises OnDateChanged.
+// Stand-in for UIWidgets' Calendar: keeps the date, its range and open state; raises OnDateChanged; closing hides its canvas group.
 using System;
+using Briteto;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -49,6 +50,9 @@ namespace UIWidgets
 		public void CloseCalendar(bool instant)
 		{
 			isCalendarOpen = false;
+			CanvasGroup canvasGroup = GetComponent<CanvasGroup>();
+			if (canvasGroup != null)
+				canvasGroup.SetCanvasActive(false);
 		}
 
 		private DateTime Clamp(DateTime value) => value < dateMin ? dateMin : value > dateMax ? dateMax : value;

@@ -25,6 +25,7 @@ namespace UnityEngine.Events
                 {
                     var ps = m.GetParameters();
                     if (ps.Length == 0) { m.Invoke(t, null); return; }
+                    if (ps.Length == 2 && dynamicArgs.Length == 2) { m.Invoke(t, dynamicArgs); return; }
                     if (ps.Length != 1) continue;
                     if (argument != null) { m.Invoke(t, new[] { Convert(argument, ps[0].ParameterType) }); return; }
                     if (dynamicArgs.Length == 1 && ps[0].ParameterType.IsInstanceOfType(dynamicArgs[0])) { m.Invoke(t, dynamicArgs); return; }
@@ -67,5 +68,11 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
         public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
         public void Invoke(T0 arg0) { foreach (var d in Snapshot(arg0)) ((UnityAction<T0>)d)(arg0); }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0, T1> : UnityEventBase
+    {
+        public void Invoke(T0 arg0, T1 arg1) => Snapshot(arg0, arg1); // its calls are wired in assets
     }
 }
