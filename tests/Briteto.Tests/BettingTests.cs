@@ -399,8 +399,15 @@ namespace Briteto.Tests
 			Assert.Equal(new[] { "$67", "$33", "$100", "-", "-", "$100" }, new[] { Cell("BetCalcHorse0Bets", 0), Cell("BetCalcHorse1Bets", 0), Cell("BetCalcHorse0Bets", 1), Cell("BetCalcHorse1Bets", 1), Cell("BetCalcHorse0Bets", 2), Cell("BetCalcHorse1Bets", 2) });
 			Assert.Equal(new[] { "132%", "200%", "400%" }, percent.Take(3).Select(p => p.RawText));
 
-			calculator.ToggleUseBestOdds(true);
-			Assert.Equal(("$57", "$43", "171%"), (Cell("BetCalcHorse0Bets", 0), Cell("BetCalcHorse1Bets", 0), percent[0].RawText));
+			// The prefab's best odds toggle: runner 1 at Bookie Bros' 3, its name on the horse panel; off, back to Fixed Odds Co's 2.
+			var bestOdds = calculator.transform.Find("Content/BestOddsToggle").GetComponent<Toggle>();
+			var logo = calculator.transform.Find("Content/Horses/Horse1/VendorLogo").gameObject;
+			string Panel(string path) => logo.transform.parent.Find(path).GetComponent<BritetoTextMeshProAddOn>().RawText;
+			bestOdds.isOn = true;
+			Assert.Equal((true, "Bookie Bros", "3", "$57", "$43", "171%"), (logo.activeSelf, Panel("VendorLogo/Name"), Panel("Odds"), Cell("BetCalcHorse0Bets", 0), Cell("BetCalcHorse1Bets", 0), percent[0].RawText));
+			bestOdds.isOn = false;
+			Assert.Equal((false, "2", "$67", "132%"), (logo.activeSelf, Panel("Odds"), Cell("BetCalcHorse0Bets", 0), percent[0].RawText));
+			bestOdds.isOn = true;
 			var placeRow = Get<Button[]>(calculator, "BetCalcBetRowButton")[0];
 			Assert.True(placeRow.interactable);
 			placeRow.onClick.Invoke();
