@@ -172,6 +172,26 @@ namespace Briteto.Tests
 			Frames(2);
 			Assert.Equal("Trifecta", Text(view, "exoticBetTypeText"));
 			Assert.Equal(new[] { "1st", "2nd", "3rd" }, F<GameObject[]>(view, "exoticHeaders").Where(h => h.activeSelf).Select(h => Text(h.GetComponent<TMPro.TMP_Text>())));
+
+			// The refresh button loads the race's form again: the form grid counts the same runners and runs.
+			string[] Counts() => Rows(view).Select(h => h.HorseName + " " + Text(h.GetComponentInChildren<UIFormGridHorseUpdated>(true), "totalRaceText")).ToArray();
+			Click(view, "Tabs/FormTab");
+			Frames(2);
+			var counts = Counts();
+			Click(view, "RefreshFormButton");
+			Frames(2);
+			Assert.DoesNotContain(Rows(view), h => h.GetComponentInChildren<UIFormGridHorseUpdated>(true).gameObject.activeInHierarchy); // reloaded rows show their bets
+			Click(view, "Tabs/FormTab");
+			Frames(2);
+			Assert.Equal(race.HorseCount, counts.Length);
+			Assert.Equal(counts, Counts());
+
+			// A locked premium race: its preview's subscribe button opens the subscription management screen.
+			view = OpenRace(racing, Meeting(1, "AUS_NSW_ROS"), 1);
+			Click(view, "Tabs/PremiumTab");
+			Click(view, "Premium/PremiumScreenButton");
+			Frames(2);
+			Assert.True(ScreenManagerTormeTia.Instance.Screens[GameConstants.ScreenSubscriptionManagementNameHash].Enabled);
 		}
 
 		static T Screen<T>() where T : Component => ScreenManagerTormeTia.Instance.GetComponentInChildren<T>(true);
