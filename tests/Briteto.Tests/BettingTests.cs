@@ -457,9 +457,18 @@ namespace Briteto.Tests
 			Assert.Equal(1000f - 11f, Booki.AccountBalance);
 			Assert.Equal(989f, ServerBalance());
 
-			panel.SortModeChangedCallback(1, SortOrderDropDown.SortOrder.Desc);
+			// The prefab's sort control: meetings by name the other way, then races by time; collapse all and expand all.
+			var sort = panel.transform.Find("SortOrder");
+			sort.Find("SortOrderButton").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(new object[] { "Rosehill", "Belmont Park" }, panel.GetComponentsInChildren<ActiveBetsMeetingGroup>().Select(m => m.GetSortingValue()));
+			sort.Find("SortModeDropdown").GetComponent<Dropdown>().value = 1;
 			Assert.Equal(new object[] { bel.Races[0].TimeUtc.Value, ros.Races[1].TimeUtc.Value, ros.Races[0].TimeUtc.Value },
 				panel.GetComponentsInChildren<ActiveBetsEventGroup>().Select(r => r.GetSortingValue()));
+			bool[] Open() => panel.GetComponentsInChildren<ActiveBetsEventGroup>().Select(r => Get<GameObject>(r, "contentObject").activeSelf).ToArray();
+			panel.transform.Find("CollapseAllButton").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(new[] { false, false, false }, Open());
+			panel.transform.Find("ExpandAllButton").GetComponent<Button>().onClick.Invoke();
+			Assert.Equal(new[] { true, true, true }, Open());
 		}
 
 		[Fact]
@@ -474,17 +483,26 @@ namespace Briteto.Tests
 			var spreadsheet = Get<Spreadsheet.Spreadsheet>(history, "spreadsheet");
 			PlayerBets[] Listed() => spreadsheet.DataSource.Select(i => (PlayerBets)i.Data).ToArray();
 			Assert.True(bets.ToHashSet().SetEquals(Listed()));
-			var tracks = Get<Dropdown>(history, "trackDropdown");
+			// The prefab's filters: a track, then dates from a start date past the bets' day, as the calendar picks it.
+			var filters = history.transform.Find("Filters");
+			var tracks = filters.Find("TrackDropdown").GetComponent<Dropdown>();
 			Assert.Equal(new[] { "ui_HistoricalBets_AllTracks", "Belmont Park", "Randwick" }, tracks.options.Select(o => o.text));
 
 			tracks.value = 2;
 			Assert.Equal(3, Listed().Length);
 			Assert.All(Listed(), b => Assert.True(b.VenueName == "Randwick" && b.GetGrossProfit() > 0f));
-			history.ToggleDateRange(true);
+			var startDate = filters.Find("StartDateButton").GetComponent<Button>();
+			var filterDates = filters.Find("FilterDatesToggle").GetComponent<Toggle>();
+			Assert.False(startDate.interactable);
+			filterDates.isOn = true;
 			Assert.Equal(3, Listed().Length);
-			Get<UIWidgets.Calendar>(history, "endDateCalendar").Date = DateTime.Today.AddDays(-2);
+			Assert.True(startDate.interactable);
+			startDate.onClick.Invoke();
+			Frames(30);
+			Assert.Equal(1f, filters.Find("StartDateCalendar").GetComponent<CanvasGroup>().alpha);
+			filters.Find("StartDateCalendar").GetComponent<UIWidgets.Calendar>().Date = DateTime.Today;
 			Assert.Empty(Listed());
-			history.ToggleDateRange(false);
+			filterDates.isOn = false;
 			tracks.value = 0;
 			Assert.Equal(4, Listed().Length);
 		}

@@ -128,6 +128,19 @@ namespace Briteto.Tests
 			Assert.Equal(("Silverwater", true, "Scratched"), (scratched.GetComponent<UIHorseSummaryUpdated>().HorseName, scratched.Find("Scratched").gameObject.activeSelf, Text(scratched.Find("Scratched"))));
 			// Rows reused from the race opened before show no finish position for a race still to run.
 			Assert.All(Rows(race), r => Assert.Contains(F<Component>(r, "silkPositionText").GetComponentsInParent<CanvasGroup>(), g => g.alpha == 0f));
+
+			// A Win bet on it from the bet screen; back on the meetings list, its active bets group opens the race again.
+			var raceData = racing.ActiveRaceData;
+			var win = Rows(race)[0].transform.Find("StraightBets/WinButton").GetComponent<UnityEngine.UI.Button>();
+			StepUntil(() => win.interactable, 10);
+			win.onClick.Invoke();
+			var betScreen = Screen<ScreenBetManagement>();
+			Click(betScreen, "PendingBets/PlaceBetsButton");
+			StepUntil(() => betScreen.DoActiveBetsExistForEvent(raceData.Id) && All<ActiveBetsEventGroup>(betScreen).Length == 1, 10);
+			Click(racing, "BackToMeetingsButton");
+			StepUntil(() => racing.ActiveRaceData == null, 5);
+			Click(All<ActiveBetsEventGroup>(betScreen).Single(), "EventButton");
+			StepUntil(() => racing.ActiveRaceData == raceData, 10);
 		}
 
 		[Fact]
