@@ -23,6 +23,8 @@ namespace Briteto.VELNETIX
 
 		public override void OnPointerClick(PointerEventData eventData)
 		{
+			if (!IsActive() || !IsInteractable())
+				return;
 			IsOn = !IsOn;
 			base.OnPointerClick(eventData);
 		}
