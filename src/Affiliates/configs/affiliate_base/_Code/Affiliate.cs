@@ -264,6 +264,7 @@ namespace Briteto.VELNETIX
             }
             TriggerBetUpdateCallback(bets.ToArray());
             bets.Clear();
+            missingEventBetQueue.Clear();
         }
 
         protected void TriggerUserDataUpdatedCallback()
