@@ -306,10 +306,14 @@ namespace Briteto.VELNETIX
                             ActiveBetsMeetingGroup meetingGroup = openBetEventGroups[meetingId];
                             if (meetingGroup.RemoveBet(betData, this.OpenBetsEventPool, this.OpenBetsPool))
                             {
+                                this.activeBets.Remove(betData);
 
                                 // Remove the pending bet details
-                                this.pendingBetCount--;
-                                this.totalAmountInPendingBets -= betData.TotalStake;
+                                if (!betData.PreviousStatus.IsComplete())
+                                {
+                                    this.pendingBetCount--;
+                                    this.totalAmountInPendingBets -= betData.TotalStake;
+                                }
 
                                 if (meetingGroup.GetEventCountForMeeting() == 0)
                                 {
