@@ -29,6 +29,7 @@ namespace UnityEngine
         public bool useGravity = true;
         public RigidbodyConstraints constraints;
         public Vector3 centerOfMass;
+        public Vector3 worldCenterOfMass => transform.position + transform.rotation * centerOfMass;
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }

@@ -97,7 +97,7 @@ namespace Briteto.ContentLibrary
             if (body != null)
             {
                 Rigidbody rigidbody = body.Rigidbody;
-                value = rigidbody != null ? body.transform.position + rigidbody.centerOfMass : body.transform.position;
+                value = rigidbody != null ? rigidbody.worldCenterOfMass : body.transform.position;
             }
             return value;
         }
