@@ -142,7 +142,7 @@ namespace Briteto.ContentLibrary
             }
             else if (lookAtTarget && lookAtTargetTarget)
             {
-                transform.LookAt(transform.position + Rigidbody.velocity);
+                transform.LookAt(lookAtTargetTarget);
             }
 
             if (Rigidbody == null)
@@ -538,6 +538,7 @@ namespace Briteto.ContentLibrary
                     audioSources[i].Stop();
                     audioSources[i] = null;
                 }
+                audioSources.Clear();
             }
         }
 
