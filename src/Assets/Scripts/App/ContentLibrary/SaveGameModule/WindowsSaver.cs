@@ -55,6 +55,12 @@ namespace Briteto.ContentLibrary.SaveGameModule
             {
                 Debug.LogError("Error with GetSerializedDataWithPolyMorphism: " + e.ToString());
                 BritetoSaveGameManager.Log("Error with GetSerializedDataWithPolyMorphism: " + e.ToString());
+
+                if (onSaveEvent != null)
+                {
+                    onSaveEvent.Invoke(true);
+                }
+                return;
             }
 
             BritetoSaveGameManager.Log("Saving Bytes Count: " + saveFilePath);
