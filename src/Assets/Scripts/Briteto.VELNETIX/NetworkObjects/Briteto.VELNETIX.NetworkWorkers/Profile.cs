@@ -400,6 +400,11 @@ namespace Briteto.VELNETIX
                 try
                 {
                     localSaveData = JsonConvert.DeserializeObject<LocalSaveData>(json);
+                    if (localSaveData == null)
+                    {
+                        localSaveData = new LocalSaveData();
+                        localSaveData.IsDirty = true;
+                    }
                 }
                 catch (Exception e)
                 {
