@@ -27,6 +27,7 @@ namespace Briteto.ContentLibrary
         /// <summary>
         /// The time it takes to deplete entire health, lower values mean faster depletions
         /// </summary>
+        [SerializeField]
         private float drainTimeRecip;
 
         /// <summary>
