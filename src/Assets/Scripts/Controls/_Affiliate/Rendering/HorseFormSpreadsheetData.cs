@@ -794,7 +794,7 @@ namespace Briteto.VELNETIX
 		}
 		public object Distance_SortValue()
 		{
-			if (HorseForm == null || IsScratched)
+			if (HorseForm == null || HorseForm.Distance == null || IsScratched)
 			{
 				return null;
 			}
@@ -1085,7 +1085,7 @@ namespace Briteto.VELNETIX
 
 			if (HorseForm != null)
 			{
-				position = HorseForm.Positions.FinishPos.Value;
+				position = HorseForm.Positions.FinishPos.GetValueOrDefault();
 				if (HorseForm.Positions.FinishPos > 0)
 				{
 					if (position < 5)
