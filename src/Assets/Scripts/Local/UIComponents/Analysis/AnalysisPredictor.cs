@@ -194,6 +194,8 @@ namespace Briteto.VELNETIX
                         break;
                 }
 
+                fieldData = fieldData.OrderBy(x => x.Data.RaceHorse.IsScratched).ToArray();
+
                 int barrierIndex = 0;
                 float totalWeight = predictorWeightings.GetTotalWeight();
                 for (int i = 0; i < fieldData.Length; i++)
