@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using TMPro;
 using Briteto.ContentLibrary;
 using Briteto.ContentLibrary.UIModule;
@@ -58,12 +59,13 @@ namespace Briteto.VELNETIX
             {
                 Selectable _selectable = defaultSelectable;
                 Selectable next = _selectable;
+                HashSet<Selectable> visited = new HashSet<Selectable>();
 
-                while (!_selectable.gameObject.activeInHierarchy)
+                while (!_selectable.gameObject.activeInHierarchy && visited.Add(_selectable))
                 {
                     next = _selectable.FindSelectableOnDown();
 
-                    if (next == defaultSelectable)
+                    if (next == null || next == defaultSelectable)
                     {
                         break;
                     }
