@@ -652,7 +652,7 @@ namespace Briteto.VELNETIX
 
                                 DateTime startDay = DateTime.ParseExact(dayLabels[j], "dd/MM/yyyy", null);
                                 DateTime betDay = DateTime.ParseExact(temp, "dd/MM/yyyy", null);
-                                DateTime EndDay = DateTime.ParseExact(startDay.AddDays(intervalOverride > 0 ? intervalOverride : 7).ToString("dd/MM/yyyy"), "dd/MM/yyyy", null);
+                                DateTime EndDay = DateTime.ParseExact(startDay.AddDays(startDateRange == DateTime.MinValue && endDateRange == DateTime.MinValue ? (intervalOverride > 0 ? intervalOverride : 7) : Math.Max(1, (int)((endDateRange - startDateRange).TotalDays / dayLabels.Length))).ToString("dd/MM/yyyy"), "dd/MM/yyyy", null);
 
                                 if (startDay <= betDay && betDay < EndDay)
                                 {
