@@ -77,6 +77,10 @@ namespace Briteto.CIMED {
 
         public override void UpdateScript() {
 
+            if(cim == null) {
+                return;
+            }
+
             animationTimer += Time.deltaTime;
 
             CIM.Sequence seq = cim.GetSequence(currentSequenceIndex);
@@ -248,6 +252,9 @@ namespace Briteto.CIMED {
         }
 
 		private void CreateMaterials() {
+			if (cim == null) {
+				return;
+			}
 			MaterialData materialDataKey = new MaterialData();
 			MaterialData materialData = null;
 			Material material = null;
