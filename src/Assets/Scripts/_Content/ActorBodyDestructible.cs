@@ -69,7 +69,9 @@ namespace Briteto.ContentLibrary {
             Collider.enabled = true;
 
             Rigidbody.isKinematic = defaultKinematic;
-            physicsBody.Reset();
+            if(physicsBody != null) {
+                physicsBody.Reset();
+            }
         }
 
         protected virtual void StateIdle_Update(StateMachine stateMachine) {
