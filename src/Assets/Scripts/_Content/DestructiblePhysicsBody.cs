@@ -33,6 +33,10 @@ namespace Briteto.ContentLibrary {
 				piece.rigidbody.transform.localRotation = piece.startRotation;
 				piece.rigidbody.gameObject.SetActive( false );
 				piece.rigidbody.isKinematic = true;
+
+				if ( isTriggered ) {
+					BritetoBehaviourManager.RemoveRigidbody( piece.rigidbody );
+				}
 			}
 
 			isTriggered = false;
