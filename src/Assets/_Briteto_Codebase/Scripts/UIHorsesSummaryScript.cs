@@ -212,7 +212,7 @@ namespace Briteto.VELNETIX
 		{
 			get
 			{
-				if (ActiveRaceHorse != null)
+				if (ActiveRaceHorse != null && ActiveRaceHorse.Weight != null)
 				{
 					return ActiveRaceHorse.Weight.Total;
 				}
@@ -449,11 +449,12 @@ namespace Briteto.VELNETIX
 			shortElementHorseNumber.SetText(entryData.GetDisplayNumber());
 			barrierNumberText.SetText("({0})", entryData.BarrierNumber.ToString());
 			float weight = 0;
+			Weight newWeightUnit = null;
 			if (entryData.Weight != null)
 			{
 				weight = entryData.Weight.GetWeightInUnits(entryData.Weight.DefaultUnit);
+				newWeightUnit = new Weight(weight, entryData.Weight.DefaultUnit);
 			}
-			Weight newWeightUnit = new Weight(weight, entryData.Weight.DefaultUnit);
 			subInformationWeightArgument.SetUnit(newWeightUnit);
 			string jockeyDisplayName = (entryData.Jockey != null) ? entryData.Jockey.GetDisplayName(true) : string.Empty;
 			subInformationText.ReplaceFormatArg(1, jockeyDisplayName);
@@ -499,6 +500,7 @@ namespace Briteto.VELNETIX
 			{
 				ActiveRaceData.UnsubscribeToFlaggedHorseChanges(RefreshEntrySelection);
 			}
+			ActiveRaceHorse = null;
 			if (eventData == null || entryData == null)
 			{
 				gameObject.SetActive(false);
@@ -523,11 +525,12 @@ namespace Briteto.VELNETIX
 			barrierNumberText.SetText("({0})", entryData.BarrierNo.ToString());
 
 			float weight = 0;
+			Weight newWeightUnit = null;
 			if (entryData.Weight != null)
 			{
 				weight = entryData.Weight.GetWeightInUnits(entryData.Weight.DefaultUnit);
+				newWeightUnit = new Weight(weight, entryData.Weight.DefaultUnit);
 			}
-			Weight newWeightUnit = new Weight(weight, entryData.Weight.DefaultUnit);
 			subInformationWeightArgument.SetUnit(newWeightUnit);
 			string jockeyDisplayName = (entryData.JockeyName != null) ? entryData.JockeyName : string.Empty;
 			subInformationText.ReplaceFormatArg(1, jockeyDisplayName);
