@@ -132,7 +132,7 @@ namespace Briteto.ContentLibrary.Compliance
                         }
                         else
                         {
-                            float percentProgression = AchManager.GetProgress(achievementName) /
+                            float percentProgression = 100f * AchManager.GetProgress(achievementName) /
                                                        AchManager.GetMaxProgress(achievementName);
                             AchManager.UpdateAchievementProgress(achievementName, Mathf.RoundToInt(percentProgression));
                         }
