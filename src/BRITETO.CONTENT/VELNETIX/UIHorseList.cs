@@ -235,14 +235,14 @@ namespace Briteto.VELNETIX
             if (horseSummaryPool == null)
             {
                 horseSummaryPool = new List<UIHorseSummary>();
-                for (int i = 0; i < count; ++i)
-                {
-                    var summary = UtilityGameObject.InstantiatePrefab(horseSummaryPrefab, entryListParentLayout.transform);
-                    summary.Initialise(HorseSummaryClicked);
-                    summary.gameObject.SetActive(false);
+            }
+            for (int i = 0; i < count; ++i)
+            {
+                var summary = UtilityGameObject.InstantiatePrefab(horseSummaryPrefab, entryListParentLayout.transform);
+                summary.Initialise(HorseSummaryClicked);
+                summary.gameObject.SetActive(false);
 
-                    horseSummaryPool.Add(summary);
-                }
+                horseSummaryPool.Add(summary);
             }
         }
 
@@ -899,6 +899,7 @@ namespace Briteto.VELNETIX
             {
                 index = (int)FieldMode.Default;
             }
+            fieldMode = (FieldMode)index;
 
             ScreenManager.CloseScreen<ScreenGraphs>();
             ScreenManager.CloseScreen<ScreenHorseInformation>();
