@@ -37,6 +37,7 @@ namespace Briteto.VELNETIX
         raycaster = GetComponent<GraphicRaycaster>();
       }
 
+      FindParentCanvas();
       UpdateSortOrder();
     }
 
@@ -44,7 +45,7 @@ namespace Briteto.VELNETIX
     void FindParentCanvas()
     {
       if( !canvas.isRootCanvas )
-        parentCanvas = GetComponentInParent<Canvas>();
+        parentCanvas = transform.parent.GetComponentInParent<Canvas>();
     }
 
     [ContextMenu("Refresh Canvas Sort Order")]
