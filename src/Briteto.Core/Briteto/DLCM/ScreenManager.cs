@@ -610,6 +610,7 @@ namespace Briteto {
                         TDebug.LogWarning(string.Format("Attaching existing screen '{0}' to custom canvas '{1}'", screenPrefab.name, customCanvas.gameObject.name));
                         AttachScreenToCanvas(currentTransform, originalTransform, customCanvas, parentTransformOverride);
                     }
+                    return screens[hashNumber] as T;
                 } else {
                     return CreateScreen<T>(screenPrefab.name, hashNumber, screenPrefab, customCanvas, parentTransformOverride);
                 }
@@ -668,6 +669,7 @@ namespace Briteto {
                         TDebug.LogWarning(string.Format("Attaching existing screen '{0}' to custom canvas '{1}'", screenPrefab.name, customCanvas.gameObject.name));
                         AttachScreenToCanvas(currentTransform, originalTransform, customCanvas, parentTransformOverride);
                     }
+                    return screens[hashNumber] as T;
                 } else {
                     return CreateScreen<T>(screenPrefab.name, hashNumber, screenPrefab.gameObject, customCanvas, parentTransformOverride);
                 }
