@@ -126,6 +126,7 @@ namespace Briteto.VELNETIX
 				minStake = (int)primaryAffiliate.GetAffiliateStakeMinimum;
 				maxStake = (int)primaryAffiliate.GetAffiliateStakeMaximum;
 			}
+			SetStake(initialStake);
 		}
 
 		public void OddsUpdated(EventOdds raceOdds, int[] preferedOddVendorIds)
@@ -136,7 +137,7 @@ namespace Briteto.VELNETIX
 			}
 			int id = EntrySelection.OddsStream.Id;
 			int selectedEntryNumber = EntrySelection.GetSelectedEntryNumber();
-			if (!raceOdds.BookmakerOdds.ContainsKey(id) || raceOdds.BookmakerOdds[id].HorseOdds.Count < selectedEntryNumber)
+			if (selectedEntryNumber < 1 || !raceOdds.BookmakerOdds.ContainsKey(id) || raceOdds.BookmakerOdds[id].HorseOdds.Count < selectedEntryNumber)
 			{
 				return;
 			}
@@ -174,7 +175,7 @@ namespace Briteto.VELNETIX
 		protected void SetStake(int stake)
 		{
 			Stake = Mathf.Clamp(stake, minStake, maxStake);
-			stakeInputTextField.text = stake.ToString();
+			stakeInputTextField.text = Stake.ToString();
 			RefreshTotalStake();
 			RefreshPotentialReturnsDisplay();
 		}
