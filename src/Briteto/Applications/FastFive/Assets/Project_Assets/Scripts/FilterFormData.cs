@@ -218,6 +218,7 @@ namespace Briteto.VELNETIX
 
             //Must be vanilla for filters to work with 0
             DistanceFrom = 0;
+            IsDistanceRelative = false;
 
             //Default to a prettier range when they are all zeros
             switch (DistanceUnits)
