@@ -101,7 +101,7 @@ namespace Briteto.VELNETIX
 				for (int i = 0; i < upcomingEvents.Length; i++)
 				{
 					int headerIndex = i + 1;     // Account for prevous jumped header row
-					if (upcomingEvents[i] != null)
+					if (upcomingEvents[i] != null || headerIndex < raceHeaderList.Count)
 					{
 						SetRaceDisplay(upcomingEvents[i], headerIndex);
 					}
