@@ -210,9 +210,9 @@ namespace Briteto.VELNETIX
             // Reset the current horse  to the selected horse when updating the buttons
             {
                 int count = raceData.Horses.Length;
-                for (int i = 0; i < count; i++)
+                if (selectedHorseIndex >= 0 && selectedHorseIndex < count)
                 {
-                    SelectHorseByIndex(i);
+                    SelectHorseByIndex(selectedHorseIndex);
                 }
             }
             SortHorseButtons();
