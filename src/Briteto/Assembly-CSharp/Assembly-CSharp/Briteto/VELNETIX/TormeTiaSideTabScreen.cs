@@ -135,6 +135,10 @@ namespace Briteto.VELNETIX
                     });
                 }
             }
+            else if (!visible)
+            {
+                tabCanvasGroup.SetCanvasActive(visible);
+            }
         }
 
         public virtual void ActivateRace(MeetingData meetingData, RaceData race)
