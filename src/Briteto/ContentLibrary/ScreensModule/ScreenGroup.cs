@@ -153,6 +153,7 @@ namespace Briteto.ContentLibrary.ScreensModule
             if ( hasLoaded )
             {
                 hasLoaded = false; // have to set before as has condition is set used as if it was not the loaded screen will not be destroyed
+                hasLoadedStarted = false;
 
                 Debug.Log ( "Destroying screens: " + spawnedScreens.Count );
 
