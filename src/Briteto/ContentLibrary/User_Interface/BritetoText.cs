@@ -33,7 +33,7 @@ namespace Briteto.ContentLibrary.UIModule
 
                 if (LocalisationManager.Instance == null || !shouldLocalise)
                 {
-                    temp = string.Format(m_Text, formatArgs);
+                    temp = string.Format(m_Text, formatArgs ?? new string[0]);
                 }
                 else
                 {
