@@ -38,7 +38,7 @@ namespace Briteto.ContentLibrary.UIModule
 
                 if (LocalisationManager.Instance == null || !shouldLocalise)
                 {
-                    valueToReturn = string.Format(text, formatArgs);
+                    valueToReturn = string.Format(text, formatArgs ?? new string[0]);
                 }
                 else
                 {
