@@ -136,6 +136,11 @@ namespace Briteto.ContentLibrary
         protected override void OnDestroy()
         {
             BritetoBehaviourManager.RemoveUpdate(this);
+            if (PlatformManager.Instance)
+            {
+                PlatformManager.Instance.OnPrimaryUserSignedOutEvent.RemoveListener(RefreshButton);
+                PlatformManager.Instance.OnPrimaryUserSignedInEvent.RemoveListener(RefreshButton);
+            }
             base.OnDestroy();
         }
         // Update is called once per frame.
