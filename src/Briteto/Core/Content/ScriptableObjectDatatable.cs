@@ -65,7 +65,7 @@ namespace Briteto.ContentLibrary
 					string[] values = lines[i].Split(new char[]{','});
 					T datatableRow = new T();
 
-					for(int j = 0; j < values.Length; j++)
+					for(int j = 0; j < values.Length && j < fieldInfo.Length; j++)
 					{
 						if(fieldInfo[j] != null && converters[j] != null)
 						{
