@@ -85,7 +85,7 @@ namespace Briteto.ContentLibrary
 					return this.value;
 					
 				case StatusEffectValueCalculationMode.ValuePerSecond:
-					float val = deltaTime + Mathf.Min(statusEffect.Timer, 0f); // limit to how much time remaining on effect
+					float val = deltaTime + (this.IsTimed ? Mathf.Min(statusEffect.Timer, 0f) : 0f); // limit to how much time remaining on effect
 					return this.value * val;
 
 				case StatusEffectValueCalculationMode.Delegate:
