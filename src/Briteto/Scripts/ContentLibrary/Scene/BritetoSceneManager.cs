@@ -20,6 +20,7 @@ namespace Briteto.ContentLibrary
         public const int DefaultFirstLevelIndex = 1;
         protected BritetoScene[] currentSceneStack = new BritetoScene[2];
         private int currentLoadingSceneLevel;
+        private bool sceneBundleLoadFailed;
 
         protected Dictionary<string, AssetBundle> sceneNameToAssetBundleMap;
 
@@ -203,7 +204,7 @@ namespace Briteto.ContentLibrary
 
             Scene activeScene = SceneManager.GetActiveScene();
             // scene loaded
-            if (activeScene.IsValid())
+            if (!sceneBundleLoadFailed && activeScene.IsValid())
             {
                 TDebug.Log("LoadSceneCoroutine: OnLoadedScene");
                 OnLoadedScene.Invoke(activeScene.name);
@@ -223,6 +224,7 @@ namespace Briteto.ContentLibrary
                 GC.Collect();
             }
 
+            sceneBundleLoadFailed = false;
             if (sceneBundleName != null)
             {
 
@@ -233,6 +235,8 @@ namespace Briteto.ContentLibrary
                 AssetBundle responseBundle = bundleLoadRequest.assetBundle;
                 if (responseBundle == null)
                 {
+                    Debug.LogError("Failed to load scene asset bundle: " + sceneFilePath);
+                    sceneBundleLoadFailed = true;
                     yield break;
                 }
 
