@@ -409,8 +409,7 @@ namespace Briteto.VELNETIX
                 {
                     int listIndex = i + 1;
 
-                    if(upcomingEvents[i] != null)
-                        SetUpcomingRaceDisplay(upcomingEvents[i], listIndex);
+                    SetUpcomingRaceDisplay(upcomingEvents[i], listIndex);
                 }
             }
         }
