@@ -132,6 +132,11 @@ namespace Briteto.ContentLibrary
                 return minInclusive;
             }
 
+            if ( !previousValue.IsInRange ( minInclusive, maxExclusive ) )
+            {
+                return UnityEngine.Random.Range ( minInclusive, maxExclusive );
+            }
+
             int value = UnityEngine.Random.Range ( minInclusive, maxExclusive - 1 );
             if ( previousValue.IsInRange ( minInclusive, maxExclusive ) && value >= previousValue )
             {
