@@ -22,7 +22,7 @@ namespace Briteto.ContentLibrary
             if ( uiCamera == mainCamera ) { return position; }
 
             Vector3 viewportPosition = uiCamera.WorldToViewportPoint ( position );
-            viewportPosition.z = zDepth - uiCamera.transform.position.z;
+            viewportPosition.z = zDepth - mainCamera.transform.position.z;
 
             Vector3 newWorldPosition = mainCamera.ViewportToWorldPoint ( viewportPosition );
 
@@ -32,7 +32,7 @@ namespace Briteto.ContentLibrary
         public static Vector3 GetOverlaySpaceUIToWorldPosition ( GameObject gameObject, float zDepth = 0, Camera uiCamera = null, Camera mainCamera = null )
         {
             var newPosition = gameObject.transform.position;
-            newPosition.z = zDepth - ( uiCamera ?? Camera.main ).transform.position.z;
+            newPosition.z = zDepth - ( mainCamera ?? Camera.main ).transform.position.z;
             return ( mainCamera ?? Camera.main ).ScreenToWorldPoint ( newPosition );
         }
 
