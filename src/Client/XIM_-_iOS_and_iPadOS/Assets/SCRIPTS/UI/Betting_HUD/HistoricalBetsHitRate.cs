@@ -222,7 +222,7 @@ namespace Briteto.VELNETIX
 
                     float value = trackRows[i].NumberOfWins;
                     float weight = 0f;
-                    if (trackMaximums != trackMinimums)
+                    if (percentageMode || trackMaximums != trackMinimums)
                     {
                         if (percentageMode)
                         {
