@@ -168,7 +168,7 @@ namespace Briteto.VELNETIX
                     Destroy(GraphManager.Instance.LineGraphPool[count]);
 
                     // remove from pool
-                    GraphManager.Instance.LineGraphPool.Remove(graphs[count].gameObject);
+                    GraphManager.Instance.LineGraphPool.RemoveAt(count);
                     GraphManager.Instance.LineGraphHorsePool.Remove(selectedHorse);
                     break;
                 }
