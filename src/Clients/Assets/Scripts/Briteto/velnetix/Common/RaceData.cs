@@ -283,7 +283,7 @@ namespace Briteto.VELNETIX
         {
             if (!Status.HasJumped())
             {
-                if (UserTime < DateTime.Now.AddMinutes(-1))
+                if (TimeUtc.HasValue && UserTime < DateTime.Now.AddMinutes(-1))
                 {
                     // Like the server we can assume that this means
                     // betting is closed - unconfirmed at the least...
