@@ -126,8 +126,8 @@ namespace Briteto.VELNETIX
 			if (raceButton != null)
             {
                 raceButton.SetData(eventData);
+				raceButton.ToggleDetailedText(true);
             }
-			raceButton.ToggleDetailedText(true);
 
             timeTillRaceText.SetRace(EventData);
 			meetingNameText.SetText(eventData.TrackData.Name);
@@ -205,7 +205,10 @@ namespace Briteto.VELNETIX
 
 				if (instant)
 				{
-					summaryCanvasGroup.alpha = desiredAlpha;
+					if (summaryCanvasGroup != null)
+					{
+						summaryCanvasGroup.alpha = desiredAlpha;
+					}
 					rectTransform.SetHeight(desiredHeight);
 					parentLayout.SetLayoutDirty();
 					return;
@@ -213,13 +216,16 @@ namespace Briteto.VELNETIX
 
 				float transitionTime = 0.5f;
 				float currentHeight = rectTransform.GetHeight();
-				float currentAlpha = summaryCanvasGroup.alpha;
+				float currentAlpha = summaryCanvasGroup != null ? summaryCanvasGroup.alpha : desiredAlpha;
 				expandTransition = TransitionManager.StartTransition
 				(
 					(object lerp) =>
 					{
 						rectTransform.SetHeight(Mathf.Lerp(currentHeight, desiredHeight, (float)lerp));
-						summaryCanvasGroup.alpha = Mathf.Lerp(currentAlpha, desiredAlpha, (float)lerp);
+						if (summaryCanvasGroup != null)
+						{
+							summaryCanvasGroup.alpha = Mathf.Lerp(currentAlpha, desiredAlpha, (float)lerp);
+						}
 						parentLayout.SetLayoutDirty();
 					},
 					new object[] { 0f, 1f },
