@@ -28,7 +28,7 @@ namespace Briteto.VELNETIX
 
         public static bool IsComplete(this BetStatus betResult)
         {
-            return (int)betResult > (int)BetStatus.InvalidType;
+            return (int)betResult > (int)BetStatus.Open && betResult != BetStatus.Open_RetryBetPlacement && !betResult.IsPendingServerValidation();
         }
 
         public static bool IsPaidOut(this BetStatus betResult)
@@ -38,7 +38,7 @@ namespace Briteto.VELNETIX
 
         public static bool IsRefunded(this BetStatus betResult)
         {
-            return (int)betResult >= (int)BetStatus.Cancelled;
+            return betResult == BetStatus.Cancelled || betResult == BetStatus.RefundedToUser;
         }
 
         public static string GetLocalisedCode(this BetStatus status)
