@@ -302,7 +302,7 @@ namespace Briteto.VELNETIX
 					// Number of arrangements of three horses with order mattering. Top 3 in a specific order.
 
 					// RULE: No horse may fill more than one position.
-					if (entriesBetOnGroups.Length == 1 || (entriesBetOnGroups.Length >= 3 && entriesBetOnGroups[1].Count == 0 && entriesBetOnGroups[2].Count == 0)) {
+					if (entriesBetOnGroups.Length < 3 || (entriesBetOnGroups[1].Count == 0 && entriesBetOnGroups[2].Count == 0)) {
 						combinations = MathCL.Permutations(entriesBetOnGroups[0].Count, 3);
 					}
 					else {
@@ -325,8 +325,8 @@ namespace Briteto.VELNETIX
 
 				case BetType.FirstFour:
 					// Number of arrangments of 4 horses with order mattering. At least 1 selection in group 1 and a selection in all the following groups if any groups at all.
-					if ((entriesBetOnGroups.Length == 1) 
-						|| (entriesBetOnGroups.Length >= 4 && entriesBetOnGroups[1].Count == 0 && entriesBetOnGroups[2].Count == 0 && entriesBetOnGroups[3].Count == 0)) {
+					if ((entriesBetOnGroups.Length < 4) 
+						|| (entriesBetOnGroups[1].Count == 0 && entriesBetOnGroups[2].Count == 0 && entriesBetOnGroups[3].Count == 0)) {
 						combinations = MathCL.Permutations(entriesBetOnGroups[0].Count, 4);
 					}
 					else {
