@@ -69,7 +69,7 @@ namespace Briteto.VELNETIX
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return AffiliateType != null ? AffiliateType.GetHashCode() : 0;
         }
 
         public Affiliate GetAffiliateInstance()
