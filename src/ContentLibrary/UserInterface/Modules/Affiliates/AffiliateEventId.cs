@@ -58,7 +58,8 @@ namespace Briteto.VELNETIX
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equality is decided by the derived AreIdsEqual, so a constant keeps equal ids on equal hash codes.
+            return 0;
         }
 
         public virtual string ToDebugString()
