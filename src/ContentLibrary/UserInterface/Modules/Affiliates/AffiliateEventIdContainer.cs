@@ -27,6 +27,10 @@ namespace Briteto.VELNETIX
             this.Data = data;
             this.Type = type;
             DataType = System.Type.GetType(Type);
+            if (DataType != null && !typeof(AffiliateEventId).IsAssignableFrom(DataType))
+            {
+                DataType = null;
+            }
             SetAffiliateDataObject();
         }
 
