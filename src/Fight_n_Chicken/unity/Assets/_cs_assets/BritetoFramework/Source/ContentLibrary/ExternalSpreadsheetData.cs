@@ -311,6 +311,7 @@ namespace Briteto.Spreadsheet
                     if (itemDataArray.Contains(componentElementList[i].ItemData)) {
                         componentElementList[i].gameObject.SetActive(false);
                         Destroy(componentElementList[i].gameObject);
+                        componentElementList.RemoveAt(i);
                     }
                 }
                 cachedComponentElements = componentElementList.ToArray();
