@@ -698,6 +698,7 @@ namespace Briteto.ContentLibrary.CameraModule
                         camData.blendDuration      = blendTime;
                         camData.blendElapsed       = 0;
                         prevController.GetOrientation(out camData.startRotation, out camData.startPosition);
+                        camData.startFieldOfView   = prevController.GetFOV();
                     }
 
                     camData.assignedController = newController;
