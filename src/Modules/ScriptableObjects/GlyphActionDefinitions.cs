@@ -256,7 +256,7 @@ namespace Briteto.ContentLibrary.UIModule
 							// Need to delay resolving sprite asset
 							() => overrideSpriteAsset == null ?
 								controllerSpriteAssets.None : overrideSpriteAsset,
-							actionDefinition.SpriteAsset.name,
+							actionDefinition.SpriteAsset != null ? actionDefinition.SpriteAsset.name : null,
 							spriteColor,
 							embedSpriteName);
 						return true;
