@@ -148,6 +148,8 @@ namespace Briteto.VELNETIX
             previousWinOdds = Top1;
             Top1 = newOdds.Top1;
 
+            Top2 = newOdds.Top2;
+
             previousShowOdds = Top3;
             Top3 = newOdds.Top3;
 
