@@ -230,11 +230,11 @@ namespace Briteto.VELNETIX
 
 		[ItemName( "ui_Race" )]
         [PreferredSize( 140f )]
-		private string SpreadsheetDataEventNumber { get { return EventId.EventNumber.ToString(); } }
+		private string SpreadsheetDataEventNumber { get { return (EventId != null) ? EventId.EventNumber.ToString() : ""; } }
 
 		public object SpreadsheetDataEventNumber_SortValue()
 		{
-			return EventId.EventNumber;
+			return (EventId != null) ? (object)EventId.EventNumber : null;
 		}
 
 		[ItemName( "ui_header_horse" )]
