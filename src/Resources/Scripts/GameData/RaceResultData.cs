@@ -228,7 +228,7 @@ namespace Briteto.VELNETIX
             {
                 string selectedHorse = entriesBetOn[0][0];
                 //dead heat
-                if (horsePositions.ContainsKey(selectedHorse) && horsePositions[selectedHorse] == 1)
+                if (horsePositions != null && horsePositions.ContainsKey(selectedHorse) && horsePositions[selectedHorse] == 1)
                 {
                     return true;
                 }
@@ -251,7 +251,7 @@ namespace Briteto.VELNETIX
 
                 string selectedHorse = entriesBetOn[0][0];
                 //dead heat
-                if (horsePositions.ContainsKey(selectedHorse) && horsePositions[selectedHorse] >= minPlacePosition && horsePositions[selectedHorse] <= maxPlacePosition)
+                if (horsePositions != null && horsePositions.ContainsKey(selectedHorse) && horsePositions[selectedHorse] >= minPlacePosition && horsePositions[selectedHorse] <= maxPlacePosition)
                 {
                     return true;
                 }
@@ -278,7 +278,7 @@ namespace Briteto.VELNETIX
 
                 string selectedHorse = entriesBetOn[0][0];
                 //dead heat
-                if (horsePositions.ContainsKey(selectedHorse) && horsePositions[selectedHorse] >= minShowPosition && horsePositions[selectedHorse] <= maxShowPosition)
+                if (horsePositions != null && horsePositions.ContainsKey(selectedHorse) && horsePositions[selectedHorse] >= minShowPosition && horsePositions[selectedHorse] <= maxShowPosition)
                 {
                     return true;
                 }
@@ -530,7 +530,7 @@ namespace Briteto.VELNETIX
 
         public int GetRunningEntryCount()
         {
-            int runnerCount = horsePositions.Count;
+            int runnerCount = horsePositions != null ? horsePositions.Count : 0;
             if (scratchings != null)
             {
                 runnerCount -= scratchings.Count;
