@@ -198,7 +198,7 @@ namespace Briteto.ContentLibrary.Navigation
 
         public float GetDistanceToNavTarget2D()
         {
-            return ((navTarget.position - transform.position).MagnitudeSqrXZ());
+            return (Mathf.Sqrt((navTarget.position - transform.position).MagnitudeSqrXZ()));
         }
 
         public FacingMode GetFacingMode()
