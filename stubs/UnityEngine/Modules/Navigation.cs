@@ -8,6 +8,7 @@ namespace UnityEngine.AI
     {
         public Vector3[] corners = new Vector3[0];
         public NavMeshPathStatus status = NavMeshPathStatus.PathInvalid;
+        public void ClearCorners() => corners = new Vector3[0];
     }
 
     public struct NavMeshHit
@@ -37,6 +38,7 @@ namespace UnityEngine.AI
     public class NavMeshAgent : Behaviour
     {
         public bool autoRepath = true;
+        public int areaMask = -1;
         [NonSerialized] NavMeshPath path;
         [NonSerialized] Vector3 target;
 

@@ -62,6 +62,12 @@ namespace Briteto.ContentLibrary.Navigation
                 return (false);
             }
 
+            // calculate the nav mesh path to the target if the agent is available
+            if ((navMeshAgent != null) && !NavMesh.CalculatePath(tfmNav.position, navTarget.position, navMeshAgent.areaMask, navMeshPath))
+            {
+                navMeshPath.ClearCorners();
+            }
+
             // if we dont have a nav mesh agent, create a direct path to the target
             if ((navMeshAgent == null) || (navMeshPath.status == NavMeshPathStatus.PathInvalid) || (navMeshPath.corners.Length < 2))
             {
@@ -76,7 +82,7 @@ namespace Briteto.ContentLibrary.Navigation
             }
             else
             {
-                calculatedVelocity = Vector3.zero;
+                calculatedVelocity = (navMeshPath.corners[1] - tfmNav.position).NormalizedXZ();
             }
 
             // if the nav mesh agent is available, update the nav mesh agent with the new position
