@@ -198,9 +198,9 @@ namespace Briteto.VELNETIX
             var stack = Instance.screenStack;
             if ( stack != null )
             {
-                for ( var i = 0; i < stack.Count; ++i )
+                while ( stack.Count > 0 )
                 {
-                    stack.ToArray()[i].Close();
+                    stack.Pop().Close();
                 }
             }
         }
