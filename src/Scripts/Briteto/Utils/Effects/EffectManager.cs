@@ -79,6 +79,11 @@ namespace Briteto {
 
 			if( effectGroups.ContainsKey( name ) ) {
 				effectGroups.Remove( name );
+
+				Transform groupTransform = EffectPoolsParent.Find( name );
+				if( groupTransform != null ) {
+					Destroy( groupTransform.gameObject );
+				}
 			}
 		}
 
@@ -187,7 +192,9 @@ namespace Briteto {
 				yield return null;
 			}
 
-			ReleaseEffect( effect );
+			if( effect != null ) {
+				ReleaseEffect( effect );
+			}
 		}
 
 		#region Pool Callbacks
