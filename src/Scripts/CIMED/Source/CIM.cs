@@ -457,9 +457,9 @@ namespace Briteto.CIMED
             }
             // Work out how many chars will go on the final texture and update the size of that texture accordingly.
             // Note, textures are always square powers of two here.
-            int numCharsOnLastTexture = numberOfCharacters % numCharsPerTex;
-            int maxIter = Convert.ToInt32(Math.Sqrt(numCharsOnLastTexture));
-            int texSizeLastTexture = (int)GetGreaterEqualPow2( (uint)maxIter ) * tileWidth;
+            int numCharsOnLastTexture = numberOfCharacters - (numberOfTextures - 1) * numCharsPerTex;
+            int maxIter = (int)Math.Ceiling(Math.Sqrt(numCharsOnLastTexture));
+            int texSizeLastTexture = Math.Min(maxTextureSize, (int)GetGreaterEqualPow2( (uint)(maxIter * Math.Max(borderedTileWidth, borderedTileHeight)) ));
 
             materials = new Material[numberOfTextures];
             textures = new Texture2D[numberOfTextures];
@@ -963,8 +963,8 @@ namespace Briteto.CIMED
 
 			public void SetData( byte[] data, int tileWidth, int tileHeight )
 			{
-                uint width = m_uWidth / (uint)tileWidth;
-                uint height = m_uHeight / (uint)tileHeight;
+                uint width = (m_uWidth + (uint)tileWidth - 1) / (uint)tileWidth;
+                uint height = (m_uHeight + (uint)tileHeight - 1) / (uint)tileHeight;
 
                 if (width != 0 && height != 0)
                 {
