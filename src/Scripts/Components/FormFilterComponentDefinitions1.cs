@@ -91,7 +91,7 @@ namespace Briteto.VELNETIX
         {
             int dialSpinCount = this.lengthSpinners.Length;
             float currentValue = totalLengthValue;
-            char[] numberToSplit = currentValue.ToString("00.00").ToCharArray();
+            char[] numberToSplit = currentValue.ToString("00.00", System.Globalization.CultureInfo.InvariantCulture).ToCharArray();
             int result = 0;
             for (int i = 0; i < numberToSplit.Length; i++)
             {
@@ -112,7 +112,7 @@ namespace Briteto.VELNETIX
         {
             int dialSpinCount = this.barrierAdjustmentSpinners.Length;
             float currentValue = totalBarrierValue;
-            char[] numberToSplit = currentValue.ToString("00.00").ToCharArray();
+            char[] numberToSplit = currentValue.ToString("00.00", System.Globalization.CultureInfo.InvariantCulture).ToCharArray();
             int result = 0;
             for (int i = 0; i < numberToSplit.Length; i++)
             {
