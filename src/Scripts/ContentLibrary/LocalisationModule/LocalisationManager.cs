@@ -90,8 +90,13 @@
 			localisedText = threadJob.Dictionary;
 			appSupportedLanguages = threadJob.DetectedLocalisationLanguages;
 			currentLanguageIndex = threadJob.CurrentLocalisationLanguageIndex;
-			CurrentLanguage = appSupportedLanguages[currentLanguageIndex];
-			CurrentLanguageCode = CurrentLanguage.ToCode();
+			if (appSupportedLanguages != null && currentLanguageIndex >= 0 && currentLanguageIndex < appSupportedLanguages.Length)
+			{
+				CurrentLanguage = appSupportedLanguages[currentLanguageIndex];
+				CurrentLanguageCode = CurrentLanguage.ToCode();
+			}
+			else
+				CurrentLanguage = CurrentLanguageCode.FromCode();
 
 			TriggerOnLanguageChangedCallbacks();
 			yield break;
