@@ -127,7 +127,7 @@
 				return;
 			}
 
-			CurrentLocalisationLanguageIndex = selectedLanguageColumnIndex - 1;
+			CurrentLocalisationLanguageIndex = Array.IndexOf(DetectedLocalisationLanguages, row[selectedLanguageColumnIndex].FromCode());
 			int rowIndex = 0;
 			string word;
 			while (lineEnumerator.MoveNext())
@@ -144,7 +144,7 @@
 					continue;
 				}
 				
-				if (!Dictionary.ContainsKey(word))
+				if (!Dictionary.ContainsKey(word) && selectedLanguageColumnIndex < row.Length)
 					Dictionary.Add(word, row[selectedLanguageColumnIndex]);
 			}
 		}
