@@ -296,7 +296,7 @@ namespace Briteto.VELNETIX
             float profitPercentage;
             CalculateBetSpread(horses, out betPerHorse, out profitPercentage);
             UpdateBetRowValues(row, betPerHorse, profitPercentage);
-            var active = (!activeRace.Status.IsClosed());
+            var active = activeRace != null && !activeRace.Status.IsClosed();
             BetCalcBetRowButton[row].gameObject.SetActive(profitPercentage > 0);
             BetCalcBetRowButton[row].interactable = (profitPercentage > 1 && active);
             BetCalcBetRowButton[row].onClick.RemoveAllListeners();
@@ -359,6 +359,7 @@ namespace Briteto.VELNETIX
                     }
                     if (odds[i] == 0)
                     {
+                        active[i] = false;
                         percentages[i] = 0;
                     }
                     else
