@@ -360,15 +360,15 @@ namespace Briteto.Spreadsheet
 
             foreach (var kvp in cachedClassData)
             {
-                type = kvp.Key;
+                Type declaringType = kvp.Key;
 
-                if (s_cachedItemData.ContainsKey(type))
+                if (s_cachedItemData.ContainsKey(declaringType))
                 {
-                    s_cachedItemData[type] = kvp.Value;
+                    s_cachedItemData[declaringType] = kvp.Value;
                 }
                 else
                 {
-                    s_cachedItemData.Add(type, kvp.Value);
+                    s_cachedItemData.Add(declaringType, kvp.Value);
                 }
             }
 
