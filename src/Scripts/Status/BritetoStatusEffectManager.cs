@@ -694,9 +694,16 @@ namespace Briteto.ContentLibrary
                 float newValue = statusEffect.Definition.CalculateValue(owner, statusEffect, deltaTime);
 
                 float accumulatedValue = 0;
-                if (!accumulatedValues.TryGetValue(statusEffect.StatusEffectTypeHash, out accumulatedValue) && statusEffect.Definition.AccumulationMode == StatusEffectAccumulationMode.Multiply)
+                if (!accumulatedValues.TryGetValue(statusEffect.StatusEffectTypeHash, out accumulatedValue))
 				{
-                    accumulatedValue = 1.0f;
+                    if (statusEffect.Definition.AccumulationMode == StatusEffectAccumulationMode.Multiply)
+                    {
+                        accumulatedValue = 1.0f;
+                    }
+                    else if (statusEffect.Definition.AccumulationMode == StatusEffectAccumulationMode.Min || statusEffect.Definition.AccumulationMode == StatusEffectAccumulationMode.Max)
+                    {
+                        accumulatedValue = newValue;
+                    }
 				}
 
                 //calculate accumulation
