@@ -76,6 +76,11 @@ namespace Briteto.VELNETIX
                 buttonText.ShouldLocalise = false;
                 this.SetOdds(horseData.EntryOdds);
             }
+            else
+            {
+                buttonText.ShouldLocalise = false;
+                buttonText.SetText(string.Empty);
+            }
             RefreshSelected();
 
             silk.SetSilk(horseData);
