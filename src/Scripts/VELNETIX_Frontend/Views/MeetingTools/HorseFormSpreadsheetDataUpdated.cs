@@ -595,7 +595,7 @@ namespace Briteto.VELNETIX
         }
         public object Distance_SortValue()
         {
-            return HorseForm != null && !IsScratched ? (object)HorseForm.Distance.GetDistanceSIUnit() : null;
+            return HorseForm != null && HorseForm.Distance != null && !IsScratched ? (object)HorseForm.Distance.GetDistanceSIUnit() : null;
         }
 
         [ItemName("ui_configurationdata_trackrating_long", "ui_configurationdata_trackrating_short")]
