@@ -289,7 +289,7 @@ namespace Briteto.ContentLibrary.Audio
         {
             // 80 to 0 (DB)
             // 1 to 0 (linear)
-            float outputVolume = linear;
+            float outputVolume = -80f + linear * 80f;
 
             if (useLinearToDBvolumeIncreaseCurve)
             {
@@ -337,6 +337,7 @@ namespace Briteto.ContentLibrary.Audio
         {
             if (audioMixer != null)
             {
+                audioMixerGroup = audioMixerGroup.ToLower();
                 if (audioMixerGroups.ContainsKey(audioMixerGroup))
                 {
                     audioSource.outputAudioMixerGroup = audioMixerGroups[audioMixerGroup];
@@ -548,12 +549,14 @@ namespace Briteto.ContentLibrary.Audio
             AudioSource audioSource = GetAudioSource();
             if (audioSource == null)
             {
+                this.ReleaseHandleFromGroup(new PlayAudioHandle { cue = cue });
                 return null;
             }
 
             if (!ApplyCueToAudioSource(audioSource, cue, false, loop, random))
             {
                 ReleaseSound(audioSource);
+                this.ReleaseHandleFromGroup(new PlayAudioHandle { cue = cue });
                 return null;
             }
 
@@ -596,11 +599,11 @@ namespace Briteto.ContentLibrary.Audio
             {
                 UnloadAudioSourceClip(handle.source);
                 handle.source.Stop();
+                handle.source.clip = null;
                 ReleaseSound(handle.source);
                 handle.source = null;
+                this.ReleaseHandleFromGroup(handle);
             }
-
-            this.ReleaseHandleFromGroup(handle);
         }
 
         private void UnloadAudioSourceClip(AudioSource source)
@@ -911,7 +914,7 @@ namespace Briteto.ContentLibrary.Audio
 
             if (nextTrack)
             {
-                PlayMusicCue(nextTrack, 0f);
+                PlayMusicCue(nextTrack, float.MaxValue);
             }
         }
 
