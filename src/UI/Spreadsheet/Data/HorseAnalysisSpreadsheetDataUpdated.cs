@@ -173,10 +173,10 @@ namespace Briteto.VELNETIX
                 AssignColors(component);
             }
 
-            if (component.horseNumberPanel != null)
+            if (component != null && Data != null && component.horseNumberPanel != null)
                 component.horseNumberPanel.RefreshHorseNumberDisplay(Data.RaceHorse);
 
-            if (component.horseSilkPanel != null)
+            if (component != null && Data != null && component.horseSilkPanel != null)
                 component.horseSilkPanel.SetSilk(Data.RaceHorse);
         }
 
@@ -330,7 +330,7 @@ namespace Briteto.VELNETIX
         public string SpeedFigureAverage {
                         get
             {
-                if (Data == null || Data.AnalysedData == null || Data.RaceHorse.IsScratched)
+                if (Data == null || Data.AnalysedData == null || !Data.AnalysedData.SpeedFigureAverage.HasValue || Data.RaceHorse.IsScratched)
                 {
                     return null;
                 }
@@ -445,9 +445,9 @@ namespace Briteto.VELNETIX
             {
                 if (!Data.hasRealFoalingDate)
                 {
-                    return Data.HorseFoalingDate.Value.AddDays(1).ToString("ui_DateFormatTwo"); //ensures fakes dates are always sorted after known values
+                    return Data.HorseFoalingDate.Value.AddDays(1).ToString("yyyyMMdd"); //ensures fakes dates are always sorted after known values
                 }
-                return Data.HorseFoalingDate.Value.ToString("ui_DateFormatTwo");
+                return Data.HorseFoalingDate.Value.ToString("yyyyMMdd");
             }
 
             return null;
