@@ -314,7 +314,7 @@ namespace Briteto.VELNETIX
                             {
                                 ++counters[position - 1];
                             }
-                            else if (count < 5)
+                            else if (thisForm.Positions.FinishPos < 0)
                             {
                                 ++counters[5]; //"DNF"
                             }
