@@ -349,7 +349,7 @@ namespace Briteto.VELNETIX {
 		),
 		  PreferredSize(width = 74f)]
 		public string SpeedFigureAverage {
-			get { return (Data == null || Data.AnalysedData == null || Data.RaceHorse.IsScratched) ? null : ((int)Data.AnalysedData.SpeedFigureAverage.Value).ToString(); }
+			get { return (Data == null || Data.AnalysedData == null || Data.AnalysedData.SpeedFigureAverage.HasValue == false || Data.RaceHorse.IsScratched) ? null : ((int)Data.AnalysedData.SpeedFigureAverage.Value).ToString(); }
 		}
 
 		public object SpeedFigureAverage_SortValue() {
@@ -458,7 +458,7 @@ namespace Briteto.VELNETIX {
             if(Data == null || Data.HorseFoalingDate.HasValue == false || Data.RaceHorse.IsScratched) {
                 return null;
             }
-			return Data.hasRealFoalingDate ? Data.HorseFoalingDate.Value.ToString( "ui_DateFormatTwo" ) : Data.HorseFoalingDate.Value.AddDays( 1 ).ToString( "ui_DateFormatTwo" );
+			return Data.hasRealFoalingDate ? Data.HorseFoalingDate.Value.ToString( "yyyyMMdd" ) : Data.HorseFoalingDate.Value.AddDays( 1 ).ToString( "yyyyMMdd" );
 		}
 
         [ItemName(
@@ -550,7 +550,7 @@ namespace Briteto.VELNETIX {
 			var scratchedRunnerCol = new Color( 0.49803922f, 0.49803922f, 0.49803922f );
 			var backgroundColor = Color.white;
 			spreadSheetComponentUpdate = component;
-			if(raceResults == null) {
+			if(raceResults == null || Data == null) {
 				var isLegalHorse = (Data != null && !Data.RaceHorse.IsScratched);
 				for(var i = 0; i < component.ComponentElements.Length; ++i) {
 					if(isLegalHorse) {
