@@ -143,7 +143,7 @@ namespace Briteto.VELNETIX
                 {
                     Profile activeProfile = ProfileManager.Active;
                     float length = activeProfile == null ? 2.5f : activeProfile.LengthMeasurement;
-                    distance -= Margin.Value * length;
+                    distance -= Margin.GetValueOrDefault() * length;
                 }
 
                 return distance / (float)EventDuration.TotalSeconds;
