@@ -70,7 +70,7 @@ namespace Briteto.VELNETIX
         {
             set
             {
-                FoalingDate = DateTime.ParseExact(value, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                FoalingDate = value == null ? (DateTime?)null : DateTime.ParseExact(value, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -274,7 +274,7 @@ namespace Briteto.VELNETIX
             {
                 if (Selected)
                 {
-                    SelectHorse(true, raceData);
+                    SelectHorse(!scratched, raceData);
                 }
             }
 
