@@ -160,7 +160,7 @@ namespace Briteto.VELNETIX
 
         public void EnterMeetingsView()
         {
-            if (stateMachine.CurrentState == stateMeetingsView)
+            if (stateMachine.CurrentState == stateEventView)
                 stateMachine.ChangeState(stateDeactivatingMeeting, true);
         }
 
