@@ -405,7 +405,7 @@ namespace Briteto.VELNETIX
 
         private void CreatePooledSummaries(int count)
         {
-            if (horseSummaryPool.Count <= 0)
+            if (count > 0)
             {
                 for (int i = 0; i < count; ++i)
                 {
@@ -1399,8 +1399,9 @@ namespace Briteto.VELNETIX
             {
                 if (i < weightsCount)
                 {
-                    timeWeightRecent = weights[i];
-                    weightTotal += timeWeightRecent;
+                    if (i == 0)
+                        timeWeightRecent = weights[i];
+                    weightTotal += weights[i];
                 }
 
                 if (i < timesCount)
