@@ -89,7 +89,7 @@ namespace Briteto.VELNETIX
         public int TabNo { get { return ActiveRaceHorse != null ? ActiveRaceHorse.HorseNumber : -1; } }
         public string ProgramNumber { get { return ActiveRaceHorse != null ? ActiveRaceHorse.ProgramNumber : string.Empty; } }
         public float BarrierNo { get { return ActiveRaceHorse == null ? -1 : ActiveRaceHorse.BarrierNumber; } }
-        public float Weight { get { return ActiveRaceHorse != null ? ActiveRaceHorse.Weight.Total : -1.0f; } }
+        public float Weight { get { return ActiveRaceHorse != null && ActiveRaceHorse.Weight != null ? ActiveRaceHorse.Weight.Total : -1.0f; } }
         public string JockeyName { get { if (subInformationText == null) return ""; return ActiveRaceHorse.Jockey == null ? "" : ActiveRaceHorse.Jockey.Surname; } }
         public float OddsSlot1Win { get { return (ActiveRaceHorse != null && ActiveRaceHorse.EntryOdds != null) ? ActiveRaceHorse.EntryOdds.Top1 : 0.0F; } }
         public float OddsSlot1Place { get { return (ActiveRaceHorse != null && ActiveRaceHorse.EntryOdds != null) ? ActiveRaceHorse.EntryOdds.Top3 : 0.0F; } }
@@ -171,8 +171,8 @@ namespace Briteto.VELNETIX
                 nameText.SetText("{0}{1}. {2}", entryData.ProgramNumber, entryData.EmergencyIndicator, entryData.Name);
             barrierNumberText.SetText("(" + entryData.BarrierNumber + ")", false);
 
-            WeightUnits weightUnits;
-            float weight = entryData.Weight.GetWeight(out weightUnits);
+            WeightUnits weightUnits = WeightUnits.Unset;
+            float weight = entryData.Weight != null ? entryData.Weight.GetWeight(out weightUnits) : 0f;
             string jockeyDisplayName = entryData.Jockey != null ? entryData.Jockey.GetDisplayName() : string.Empty;
             subInformationText.SetText("{0}" + weightUnits.GetLocalisationCode(true) + "{1} {2}", weight.ToString("0.#'"), ".", jockeyDisplayName);
 
