@@ -176,8 +176,11 @@ namespace Briteto.VELNETIX
 
                 openBetsPool.Put(betSlip);
 
-                this.TotalPendingStake -= betToRemove.TotalStake;
-                this.TotalPendingBets--;
+                if (!betToRemove.PreviousStatus.IsComplete())
+                {
+                    this.TotalPendingStake -= betToRemove.TotalStake;
+                    this.TotalPendingBets--;
+                }
 
                 //remove the pending bet Values
 

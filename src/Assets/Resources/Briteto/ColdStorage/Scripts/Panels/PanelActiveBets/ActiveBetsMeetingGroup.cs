@@ -207,8 +207,11 @@ namespace Briteto.VELNETIX
                 ActiveBetsEventGroup eventGroup = this.activeBetEvents[betToRemove.EventId.EventNumber];
                 if (eventGroup.RemoveBet(betToRemove, openBetsPool))
                 {
-                    this.TotalPendingStake -= betToRemove.TotalStake;
-                    this.TotalPendingBets--;
+                    if (!betToRemove.PreviousStatus.IsComplete())
+                    {
+                        this.TotalPendingStake -= betToRemove.TotalStake;
+                        this.TotalPendingBets--;
+                    }
                     this.RefreshPendingBetsText();
 
                     if (eventGroup.GetOpenBetsForEvent() == 0)
