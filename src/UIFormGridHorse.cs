@@ -524,7 +524,7 @@ namespace Briteto.VELNETIX
                         while (nextRaceIndex < totalFormCount)
                         {
                             thisForm = RaceHorse.Form[nextRaceIndex];
-                            allValues.Add((float)thisForm.Margin.Value);
+                            allValues.Add(thisForm.Margin.GetValueOrDefault());
                             nextRaceIndex = GetNextValidRace(nextRaceIndex, totalFormCount, analysedOnly);
                             ++totalRaceCount;
                         }

@@ -121,7 +121,7 @@ namespace Briteto.VELNETIX
                     fromDataCallback = (horseform) => (float)horseform.Track.Location;
                     break;
                 case RaceFormDataType.Margin:
-                    fromDataCallback = (horseform) => (float)(horseform.Margin.Value);
+                    fromDataCallback = (horseform) => horseform.Margin.GetValueOrDefault();
                     break;
                 default:
                     Debug.LogError($"Form grid summary view for {dataType.ToString()} has not been implemented!");
