@@ -96,7 +96,10 @@ namespace Briteto.VELNETIX
                             {
                                 BetUpdated(bet);
                                 playerBetsList.Add(bet);
-                                RaceResultsManager.WatchRace(bet.EventId.EventId);
+                                if (bet.EventId != null)
+                                {
+                                    RaceResultsManager.WatchRace(bet.EventId.EventId);
+                                }
                             }
                         }
                     }
@@ -176,7 +179,7 @@ namespace Briteto.VELNETIX
             ObservableList<Spreadsheet.SpreadsheetItem> findAllResult = spreadsheet.DataSource.FindAll(
                 delegate (Spreadsheet.SpreadsheetItem match)
                 {
-                    return ((PlayerBets)match.Data).EventId.EventId == raceId;
+                    return ((PlayerBets)match.Data).EventId != null && ((PlayerBets)match.Data).EventId.EventId == raceId;
                 }, true
             );
 
