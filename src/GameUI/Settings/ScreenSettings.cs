@@ -48,7 +48,7 @@ namespace Briteto.VELNETIX
             LocalisationManager localisationManager = LocalisationManager.Instance;
             if (localisationManager != null)
             {
-                supportedlanguages = localisationManager.SupportedLanguages;
+                supportedlanguages = localisationManager.SupportedLanguages ?? new LocalisationLanguage[0];
 
                 languageSpinner.AddTextOverrideForIntRange(0, supportedlanguages.Length, (int x) => "Language_" + (supportedlanguages[x]).ToString());
             }
@@ -87,8 +87,11 @@ namespace Briteto.VELNETIX
 
         public void ApplySettings()
         {
-            LocalisationLanguage newLanguage = supportedlanguages[languageSpinner.Value];
-            LocalisationManager.Instance.ChangeLanguage(newLanguage.ToCode());
+            if (languageSpinner.Value < supportedlanguages.Length)
+            {
+                LocalisationLanguage newLanguage = supportedlanguages[languageSpinner.Value];
+                LocalisationManager.Instance.ChangeLanguage(newLanguage.ToCode());
+            }
 
             selectedDistanceUnit = (DistanceUnits)distanceSpinner.Value;
             selectedWeightUnit = (WeightUnits)weightSpinner.Value;
