@@ -16,7 +16,7 @@ namespace NB2021
 	}
 
 	/// <summary>
-	/// The 1.x navigation graph: nodes joined by links, searched for the shortest path between two nodes.
+	/// The navigation graph: nodes joined by links, searched for the shortest path between two nodes.
 	/// </summary>
 	public class NavNetwork : MonoBehaviour
 	{
