@@ -92,8 +92,8 @@ namespace Briteto.VELNETIX
 			{
 				return;
 			}
-			int num = BetType.GetEntryGroupCount();
-			for (int i = 1; i < num; i++)
+			int groupCount = BetType.GetEntryGroupCount();
+			for (int i = 1; i < groupCount; i++)
 			{
 				if (entries[i].Count > 0 && (entries[0].Count != entries[i].Count || entries[0].Except(entries[i]).Any()))
 				{

@@ -228,10 +228,10 @@ namespace Briteto.VELNETIX
 		public void RefreshTotalStake()
 		{
 			TotalStake = EntrySelection.CalculateTotalStake(Stake);
-			bool flag = TotalStake <= 0;
+			bool isIncomplete = TotalStake <= 0;
 			string key = string.Empty;
 			Color color = Color.white;
-			if (flag)
+			if (isIncomplete)
 			{
 				key = "ui_betslip_incompletebet";
 				color = invalidBetColor;
@@ -243,7 +243,7 @@ namespace Briteto.VELNETIX
 			}
 			betStatusText.SetText(key);
 			betStatusImage.color = color;
-			createBetButton.interactable = !flag;
+			createBetButton.interactable = !isIncomplete;
 			if (totalStakeText != null)
 			{
 				totalStakeText.SetFormatArg(0, TotalStake.ToString("n0"), refreshText: true);

@@ -85,7 +85,7 @@ namespace Briteto.VELNETIX
 		public void SetAllButtonsInactive()
 		{
 			int i = 0;
-			for (int num = toggleElements.Length; i < num; i++)
+			for (int count = toggleElements.Length; i < count; i++)
 			{
 				ButtonToggleElements buttonToggleElements = toggleElements[i];
 				if (null != buttonToggleElements.PanelImage)

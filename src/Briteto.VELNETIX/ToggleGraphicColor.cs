@@ -31,12 +31,12 @@ namespace Briteto.VELNETIX
 				{
 					return;
 				}
-				int num = graphics.Length;
-				if (0 >= num)
+				int graphicCount = graphics.Length;
+				if (0 >= graphicCount)
 				{
 					return;
 				}
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < graphicCount; i++)
 				{
 					graphics[i].color = (value ? colorOn : colorOff);
 					isOn = value;

@@ -655,22 +655,22 @@ namespace Briteto.VELNETIX
             {
                 RaceData raceData = activeRaceData;
                 if (raceData != null && raceData.Horses != null) {
-                    int num1 = raceData.Horses.Length;
-                    if (0 < num1)
+                    int horseCount = raceData.Horses.Length;
+                    if (0 < horseCount)
                     {
                         RaceHorse raceHorse;
-                        for (int index1 = 0; index1 < num1; ++index1)
+                        for (int horseIndex = 0; horseIndex < horseCount; ++horseIndex)
                         {
-                            raceHorse = raceData.Horses[index1];
+                            raceHorse = raceData.Horses[horseIndex];
                             DateTime nextFormDate = DateTime.Today;
-                            int num2 = raceHorse.Form == null ? 0 : raceHorse.Form.Length;
-                            int index2 = 0;
+                            int formCount = raceHorse.Form == null ? 0 : raceHorse.Form.Length;
+                            int validStartsCount = 0;
                             HorseForm form;
-                            for (int index3 = 0; index3 < num2; ++index3)
+                            for (int formIndex = 0; formIndex < formCount; ++formIndex)
                             {
-                                form = raceHorse.Form[index3];
-                                if (raceData.FormFilter.ApplyFilter(raceData, raceHorse, form, nextFormDate, index2))
-                                    ++index2;
+                                form = raceHorse.Form[formIndex];
+                                if (raceData.FormFilter.ApplyFilter(raceData, raceHorse, form, nextFormDate, validStartsCount))
+                                    ++validStartsCount;
                                 nextFormDate = form.MeetingDate;
                             }
                         }

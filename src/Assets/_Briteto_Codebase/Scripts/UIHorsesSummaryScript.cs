@@ -321,12 +321,12 @@ namespace Briteto.VELNETIX
 			base.Awake();
 
 			var appSettings = GameManager.Instance.ApplicationSettings;
-			UIHorseSummaryBetButtonUpdated blandonButton = Array.Find(betButtons, 
+			UIHorseSummaryBetButtonUpdated placeButton = Array.Find(betButtons, 
 															x => x.DisplayingbetType == BetType.Place);
 
-			if (blandonButton != null && blandonButton.gameObject.activeSelf == appSettings.DisableTop2Bet)
+			if (placeButton != null && placeButton.gameObject.activeSelf == appSettings.DisableTop2Bet)
 			{
-				blandonButton.gameObject.SetActive(!appSettings.DisableTop2Bet);
+				placeButton.gameObject.SetActive(!appSettings.DisableTop2Bet);
 			}
 
 			int stateStraightBetsCt = straightBetElements.Length;

@@ -80,11 +80,11 @@ namespace Briteto.VELNETIX
             }
             base.Open(data);
 
-            var data2 = data as OpenData;
+            var openData = data as OpenData;
 
-            selectedHorse = data2.HorseData;
+            selectedHorse = openData.HorseData;
 
-            selectedRace = data2.RaceData;
+            selectedRace = openData.RaceData;
 
         }
 
@@ -97,27 +97,27 @@ namespace Briteto.VELNETIX
             }
         }
 
-        void SelectHorseByindexeses(int indexeses)
+        void SelectHorseByIndex(int horseIndex)
         {
-            selectedHorse = selectedRace.Horses[indexeses];
+            selectedHorse = selectedRace.Horses[horseIndex];
             if (horseList.GraphCreated)
             {
-                RefreshScreen(indexeses);
+                RefreshScreen(horseIndex);
             }
 
         }
 
-        public void RefreshScreen(int indexeses)
+        public void RefreshScreen(int horseIndex)
         {
-                if (!horseList.boolArray[indexeses])
+                if (!horseList.boolArray[horseIndex])
                 {
-                    horseList.boolArray[indexeses] = true;
+                    horseList.boolArray[horseIndex] = true;
                     horseList.ShowHorseGraph(selectedHorse);
                     selectedHorses++;
                 }
-                else if (horseList.boolArray[indexeses])
+                else if (horseList.boolArray[horseIndex])
                 {
-                    horseList.boolArray[indexeses] = false;
+                    horseList.boolArray[horseIndex] = false;
                     selectedHorses--;
                 DeleteGraphSmall();
                 }

@@ -13,10 +13,10 @@ namespace Briteto.ContentLibrary.Compliance
 
 		private void OnLanguageChange()
 		{
-			Singleton<LocalisationManager>.Instance.StartCoroutine(RefreshThing());
+			Singleton<LocalisationManager>.Instance.StartCoroutine(RefreshRoutine());
 		}
 
-		private IEnumerator RefreshThing()
+		private IEnumerator RefreshRoutine()
 		{
 			yield return null;
 			gameObject.SetActive(false);

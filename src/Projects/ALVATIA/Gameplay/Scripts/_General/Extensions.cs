@@ -15,12 +15,12 @@ namespace Briteto.VELNETIX
 
 		public static string GetLocalisationCode(this Affilation affiliation)
 		{
-			int num = (int)affiliation;
-			if (num < 0 || num >= localiseCode.Length)
+			int index = (int)affiliation;
+			if (index < 0 || index >= localiseCode.Length)
 			{
 				return "datatype_unknown";
 			}
-			return localiseCode[num];
+			return localiseCode[index];
 		}
 	}
 

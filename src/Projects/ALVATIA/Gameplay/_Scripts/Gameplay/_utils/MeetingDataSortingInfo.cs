@@ -26,22 +26,22 @@ namespace Briteto.VELNETIX
 	{
 		public int Compare(MeetingDataSortingInfo x, MeetingDataSortingInfo y)
 		{
-			int num = x.SortDate.CompareTo(y.SortDate);
-			if (num == 0)
+			int dateComparison = x.SortDate.CompareTo(y.SortDate);
+			if (dateComparison == 0)
 			{
-				int num2 = y.IsHeader.CompareTo(x.IsHeader);
-				if (num2 == 0)
+				int headerComparison = y.IsHeader.CompareTo(x.IsHeader);
+				if (headerComparison == 0)
 				{
-					int num3 = x.TrackName.CompareTo(y.TrackName);
-					if (num3 == 0)
+					int trackNameComparison = x.TrackName.CompareTo(y.TrackName);
+					if (trackNameComparison == 0)
 					{
 						return x.MeetingId.CompareTo(y.MeetingId);
 					}
-					return num3;
+					return trackNameComparison;
 				}
-				return num2;
+				return headerComparison;
 			}
-			return num;
+			return dateComparison;
 		}
 	}
 }

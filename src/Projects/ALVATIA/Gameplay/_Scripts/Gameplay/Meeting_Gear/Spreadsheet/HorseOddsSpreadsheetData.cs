@@ -126,10 +126,10 @@ namespace Briteto.VELNETIX
 
 		public void OnComponentPreUpdate(SpreadsheetComponent component)
 		{
-			Image component2 = component.GetComponent<Image>();
-			if (null != component2)
+			Image image = component.GetComponent<Image>();
+			if (null != image)
 			{
-				component2.color = ((horseOdds == null || scratched) ? Color.gray : new Color(0.7607843f, 0.7372549f, 0.36078432f, 1f));
+				image.color = ((horseOdds == null || scratched) ? Color.gray : new Color(0.7607843f, 0.7372549f, 0.36078432f, 1f));
 			}
 		}
 
@@ -251,22 +251,22 @@ namespace Briteto.VELNETIX
 			{
 				return null;
 			}
-			float num = (displayShowOdds ? horseOdds[vendorID].Top3 : horseOdds[vendorID].Top1);
-			if (1f >= num)
+			float odds = (displayShowOdds ? horseOdds[vendorID].Top3 : horseOdds[vendorID].Top1);
+			if (1f >= odds)
 			{
 				return null;
 			}
-			return num;
+			return odds;
 		}
 
 		public string Odds_ShowValue(CustomOddsParameter oddVendorParams)
 		{
-			float? num = (float?)GetOddsValue(oddVendorParams.OddsVendorId);
-			if (!num.HasValue)
+			float? odds = (float?)GetOddsValue(oddVendorParams.OddsVendorId);
+			if (!odds.HasValue)
 			{
 				return "-";
 			}
-			return num.Value.ToString("0.00");
+			return odds.Value.ToString("0.00");
 		}
 
 		public object Odds_SortValue(CustomOddsParameter oddVendorParams)
