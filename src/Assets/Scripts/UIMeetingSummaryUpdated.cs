@@ -274,7 +274,7 @@ namespace Briteto.VELNETIX
 		{
 			if (selectedRaceButton != null)
 			{
-				ScreenManagerTormeTia screenManager = (ScreenManagerTormeTia) ScreenManagerTormeTia.Instance;
+				ScreenManagerTormeTia screenManager = ScreenManagerTormeTia.Instance;
 
 				if (screenManager != null)
 				{

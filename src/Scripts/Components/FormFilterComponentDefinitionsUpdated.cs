@@ -35,14 +35,12 @@ namespace Briteto.VELNETIX
 
             for (int i = 0; i < lengthSpinHandCount; i++)
             {
-                int x = i;
-                lengthSpinners[x].OnValueChanged.AddListener(SetLengthValue);
+                lengthSpinners[i].OnValueChanged.AddListener(SetLengthValue);
             }
 
             for (int i = 0; i < barrierSpinHandCount; i++)
             {
-                int x = i;
-                barrierAdjustmentSpinners[x].OnValueChanged.AddListener(SetBarrierValue);
+                barrierAdjustmentSpinners[i].OnValueChanged.AddListener(SetBarrierValue);
             }
         }
         protected override void ApplyFilterPreset(RaceData currentRaceData, FilterFormData filter, out bool doesFilterComponentApplyToRace)

@@ -56,14 +56,12 @@ namespace Briteto.VELNETIX
 
             for (int i = 0; i < fromSpinHandCount; i++)
             {
-                int x = i;
-                fromDistanceSpinners[x].OnValueChanged.AddListener(FromSpinnerValueChanged);
+                fromDistanceSpinners[i].OnValueChanged.AddListener(FromSpinnerValueChanged);
             }
 
             for (int i = 0; i < toSpinHandCount; i++)
             {
-                int x = i;
-                toDistanceSpinners[x].OnValueChanged.AddListener(ToSpinnerValueChanged);
+                toDistanceSpinners[i].OnValueChanged.AddListener(ToSpinnerValueChanged);
             }
         }
         protected override void ShowPanel()
@@ -147,7 +145,7 @@ namespace Briteto.VELNETIX
 
             var valueFrom = float.Parse(string.Join("", fromDistanceValue));
 
-            if ((int)distanceUnits == (int)DistanceUnits.Furlong)
+            if (distanceUnits == DistanceUnits.Furlong)
             {
                 valueFrom = valueFrom / 100;
             }
@@ -172,7 +170,7 @@ namespace Briteto.VELNETIX
             }
             var valueTo = float.Parse(string.Join("", toDistanceValue));
 
-            if ((int)distanceUnits == (int)DistanceUnits.Furlong)
+            if (distanceUnits == DistanceUnits.Furlong)
             {
                 valueTo = valueTo / 100;
             }

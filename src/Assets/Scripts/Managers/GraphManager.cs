@@ -643,7 +643,7 @@ namespace Briteto.VELNETIX
                 {
                     grossProfit = playerBets[i].GetGrossProfit();
 
-                    switch ((BarGraphMode)screenHistoricalBetsGraph.BarGraphMode)
+                    switch (screenHistoricalBetsGraph.BarGraphMode)
                     {
                         case BarGraphMode.DAYS:
                             for (int j = daysAddedToGraph.Length - 1; j >= 0; j--)
@@ -744,7 +744,7 @@ namespace Briteto.VELNETIX
                 interval = intervalOverride;
             }
 
-            switch ((BarGraphMode)screenHistoricalBetsGraph.BarGraphMode)
+            switch (screenHistoricalBetsGraph.BarGraphMode)
             {
                 case BarGraphMode.DAYS:
                     string[] axisLabels = new string[dayLabels.Length];
@@ -762,9 +762,7 @@ namespace Briteto.VELNETIX
 
                         BarGraphFormat = "ui_HistoricalBets_Title_BarGraph_Days";
                         xAxis.numDecimalsAxisLabels = 0;
-                        DateTime datathree = Convert.ToDateTime(timeToday);
-                        datathree = datathree.AddDays(-interval * dayLabels.Length);
-                        tempDate = datathree;
+                        tempDate = Convert.ToDateTime(timeToday).AddDays(-interval * dayLabels.Length);
 
                         for (int i = 0; tempDate.AddDays(interval) <= Today; i++)
                         {
@@ -819,9 +817,7 @@ namespace Briteto.VELNETIX
                 case BarGraphMode.MONTHS:
                     BarGraphFormat = "ui_HistoricalBets_Title_BarGraph_Months";
                     xAxis.numDecimalsAxisLabels = 0;
-                    DateTime data4 = Convert.ToDateTime(timeToday);
-                    data4 = data4.AddMonths(-12);
-                    tempDate = data4;
+                    tempDate = Convert.ToDateTime(timeToday).AddMonths(-12);
 
                     for (int i = 0; tempDate.AddMonths(1) <= Today; i++)
                     {

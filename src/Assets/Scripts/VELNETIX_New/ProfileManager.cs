@@ -56,7 +56,7 @@ namespace Briteto.VELNETIX
         {
             profiles = new Profile[MAX_PROFILES];
 
-            SetActiveProfile((int)INVALID_PROFILE_INDEX);
+            SetActiveProfile(INVALID_PROFILE_INDEX);
             BritetoBehaviourManager.AddUpdate(this, 1000);
         }
 

@@ -50,33 +50,33 @@ namespace Briteto.VELNETIX
 		}
 
 		public static bool HasBetsPayedOut(this EventStatus status) {
-			return (int)status >= (int)EventStatus.Brief;
+			return status >= EventStatus.Brief;
 		}
 
 		public static bool IsCompleted(this EventStatus status) {
-			return (int)status >= (int)EventStatus.Full;
+			return status >= EventStatus.Full;
 		}
 
 		public static bool IsCancelledEvent(this EventStatus status) {
-			return (int)status >= (int)EventStatus.Abandoned;
+			return status >= EventStatus.Abandoned;
 		}
 
 		public static bool HasJumped(this EventStatus status, bool serverConfirmed = false) {
 			// If we are a client trying to display status we will trust the oddsProvider and
 			// show the events status as jumped 
-			return (int)status >= (int)EventStatus.Jumped || (!serverConfirmed && (int)status >= (int)EventStatus.TraderIn);
+			return status >= EventStatus.Jumped || (!serverConfirmed && status >= EventStatus.TraderIn);
 		}
 
 		public static bool IsAwaitingResult(this EventStatus status) {
-			return (int)status >= (int)EventStatus.TraderIn && (int)status <= (int)EventStatus.Full;
+			return status >= EventStatus.TraderIn && status <= EventStatus.Full;
 		}
 
 		public static bool HasResults(this EventStatus status) {
-			return (int)status >= (int)EventStatus.Quick && (int)status <= (int)EventStatus.Full;
+			return status >= EventStatus.Quick && status <= EventStatus.Full;
 		}
 
 		public static bool IsClosed(this EventStatus resultStatus){
-			return (int)resultStatus >= (int)EventStatus.BetsClosed;
+			return resultStatus >= EventStatus.BetsClosed;
 		}
 
 		#endregion

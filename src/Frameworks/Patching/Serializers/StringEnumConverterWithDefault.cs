@@ -27,8 +27,7 @@ namespace Briteto.VELNETIX {
 
 		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
 		{
-			string value2 = value.ToString();
-			writer.WriteValue(value2);
+			writer.WriteValue(value.ToString());
 		}
 	}
 }

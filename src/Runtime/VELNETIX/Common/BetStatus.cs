@@ -75,7 +75,7 @@ namespace Briteto.VELNETIX
 
         public static bool IsComplete(this BetStatus betResult)
         {
-            return (int)betResult > (int)BetStatus.Active;
+            return betResult > BetStatus.Active;
         }
 
         public static bool IsPaidOut(this BetStatus betResult)
@@ -85,7 +85,7 @@ namespace Briteto.VELNETIX
 
         public static bool IsRefunded(this BetStatus betResult)
         {
-            return (int)betResult >= (int)BetStatus.Cancelled;
+            return betResult >= BetStatus.Cancelled;
         }
 
         public static string GetLocalisedCode(this BetStatus status)

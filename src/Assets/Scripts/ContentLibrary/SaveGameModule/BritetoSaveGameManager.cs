@@ -203,7 +203,7 @@ namespace Briteto.ContentLibrary.SaveGameModule
                 IsSaveDataCorrupt = new bool[MaxProfileCount];
                 for (int i = 0; i < MaxProfileCount; i++)
                 {
-                    Profiles[i] = (BritetoProfile)Activator.CreateInstance<T>();
+                    Profiles[i] = Activator.CreateInstance<T>();
                 }
             }
 
@@ -230,7 +230,7 @@ namespace Briteto.ContentLibrary.SaveGameModule
         {
             if (ActiveProfileIndex >= 0 && ActiveProfileIndex < Profiles.Length)
             {
-                BritetoProfile newProfile = (BritetoProfile)Activator.CreateInstance<T>();
+                BritetoProfile newProfile = Activator.CreateInstance<T>();
                 Profiles[ActiveProfileIndex] = newProfile;
             }
             else
@@ -468,7 +468,7 @@ namespace Briteto.ContentLibrary.SaveGameModule
             else 
             {
                 Log("Creating new Profile [" + profileIndex + "]");
-                Profiles[profileIndex] = (BritetoProfile)Activator.CreateInstance<T>();
+                Profiles[profileIndex] = Activator.CreateInstance<T>();
             }
 
             Profiles[profileIndex].OnLoaded();
@@ -531,7 +531,7 @@ namespace Briteto.ContentLibrary.SaveGameModule
 			        {
 			            if (eraseLoadedProfileData)
 			            {
-			                Profiles[profileIndex] = (BritetoProfile)Activator.CreateInstance<T>();
+			                Profiles[profileIndex] = Activator.CreateInstance<T>();
                             TDebug.Log("Deleted profile at " + profileIndex);
 			            }
 			            if(onDeleteProfile != null)

@@ -462,7 +462,7 @@ namespace Briteto.VELNETIX
             currentFormGridDataView = RaceFormViewMode.Summary;
             currentFormGridDataType = RaceFormDataType.Position;
 
-            SortHorseListOrdered((int)0, false);
+            SortHorseListOrdered(0, false);
 
             SetFormFilterActive(false);
 
