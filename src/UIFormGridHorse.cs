@@ -145,14 +145,14 @@ namespace Briteto.VELNETIX
 
                 if (nextRaceIndex < totalFormCount)
                 {
-                    if (isByDays && 28 <= daysBetween)
+                    if (isByDays && GameConstants.DaysForRestShort <= daysBetween)
                     {
                         string sText;
-                        if (56 <= daysBetween)
+                        if (GameConstants.DaysForRestLong <= daysBetween)
                         {
                             sText = "S";
                         }
-                        else if (42 <= daysBetween)
+                        else if (GameConstants.DaysForRestMedium <= daysBetween)
                         {
                             sText = "L";
                         }

@@ -94,7 +94,7 @@ namespace Briteto.VELNETIX
 			BetType = entrySelection.BetType;
 			EntrySelection = entrySelection;
 			EntrySelection.SetBetSlip(this);
-			Odds = -1f;
+			Odds = DEFAULT_ODDS;
 			if (entrySelection.BetType.IsStraightBet())
 			{
 				OddsManager instance = Singleton<OddsManager>.Instance;

@@ -314,7 +314,7 @@ namespace Briteto.VELNETIX
         void LabelRow(int row, RaceHorse[] horses)
         {
             string result = "";
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < MAX_HORSE_COUNT; i++)
             {
                 if (horses[i] != null)
                 {

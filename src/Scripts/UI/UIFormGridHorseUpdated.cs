@@ -203,14 +203,14 @@ namespace Briteto.VELNETIX
                 int daySinceLastRace = (int)(meetingDate - currentHorseForm.MeetingDate).TotalDays;
                 if (isPacked)
                 {
-                    if(28 <= daySinceLastRace) 
+                    if(GameConstants.DaysForRestShort <= daySinceLastRace) 
                     {
                         string daysName = "S";
-                        if(daySinceLastRace < 42)
+                        if(daySinceLastRace < GameConstants.DaysForRestMedium)
                         {
                             daysName = "B";
                         }
-                        else if(daySinceLastRace < 56)
+                        else if(daySinceLastRace < GameConstants.DaysForRestLong)
                         {
                             daysName = "L";
                         }

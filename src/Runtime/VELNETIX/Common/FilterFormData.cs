@@ -467,7 +467,7 @@ namespace Briteto.VELNETIX
                     //If the First form is not within the past 28days filter as there is no consecutive starts
                     var form1TimeSpan = raceData.Id.MeetingDate - raceHorse.Form[0].MeetingDate;
                     //If form[0] has no valid meeting date it wll fail here too
-                    if (28 <= form1TimeSpan.TotalDays)
+                    if (GameConstants.DaysForRestShort <= form1TimeSpan.TotalDays)
                     {
                         return false;
                     }
@@ -479,7 +479,7 @@ namespace Briteto.VELNETIX
                         {
                             break;
                         }
-                        if (28 <= raceHorse.Form[i].DaysSinceLastRun)
+                        if (GameConstants.DaysForRestShort <= raceHorse.Form[i].DaysSinceLastRun)
                         {
                             return false;
                         }

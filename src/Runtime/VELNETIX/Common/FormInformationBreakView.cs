@@ -12,11 +12,11 @@ namespace Briteto.VELNETIX
 		#region populate-data
 		public void SetData(int breakDays)
 		{
-			if (breakDays >= 56)
+			if (breakDays >= GameConstants.DaysForRestLong)
 			{
 				breakText.SetText("ui_spell", new string[] { breakDays.ToString() });
 			}
-			else if (breakDays >= 42)
+			else if (breakDays >= GameConstants.DaysForRestMedium)
 			{
 				breakText.SetText("ui_letup", new string[] { breakDays.ToString() });
 			}

@@ -84,7 +84,7 @@ namespace Briteto.VELNETIX
 				{
 					viewStatemaching.ChangeState(stateFormView, true);
 				}
-				else if (selectedData.BreakDays >= 28)
+				else if (selectedData.BreakDays >= GameConstants.DaysForRestShort)
 				{
 					viewStatemaching.ChangeState(stateBreakView, true);
 				}

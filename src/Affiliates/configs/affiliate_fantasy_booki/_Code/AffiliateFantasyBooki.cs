@@ -145,7 +145,7 @@ namespace Briteto.VELNETIX
                     }
                 }
             }
-            callback(false, "ui_fb_resetBalance_fail", 12.ToString());
+            callback(false, "ui_fb_resetBalance_fail", DistributionAPI.FantasyBookiResetLimitHours.ToString());
         }
 
         public void AdjustBalance(float adjustment)

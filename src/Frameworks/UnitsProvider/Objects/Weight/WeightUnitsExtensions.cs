@@ -58,7 +58,7 @@ namespace Briteto.VELNETIX
         /// <returns></returns>
         public static float ConvertWeightUnits(float amount, WeightUnits fromUnit, WeightUnits toUnit)
         {
-            if ((int)fromUnit <= -1 || (int)fromUnit >= 2 || (int)toUnit <= -1 || (int)toUnit >= 2)
+            if (fromUnit <= WeightUnits.Unset || fromUnit >= WeightUnits.Count || toUnit <= WeightUnits.Unset || toUnit >= WeightUnits.Count)
             {
                 TDebug.LogError("Error converting distance from {0} to {1}", fromUnit.ToString(), toUnit.ToString());
                 return 0;
@@ -86,7 +86,7 @@ namespace Briteto.VELNETIX
 		/// <returns></returns>
 		public static bool IsMetricUnit(this WeightUnits unit)
 		{
-			return (int)unit == 0;
+			return unit == WeightUnits.Kilograms;
 		}
 
 		/// <summary>

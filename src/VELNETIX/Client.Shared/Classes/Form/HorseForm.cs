@@ -142,7 +142,7 @@ namespace Briteto.VELNETIX
                 if (Positions.FinishPos > 1)
                 {
                     Profile activeProfile = ProfileManager.Active;
-                    float length = activeProfile == null ? 2.5f : activeProfile.LengthMeasurement;
+                    float length = activeProfile == null ? Profile.LengthMeasurementDefault : activeProfile.LengthMeasurement;
                     distance -= Margin.GetValueOrDefault() * length;
                 }
 

@@ -202,7 +202,7 @@ namespace Briteto.VELNETIX
 
                     LoginResult loginResult = (LoginResult)response.result;
 
-                    if ((int)loginResult == 0)
+                    if (loginResult == LoginResult.Successful)
                     {
                         PlayerPrefs.DeleteKey("AutoLoginNameGoogle");
                         string email = emailField.text;
@@ -239,7 +239,7 @@ namespace Briteto.VELNETIX
                         else
                             StartCoroutine(LoggedIn());
                     }
-                    else if ((int)loginResult == 1 || (int)loginResult == 2 || (int)loginResult == 3)
+                    else if (loginResult == LoginResult.RequiresEmailConfirmation || loginResult == LoginResult.IncorrectDetails || loginResult == LoginResult.AccountDisabled)
                     {
                         LoginFailed("ui_LoginError_" + loginResult.ToString(), true);
                     }

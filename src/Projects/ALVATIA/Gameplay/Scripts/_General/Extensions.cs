@@ -59,7 +59,7 @@ namespace Briteto.VELNETIX
 		public static float GetBarrierAdjustmentDistance(int barrierNumber)
 		{
 			Profile active = ProfileManager.Active;
-			return (((active != null) ? active.BarrierWidth : 1f) * (float)barrierNumber);
+			return (((active != null) ? active.BarrierWidth : Profile.BarrierWidthDefault) * (float)barrierNumber);
 		}
 	}
 }

@@ -150,10 +150,10 @@ namespace Briteto.VELNETIX
 
             var retValue = string.Format("{0}_{1:00}", meetingId, eventNumber);
 
-            if (retValue.Length > 23)
+            if (retValue.Length > HorseRacingConstants.RaceIDLength)
             {
                 FF7Debug.LogErrorFormat("Race ID is too long for the database! may cause conflicts. ID: {0}, {1}/{2}",
-                    retValue, retValue.Length, 23);
+                    retValue, retValue.Length, HorseRacingConstants.RaceIDLength);
             }
 
             return retValue;
