@@ -320,6 +320,7 @@ namespace Briteto.Tests
 			Set(Booki, "maxStake", 2000f);
 			Selection(BetType.Place, race, 1).AddEntry(3);
 			var slip = screen.GetComponentInChildren<BetSlipItemUpdated>();
+			Assert.Equal((5, "5"), (slip.Stake, slip.GetComponentInChildren<TMPro.TMP_InputField>().text));
 			slip.ButtonEvent_SetStake("1");
 			Assert.Equal(5, slip.Stake);
 			slip.ButtonEvent_SetStake("5000");
@@ -417,6 +418,16 @@ namespace Briteto.Tests
 			screen.ButtonEvent_PlaceBets();
 			StepUntil(() => Booki.GetBetCount() == 2);
 			Assert.Equal(new int?[] { 3, 2 }, Enumerable.Range(0, 2).Select(Booki.GetBetByIndex).OrderBy(b => b.GetEntry()).Select(b => b.OddVendorId));
+
+			// A flagged runner left without a price gets no stake.
+			race.Horses[1].BookmakerOdds.MergeOdds(Odds("Fixed Odds Co", 2, 2, 0, 5, 6, 7, 8));
+			bestOdds.isOn = false;
+			Assert.Equal(new[] { "$100", "-" }, new[] { Cell("BetCalcHorse0Bets", 0), Cell("BetCalcHorse1Bets", 0) });
+
+			// A flagged runner scratched by the odds is deselected and unflagged.
+			race.UpdateEventOdds(new EventOdds(race.Id.EventId) { Scratchings = { race.Horses[1].ProgramNumber } }, new[] { 2 });
+			Assert.Equal((true, false), (race.Horses[1].IsScratched, race.Horses[1].Selected));
+			Assert.DoesNotContain(race.Horses[1].HorseNumber, race.FlaggedHorses);
 		}
 
 		[Fact]
@@ -469,6 +480,17 @@ namespace Briteto.Tests
 			Assert.Equal(new[] { false, false, false }, Open());
 			panel.transform.Find("ExpandAllButton").GetComponent<Button>().onClick.Invoke();
 			Assert.Equal(new[] { true, true, true }, Open());
+
+			// A meeting's only bet cancelled twice before either answer arrives leaves its meeting, and later bets still show.
+			Booki.CancelBet(bets[3]);
+			Thread.Sleep(300);
+			Booki.CancelBet(bets[3]);
+			Thread.Sleep(300);
+			StepUntil(() => bets[3].Status == BetStatus.Cancelled);
+			Frames(120);
+			Assert.Equal("2", indicator.RawText);
+			Place(Bet(ros.Races[1], BetType.Win, 4, 2, 2));
+			StepUntil(() => indicator.RawText == "3");
 		}
 
 		[Fact]
@@ -614,6 +636,8 @@ namespace Briteto.Tests
 			Merge("R1", 3, 9f, 9f, true);
 			Assert.Equal((5f, "R1"), (held.Top1, odds.Scratchings.Single()));
 			Assert.Equal(new[] { 1, 3 }, odds.BookmakerOdds.Keys.OrderBy(k => k));
+			odds.BookmakerOdds[1].MergeOdds(new BookmakerRaceOdds("Tote", 1, true, OddPools.Top2, new List<EntryOdds> { new EntryOdds(5f, 2.6f, 1.2f), new EntryOdds(3f, 2f, 1f) }));
+			Assert.Equal(2.6f, held.GetOddsForPool(BetType.Place.ToOddPool()));
 
 			var payouts = new ExoticPayouts();
 			payouts.SetPayout(BetType.Win, 5f);

@@ -109,6 +109,8 @@ namespace Briteto.Tests
 			Assert.False(Passes("Last 5 Starts", Run(), 5));
 			Assert.True(Passes("This Track", Run()));
 			Assert.False(Passes("This Track", Run("\"Track\":{\"Abbrev\":\"FLE\"}")));
+			// A runner without a foaling date loads without one.
+			Assert.Null(JsonConvert.DeserializeObject<RaceHorse>("{\"Name\":\"Quick Silver\",\"FoalingDate\":null}").FoalingDate);
 		}
 
 		[Fact]
@@ -241,6 +243,8 @@ namespace Briteto.Tests
 			Assert.Equal(1204f / 73f, timed.CalculatedRunSpeed, 3);
 			Assert.Equal(73f, timed.CalculatedRunTimeInSeconds, 3);
 			Assert.Equal(0f, Run("\"Positions\":{\"FinishPos\":0}").CalculatedRunSpeed);
+			// A placed run with no margin given is timed over the full distance.
+			Assert.Equal(1204f / 72.4f, Run("\"Margin\":null").CalculatedRunSpeed, 3);
 		}
 
 		[Fact]
