@@ -77,11 +77,11 @@ namespace Briteto.Tests
 			var bets = new List<PlayerBets> { Bet(today, "Randwick", "Win", 25), Bet(today, "Belmont Park", "Win", 40), Bet(today.AddDays(-2), "Randwick", "Win", 10),
 				Bet(today, "Randwick", "Win", 5), Bet(today.AddDays(-1), "Randwick", "Loss", 99), Bet(today.AddMonths(-2), "Randwick", "Win", 7) };
 
-			Vector2[] Buckets(GraphManager.BarGraphMode mode, string track)
+			Vector2[] Buckets(GraphManager.BarGraphMode mode, string track, int interval = 0)
 			{
 				screen.ClearGraphs();
 				screen.BarGraphMode = mode;
-				graphs.StartCoroutine(graphs.CreateHistoricalBetsGraph(screen.contentTransform, bets, 0, track));
+				graphs.StartCoroutine(graphs.CreateHistoricalBetsGraph(screen.contentTransform, bets, interval, track));
 				Frames(3);
 				var graph = graphs.BarGraphPool[0].GetComponent<WMG_Axis_Graph>();
 				Assert.Same(screen.contentTransform, graph.transform.parent);
@@ -99,6 +99,12 @@ namespace Briteto.Tests
 			Assert.Equal(11, months[0].x);
 			Assert.Contains(new Vector2(9, 7), months);
 			Assert.Equal(25 + 40 + 10 + 5 + 7, months.Sum(v => v.y));
+
+			// A 100-day range makes ten 10-day buckets, whatever day interval the screen passes.
+			graphs.SetDateRange(today.AddDays(-100), today);
+			bets = new List<PlayerBets> { Bet(today.AddDays(-2), "Randwick", "Win", 10), Bet(today.AddDays(-15), "Randwick", "Win", 4) };
+			Assert.Equal(new[] { new Vector2(8, 10), new Vector2(7, 4) }, Buckets(GraphManager.BarGraphMode.DAYS, "Randwick", 1));
+			graphs.SetDateRange(DateTime.MinValue, DateTime.MinValue);
 		}
 
 		[Fact]

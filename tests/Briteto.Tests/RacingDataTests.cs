@@ -333,6 +333,11 @@ namespace Briteto.Tests
 			File.WriteAllText(GameConstants.DirectoryPathProfiles + saveId + ".save", "{ not json");
 			profiles.LoadProfile(login.data, saveId);
 			Assert.Equal((2, 0), (ProfileManager.Active.DefaultStake, ProfileManager.Active.GetFilterPresetCount()));
+			// An empty save starts afresh as well.
+			File.WriteAllText(GameConstants.DirectoryPathProfiles + saveId + ".save", "");
+			profiles.LoadProfile(login.data, saveId);
+			Assert.True(ProfileManager.HasActiveProfile);
+			Assert.Equal((2, 0), (ProfileManager.Active.DefaultStake, ProfileManager.Active.GetFilterPresetCount()));
 			profiles.LoadProfile("<html>", saveId);
 			Assert.False(ProfileManager.HasActiveProfile);
 			Assert.Null(selected.Last());

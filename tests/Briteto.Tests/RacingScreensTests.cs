@@ -141,6 +141,23 @@ namespace Briteto.Tests
 			StepUntil(() => racing.ActiveRaceData == null, 5);
 			Click(All<ActiveBetsEventGroup>(betScreen).Single(), "EventButton");
 			StepUntil(() => racing.ActiveRaceData == raceData, 10);
+
+			// When the next race jumps the "next races" list shrinks, and the rows left over hide.
+			var clock = server.UtcNow;
+			try
+			{
+				EventDataManager.Instance.PopulateUpcomingRacesArray(ref upcoming, ref lastJumped);
+				var next = upcoming[0];
+				var shift = next.TimeUtc.Value - DateTime.UtcNow + TimeSpan.FromMinutes(2);
+				server.UtcNow = () => DateTime.UtcNow + shift;
+				next.TimeUtc = DateTime.UtcNow.AddMinutes(-2);
+				StepUntil(() => next.Status.IsClosed(), 20);
+				Frames(2);
+				EventDataManager.Instance.PopulateUpcomingRacesArray(ref upcoming, ref lastJumped);
+				Assert.Same(next, lastJumped);
+				Assert.Equal(upcoming.Where(r => r != null).Prepend(lastJumped), Shown<UIUpcomingSummaryUpdated>(view).Select(u => u.EventData));
+			}
+			finally { server.UtcNow = clock; }
 		}
 
 		[Fact]
@@ -417,6 +434,15 @@ namespace Briteto.Tests
 			similar.ButtonEvent_LoadPreset();
 			Assert.NotSame(similar.FilterPreset.Filter, race.FormFilter);
 			Assert.Equal(JsonUtility.ToJson(similar.FilterPreset.Filter), JsonUtility.ToJson(race.FormFilter));
+			// On a system whose decimal separator is a comma, a preset loads the same.
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			try
+			{
+				System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+				Panels()[1].ButtonEvent_LoadPreset();
+			}
+			finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+			Assert.Equal(JsonUtility.ToJson(Panels()[1].FilterPreset.Filter), JsonUtility.ToJson(race.FormFilter));
 		}
 
 		[Fact]

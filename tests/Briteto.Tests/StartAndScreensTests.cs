@@ -155,6 +155,9 @@ namespace Briteto.Tests
 			Click("RacingButton");
 			Assert.False(tabs.Enabled || calculator.Enabled);
 			Assert.NotNull(racing.ActiveRaceData);
+			Frames(30); // the closed panel's tabs that are not offered hide, not just stop taking clicks
+			var calculatorTab = calculator.transform.Find("Tab").GetComponent<CanvasGroup>();
+			Assert.Equal((0f, false), (calculatorTab.alpha, calculatorTab.blocksRaycasts));
 
 			// The race's back item belongs to the horse-racing thread: on bet history the back key passes.
 			Click("BetHistoryButton");
