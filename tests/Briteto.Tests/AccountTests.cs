@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Briteto.Tests
 {
-	// Issue 6's account jobs, used from the program's start as a person uses the login screen and the screens after it.
+	// The account jobs, used from the program's start as a person uses the login screen and the screens after it.
 	public class AccountTests : EngineTest
 	{
 		RacingServerHost server = RacingServerHost.Start();

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Briteto.Tests
 {
-	// Issue 8's jobs: bet selection and slip, calculator, active bets, history, graphs, fantasy bookie, odds model, offline history.
+	// Betting: bet selection and slip, calculator, active bets, history, graphs, fantasy bookie, odds model, offline history.
 	public class BettingTests : EngineTest
 	{
 		RacingServerHost server;

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Briteto.Tests
 {
-	// The rules issue 5's jobs rest on: race results and bet types, form filters, and the racing data model.
+	// The rules the racing data rests on: race results and bet types, form filters, and the racing data model.
 	public class DataModelTests : EngineTest
 	{
 		[Serializable] public class PrefabRef { public GameObject prefab; }

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Briteto.Tests
 {
-	// The game modules of issue 10, joined as a game joins them; fields an asset would give are set directly.
+	// The game modules, joined as a game joins them; fields an asset would give are set directly.
 	public class GameModulesTests : EngineTest
 	{
 		// A game's brain calls UpdateSteering each update.

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Briteto.Tests
 {
-	// Issue 8's jobs 6 and 7 through the program's managers: bet history bar graphs and the horse form line graphs.
+	// Graphs through the program's managers: bet history bar graphs and the horse form line graphs.
 	public class GraphTests : EngineTest
 	{
 		readonly RacingServerHost server = RacingServerHost.Start();

@@ -24,7 +24,7 @@ using Saves = Briteto.ContentLibrary.SaveGameModule.BritetoSaveGameManager;
 
 namespace Briteto.Tests
 {
-	// Set-up for issue 3's module tests: the app's data folder; input devices put back after each test.
+	// Set-up for the module tests: the app's data folder; input devices put back after each test.
 	public abstract class ModulesTestBase : EngineTest
 	{
 		protected ModulesTestBase()
@@ -78,7 +78,7 @@ namespace Briteto.Tests
 		}
 	}
 
-	// The framework modules of issue 3 (localisation, saves, audio, input, platform, status effects, quests, checkpoints), joined as a game joins them.
+	// The framework modules (localisation, saves, audio, input, platform, status effects, quests, checkpoints), joined as a game joins them.
 	public class ModulesTests : ModulesTestBase
 	{
 

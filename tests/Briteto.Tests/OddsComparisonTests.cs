@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Briteto.Tests
 {
-	// Issue 7 job 9: the race view's odds comparison tab, one column per odds vendor, its favourite buttons setting the profile's vendor.
+	// The race view's odds comparison tab, one column per odds vendor, its favourite buttons setting the profile's vendor.
 	public class OddsComparisonTests : EngineTest
 	{
 		readonly RacingServerHost server = RacingServerHost.Start();

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Briteto.Tests
 {
-	// Issue 5's jobs through DatabaseManager and the managers, against the racing server stand-in.
+	// The racing data through DatabaseManager and the managers, against the racing server stand-in.
 	public class RacingDataTests : EngineTest
 	{
 		readonly RacingServerHost server = RacingServerHost.Start();

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Briteto.Tests
 {
-	// Issue 7's racing screens in the booted program: log in through the login screen, then use the screens as their buttons do.
+	// The racing screens in the booted program: log in through the login screen, then use the screens as their buttons do.
 	public class RacingScreensTests : EngineTest
 	{
 		readonly RacingServerHost server = RacingServerHost.Start();

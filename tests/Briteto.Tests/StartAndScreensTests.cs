@@ -19,7 +19,7 @@ using Xunit;
 
 namespace Briteto.Tests
 {
-	// Issue 4's jobs: the program's start, the screens, and the scene change after a login.
+	// The program's start, the screens, and the scene change after a login.
 	public class StartAndScreensTests : EngineTest
 	{
 		readonly RacingServerHost server = RacingServerHost.Start();

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Briteto.Tests
 {
-	// Issue 9's jobs in the booted program: subscriptions (billing never paid), premium, what's new, about and update,
+	// The account screens in the booted program: subscriptions (billing never paid), premium, what's new, about and update,
 	// region selector, legal and the ad stream. The player log (standard output) shows the URLs the app opens.
 	public class SubscriptionTests : EngineTest
 	{
