@@ -242,7 +242,9 @@ namespace Briteto.Tests
 			var timed = Run("\"RunTime\":\"1:13.00\"");
 			Assert.Equal(1204f / 73f, timed.CalculatedRunSpeed, 3);
 			Assert.Equal(73f, timed.CalculatedRunTimeInSeconds, 3);
-			Assert.Equal(0f, Run("\"Positions\":{\"FinishPos\":0}").CalculatedRunSpeed);
+			var unplaced = Run("\"Positions\":{\"FinishPos\":0}");
+			Assert.Equal(0f, unplaced.CalculatedRunSpeed);
+			Assert.Equal(TimeSpan.Zero, unplaced.CalculatedRunTime); // no time rather than a division by zero
 			// A placed run with no margin given is timed over the full distance.
 			Assert.Equal(1204f / 72.4f, Run("\"Margin\":null").CalculatedRunSpeed, 3);
 		}

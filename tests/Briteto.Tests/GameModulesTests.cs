@@ -263,6 +263,17 @@ namespace Briteto.Tests
 			actor.TeleportBodyToBestCrumb();
 			Assert.Equal(new Vector3(0, 0, 6), body.transform.position);
 			Assert.Equal(2, crumbs.breadCrumbs.Count);
+
+			// A body whose first collider is a trigger still grounds itself by its capsule.
+			var sensing = Actor<BritetoActorCharacter, BritetoActorBodyCharacter, BritetoActorBrainCharacter>("Sensing", new Vector3(5, 0, 0), b =>
+			{
+				b.AddComponent<Rigidbody>();
+				b.AddComponent<BoxCollider>().isTrigger = true;
+				b.AddComponent<CapsuleCollider>().center = new Vector3(0, 1, 0);
+			});
+			sensing.gameObject.SetActive(true);
+			Frames(1);
+			Assert.True(sensing.GetActorBody<BritetoActorBodyCharacter>().IsGrounded);
 		}
 
 		[Fact]

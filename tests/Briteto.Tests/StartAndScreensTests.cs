@@ -225,6 +225,10 @@ namespace Briteto.Tests
 			var okButton = new GameObject("OkButton").AddComponent<Button>();
 			okButton.transform.SetParent(popup.transform);
 			Set(popup, "defaultButton", okButton);
+			var subAnimator = new GameObject("SubAnimator").AddComponent<Animator>();
+			subAnimator.transform.SetParent(popup.transform);
+			Set(popup, "disableAnimatorOnDisable", true);
+			Set(popup, "subAnimatorsToDisable", new List<Animator> { subAnimator });
 
 			menuButton.Select();
 			popup.Enable(true);
@@ -234,6 +238,9 @@ namespace Briteto.Tests
 			Assert.True(okButton.IsHighlighted());
 			popup.Disable(true);
 			Assert.True(menuButton.IsHighlighted());
+			Assert.False(subAnimator.enabled);
+			popup.Enable(true); // a screen without its own animator still wakes its sub-animators
+			Assert.True(subAnimator.enabled);
 		}
 
 		public class Sheet : UISlideBlock, IScreen { public MonoBehaviour MonoBehaviour => this; }

@@ -49,8 +49,8 @@ namespace Briteto.VELNETIX
 
 		public override void UpdateScript()
 		{
-			// Check the Login scene is done loading
-			if (sceneLoad != null && sceneLoad.progress >= 0.9f)
+			// Check the Login scene is done loading, if one is loading at all
+			if (sceneLoad == null || sceneLoad.progress >= 0.9f)
 			{
 				continueButton.gameObject.SetActive(true);
 				BritetoBehaviourManager.RemoveUpdate(this);

@@ -443,11 +443,11 @@ namespace Briteto
 				{
 					Animator.enabled = true;
 				}
+			}
 
-				if (disableAnimatorOnDisable)
-				{
-					subAnimatorsToDisable.ForEach(x => x.enabled = true);
-				}
+			if (disableAnimatorOnDisable)
+			{
+				subAnimatorsToDisable.ForEach(x => x.enabled = true);
 			}
 
 			switch (transitionEffect)

@@ -165,7 +165,8 @@ namespace Briteto.VELNETIX
                     return (float)EventDuration.TotalSeconds;
                 }
 
-                return GetAdjustedRunDistance(DistanceUnits.Metres, true) / CalculatedRunSpeed;
+                float runSpeed = CalculatedRunSpeed;
+                return runSpeed > 0f ? GetAdjustedRunDistance(DistanceUnits.Metres, true) / runSpeed : 0f;
             }
         }
 

@@ -69,7 +69,7 @@ namespace Briteto.ContentLibrary
 
 		protected void PopulateCollider<T>() where T : Collider
 		{
-			if( myCollider == null )
+			if( !( myCollider is T ) && GetComponentInChildren<T>() != null )
 			{
 				myCollider = GetComponentInChildren<T>();
 			}
@@ -87,7 +87,7 @@ namespace Briteto.ContentLibrary
 
 		protected void PopulateRenderer<T>() where T : Renderer
 		{
-			if( myRenderer == null )
+			if( !( myRenderer is T ) && GetComponentInChildren<T>() != null )
 			{
 				myRenderer = GetComponentInChildren<T>();
 			}
